@@ -1,0 +1,221 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Threading;
+using Evratra.Secretary.Search;
+
+namespace Evratra.Secretary.App
+{
+    /// <summary>
+    /// Mirrors the search model's phrase list for binding and exposes which criterion is active as
+    /// SelectedIndex.
+    /// </summary>
+    class CriteriaListVM : System.Collections.ObjectModel.ObservableCollection<CriteriaVM>, INotifyPropertyChanged
+    {
+        #region Constructor
+
+        public CriteriaListVM()
+            : base()
+        {
+            // These subscriptions keep the collection in step with the model's phrases and active
+            // criterion.
+            Domain.Model.LSearch.Phrases.PhraseAdded += new PhraseAdded(Phrases_PhraseAdded);
+            Domain.Model.LSearch.Phrases.PhraseInserted += new PhraseInserted(Phrases_PhraseInserted);
+            Domain.Model.LSearch.Phrases.PhraseRemoved += new PhraseRemoved(Phrases_PhraseRemoved);
+            Domain.Model.LSearch.Phrases.PhrasesCleared += new PhrasesCleared(Phrases_PhrasesCleared);
+            Domain.Model.LSearch.Phrases.PhraseSet += new PhraseSet(Phrases_PhraseSet);
+            Domain.Model.LSearch.SearchQuery.ActiveCriteriaChanged += new ActiveCriteriaChanged(SearchQuery_ActiveCriteriaChanged);
+            Domain.Model.LSearch.Matches.MatchesActivationChanged += new MatchesActivationChanged(Matches_MatchesActivationChanged);
+        }
+
+        #endregion
+
+        #region Ohjelma EventHandlerit
+
+        private void Phrases_PhraseAdded(object sender, SearchPhraseCriteriaEventArgs args)
+        {
+            this.Add(new CriteriaVM(args.Criteria));
+
+            InformPropertiesChanged();
+        }
+
+        private void Phrases_PhraseInserted(object sender, SearchPhraseInsertedEventArgs args)
+        {
+            this.Insert(args.Index, new CriteriaVM(args.Criteria));
+
+            InformPropertiesChanged();
+        }
+
+        /// <summary>
+        /// The criterion may not be in the list. Then nothing is removed and no notification is
+        /// raised.
+        /// </summary>
+        private void Phrases_PhraseRemoved(object sender, SearchPhraseCriteriaEventArgs args)
+        {
+            if (ContainsCriteria(args.Criteria))
+            {
+                this.RemoveAt(CriteriaPos(args.Criteria));
+
+                InformPropertiesChanged();
+            }
+        }
+
+        private void Phrases_PhrasesCleared(object sender, SearchPhraseCriteriasEventArgs args)
+        {
+            this.Clear();
+
+            InformPropertiesChanged();
+        }
+
+        /// <summary>
+        /// Replaces the item in place. Count does not change, so HasCriterias is not re-announced.
+        /// </summary>
+        private void Phrases_PhraseSet(object sender, SearchPhraseSetEventArgs args)
+        {
+            this.RemoveAt(args.Index);
+            this.Insert(args.Index, new CriteriaVM(args.Criteria));
+        }
+
+        /// <summary>
+        /// Only announces the change, so a bound selector reads SelectedIndex again.
+        /// </summary>
+        private void SearchQuery_ActiveCriteriaChanged(object sender, SearchAbstractCriteriaEventArgs args)
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs("SelectedIndex"));
+        }
+
+        /// <summary>
+        /// An activated matches criterion goes in at index 0, ahead of the phrases. Each guard
+        /// keeps it from being added twice or removed when absent.
+        /// </summary>
+        private void Matches_MatchesActivationChanged(MatchesCriteria matchesCriteria, Boolean isActive)
+        {
+            if (isActive && !ContainsCriteria(matchesCriteria))
+                this.Insert(0, new CriteriaVM(matchesCriteria));
+            if (!isActive && ContainsCriteria(matchesCriteria))
+                this.RemoveAt(CriteriaPos(matchesCriteria));
+        }
+
+        #endregion
+
+        #region muut
+
+        private void InformPropertiesChanged()
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs("HasCriterias"));
+        }
+
+        private Boolean ContainsCriteria(AbstractCriteria criteria)
+        {
+            if (CriteriaPos(criteria) != -1) return true;
+            else return false;
+        }
+
+        /// <summary>
+        /// Returns the index of the first item whose criterion Equals the argument, or -1.
+        /// SelectedIndex compares with == instead.
+        /// </summary>
+        private Int32 CriteriaPos(AbstractCriteria criteria)
+        {
+            Boolean found = false;
+            Int32 l = 0;
+            foreach (CriteriaVM s in this.Items)
+            {
+
+                if (s.Criteria.Equals(criteria))
+                {
+                    found = true;
+                    break;
+                }
+
+                l++;
+            }
+
+            if (found) return l;
+            else return -1;
+        }
+
+        #endregion
+
+        #region Ipropertyt
+
+        public Int32 SelectedIndex
+        {
+            get
+            {
+                Int32 h = 0;
+                foreach (CriteriaVM s in this.Items)
+                {
+                    if (s.Criteria == Evratra.Secretary.App.Domain.Model.LSearch.SearchQuery.ActiveCriteria)
+                        break;
+
+                    h++;
+                }
+                // A matches criterion with TickCount 0 reports -1, so no row shows as selected.
+                if (Evratra.Secretary.App.Domain.Model.LSearch.SearchQuery.ActiveCriteria is MatchesCriteria)
+                {
+                    MatchesCriteria criteria = (MatchesCriteria)Evratra.Secretary.App.Domain.Model.LSearch.SearchQuery.ActiveCriteria;
+                    if (criteria.TickCount == 0) // Jos päivämäärä on nolla niin palaute takaisin
+                        return -1; // Valinta ei kelpaa
+                }
+
+                return h;
+            }
+
+            set
+            {
+                // Items[value] is read when the queued delegate runs at Send priority, not when
+                // the setter is called.
+                Run(delegate()
+                {
+                    Evratra.Secretary.App.Domain.Model.LSearch.SearchQuery.ActiveCriteria = this.Items[value].Criteria;
+                }, DispatcherPriority.Send);
+            }
+        }
+
+        public Boolean HasCriterias
+        {
+            get
+            {
+                if (this.Count > 0) return true;
+                else return false;
+            }
+        }
+
+        #endregion
+
+        #region  INotifyPropertyChanged Members
+
+        /// <summary>
+        /// The class lists INotifyPropertyChanged again, so interface subscribers get this event,
+        /// which raises only HasCriterias and SelectedIndex.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        #endregion 
+
+        #region Dispatcher
+
+        delegate void ADelegate();
+        void Run(ADelegate d, DispatcherPriority priority)
+        {
+            System.Windows.Threading.Dispatcher dispatcher = System.Windows.Application.Current.Dispatcher;
+            if (dispatcher.CheckAccess())
+                dispatcher.BeginInvoke(priority, d);
+            else
+                dispatcher.BeginInvoke(priority, d);
+        }
+
+        void RunImmd(ADelegate d, DispatcherPriority priority)
+        {
+            System.Windows.Threading.Dispatcher dispatcher = System.Windows.Application.Current.Dispatcher;
+            if (dispatcher.CheckAccess())
+                dispatcher.Invoke(priority, d);
+            else
+                dispatcher.Invoke(priority, d);
+        }
+
+        #endregion
+    }
+}

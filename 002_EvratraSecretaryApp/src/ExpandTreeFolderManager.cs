@@ -1,0 +1,29 @@
+using System.Windows;
+
+namespace Evratra.Secretary.App
+{
+	/// <summary>
+	/// This class implements the <see cref="ExpandTreeFolder"/> event pattern.
+	/// </summary>
+	
+	class ExpandTreeFolderManager : WeakEventManagerBase<ExpandTreeFolderManager, StaticSource>
+	{
+		/// <summary>
+		/// The event is static on FolderVM, so the source argument is unused and only keys the
+		/// listener list.
+		/// </summary>
+		protected override void StartListening(StaticSource source)
+		{
+			FolderVM.ExpandTreeFolder += new ExpandTreeFolder(this.DeliverEvent);
+		}
+
+		/// <summary>
+		/// Removes the static subscription; it outlives every instance, so leaving it would keep
+		/// the manager subscribed for good.
+		/// </summary>
+		protected override void StopListening(StaticSource source)
+		{
+			FolderVM.ExpandTreeFolder -= new ExpandTreeFolder(this.DeliverEvent);
+		}
+	}
+}

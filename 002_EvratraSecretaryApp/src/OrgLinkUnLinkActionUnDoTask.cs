@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Evratra.Secretary.Organise;
+using Domain.Model;
+
+namespace Evratra.Secretary.App
+{
+    /// <summary>
+    /// Undoes a move of organiser items, returning each linked item to its source group.
+    /// </summary>
+    class OrgLinkUnLinkActionUnDoTask : Task
+    {
+        private OrgItem srcGroup;
+        private List<OrgLink> links;
+        
+        public OrgLinkUnLinkActionUnDoTask(OrgItem srcGroup, List<OrgLink> links)
+            : base()
+        {
+            this.Name = "Undo move organiser items";            
+            this.srcGroup = srcGroup;
+            this.links = links;
+        }
+
+        public override void RunImmediateActions()
+        {
+        }
+
+        public override void RunQueuedActions()
+        {
+            if (CheckOrg.IsOrgOK())
+            {
+                // Changes are grouped between Begin and EndRangeModification; EndRangeModification
+                // also runs after an exception, since the catch is not rethrown.
+                LOrganise.BeginRangeModification();
+                try
+                {
+                    int counter = 0;
+                    int size = links.Count;
+                    if (size > 0)
+                    {
+                        foreach (OrgLink l in links)
+                        {
+                            if (CancelPending)
+                            {
+                                break;
+                            }
+                            // Progress is counted before the item is handled, so the last one
+                            // reads 100: with 3 links, 33, 66, 100.
+                            ReportProgress((100 * (++counter)) / size);
+
+                            // An organisation still in its parent is moved as a whole; other items
+                            // are copied back into the source group.
+                            if (l.Item.Type == OrgType.Organisation && l.Parent.Items.Contains(l.Item))
+                            {
+                                l.Parent.MoveItem(l.Item, srcGroup);
+                            }
+                            else
+                            {
+                                if (!srcGroup.Items.Contains(l.Item))
+                                {
+                                    srcGroup.AddItem(l.Item);
+                                    // The item takes every tag that is set on the source group.
+                                    foreach(int key in srcGroup.Tags.Keys)
+                                    {
+                                        if(srcGroup.Tags[key])
+                                        {
+                                            LOrganise.SetTag(l.Item, key);
+                                        }
+                                    }
+                                }
+                                
+                                // The item is taken out of the new parent only if it was not there
+                                // before the move.
+                                if (!l.PreviouslyExists && l.Parent.Items.Contains(l.Item))
+                                {
+                                    l.Parent.RemoveItem(l.Item);
+                                }                                
+                            }                            
+                        }
+                    }
+                }
+                catch (Exception Exc)
+                {
+                    BlackBox.LLog.ErrorException(Exc.Message, Exc);
+                }
+                LOrganise.EndRangeModification();
+            }
+        }
+
+        public override void RunCancelActions()
+        {
+            // Final organiser states are cleared on cancel as well as when the queue empties.
+            FinalOrgStates.ClearFinalStates();
+        }
+
+        public override void RunProgressQueueClearedActions()
+        {
+            FinalOrgStates.ClearFinalStates();
+        }
+
+    }
+}

@@ -1,0 +1,29 @@
+using System.Windows;
+using Evratra.Secretary.Search;
+
+namespace Evratra.Secretary.App
+{
+	/// <summary>
+	/// This class implements the <see cref="Evratra.Secretary.Search.PhraseSet"/> event pattern.
+	/// </summary>
+	
+	class PhraseSetManager : WeakEventManagerBase<PhraseSetManager, EvratraSearch>
+	{
+		/// <summary>
+		/// Hooks the event on the Phrases collection; the source passed in is the EvratraSearch.
+		/// </summary>
+		protected override void StartListening(EvratraSearch source)
+		{
+			source.Phrases.PhraseSet += new PhraseSet(this.DeliverEvent);
+		}
+
+		/// <summary>
+		/// Reads source.Phrases again, so this only matches if Phrases is the same object it was
+		/// when listening started.
+		/// </summary>
+		protected override void StopListening(EvratraSearch source)
+		{
+			source.Phrases.PhraseSet -= new PhraseSet(this.DeliverEvent);
+		}
+	}
+}
