@@ -128,15 +128,30 @@ namespace Evratra.Secretary.Search
         {
             try
             {
-                IList<SearchHit> exact = search.Find(phrases, false);
+                IList<SearchHit> exact = Find(phrases, false);
                 if (similar && !Publish(run, new SearchResults(exact, noHits, filter), false, false))
                     return;
-                Publish(run, new SearchResults(exact, similar ? search.Find(phrases, true) : noHits, filter), true, similar);
+                Publish(run, new SearchResults(exact, similar ? Find(phrases, true) : noHits, filter), true, similar);
             }
             catch (Exception ex)
             {
                 LLog.ErrorException(ex.Message, ex);
-                Publish(run, new SearchResults(noHits, noHits, filter), true, false);
+            }
+        }
+
+        /// <summary>
+        /// The hits, or none when the index fails (the run still completes).
+        /// </summary>
+        private IList<SearchHit> Find(List<string> phrases, bool similar)
+        {
+            try
+            {
+                return search.Find(phrases, similar);
+            }
+            catch (Exception ex)
+            {
+                LLog.ErrorException(ex.Message, ex);
+                return noHits;
             }
         }
 
