@@ -169,7 +169,7 @@ namespace Evratra.Secretary.App
                                 if (nextO is OrgItem)
                                 {
                                     var oi = nextO as OrgItem;
-                                    if (oi.Type == OrgType.Ref)
+                                    if (oi.Type == OrgType.Item)
                                     {
                                         // A Ref entry is resolved to the object its data
                                         // describes, and that object is then registered.

@@ -827,7 +827,7 @@ namespace Evratra.Secretary.App
                 OrgItem oi = ogvm.OrgItem;
                 foreach (OrgItem oic in oi.Items)
                 {                    
-                    if (oic.Type == OrgType.file)
+                    if (oic.Type == OrgType.Item)
                     {
                         object o = DataMapUtils.ToObject(oic.Data);
                         if ( (o is LFile && File.Exists(((LFile)o).Path)) || o is LMail)

@@ -119,7 +119,7 @@ namespace Evratra.Secretary.App
             OrgItem item = OrgItem.Get(pid);
             foreach (OrgItem oi in item.Items)
             {
-                if (oi.Type == OrgType.Holding && HasNewlyAdded(oi.ID))
+                if (oi.Type == OrgType.Group && HasNewlyAdded(oi.ID))
                 {
                     return true;
                 }
@@ -143,7 +143,7 @@ namespace Evratra.Secretary.App
             OrgItem item = OrgItem.Get(pid);
             foreach (OrgItem oi in item.Items)
             {
-                if (oi.Type == OrgType.Holding)
+                if (oi.Type == OrgType.Group)
                 {
                     total += TotalNewlyAdded(oi.ID);
                 }

@@ -52,7 +52,7 @@ namespace Evratra.Secretary.App
 
 						// A link that already sits in the source group is only repositioned. Every
 						// other item is added to the new parent and then removed from the source.
-						if ((link.Item.Type == OrgType.Link) && srcGroup.Items.Contains(link.Item))
+						if ((link.Item.Type == OrgType.Group) && srcGroup.Items.Contains(link.Item))
 						{
 							// just an internal org item restructure
 							// requires an internal adjust only

@@ -51,7 +51,7 @@ namespace Evratra.Secretary.App
 
                             // An organisation still in its parent is moved as a whole; other items
                             // are copied back into the source group.
-                            if (l.Item.Type == OrgType.Organisation && l.Parent.Items.Contains(l.Item))
+                            if (l.Item.Type == OrgType.Group && l.Parent.Items.Contains(l.Item))
                             {
                                 l.Parent.MoveItem(l.Item, srcGroup);
                             }

@@ -195,7 +195,7 @@ namespace Evratra.Secretary.App
         private void GetOrgLinks(List<OrgLink> links, OrgItem parent, OrgItem child)
         {
             links.Add(new OrgLink(parent, child, true));
-            if (child.Type == OrgType.Branch)
+            if (child.Type == OrgType.Group)
             {
                 foreach (OrgItem subChild in child.Items)
                 {

@@ -410,7 +410,7 @@ namespace Evratra.Secretary.App
         {
             try
             {
-                if (item.Type == OrgType.GROUP || item.Data.ToUpper().Contains("FOLDER"))
+                if (item.Type == OrgType.Group || item.Data.ToUpper().Contains("FOLDER"))
                 {
                     return;
                 }
@@ -469,7 +469,7 @@ namespace Evratra.Secretary.App
         {
             try
             {
-                if (item.Type == OrgType.GROUP || item.Data.ToUpper().Contains("FOLDER"))
+                if (item.Type == OrgType.Group || item.Data.ToUpper().Contains("FOLDER"))
                 {
                     return;
                 }
