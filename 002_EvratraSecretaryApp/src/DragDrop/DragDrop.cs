@@ -142,9 +142,9 @@ namespace Evratra.Secretary.DragDrop
 
         private static void Source_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (pendingSelect != null)
+            ListBox list = (pendingSelect == null) ? null : ItemsControl.ItemsControlFromItemContainer(pendingSelect) as ListBox;
+            if (list != null)
             {
-                ListBox list = (ListBox)sender;
                 list.SelectedItem = list.ItemContainerGenerator.ItemFromContainer(pendingSelect);
                 pendingSelect.Focus();
             }
