@@ -70,8 +70,9 @@ namespace Evratra.Secretary.App
     }
 
     /// <summary>
-    /// Picks the cells template of a row by its view model: a path trail unit, a file, folder or
-    /// mail, an organiser group, or a search results group. Other items (none) get no cells.
+    /// Picks the cells template of a row by its view model's class: the template keyed with the
+    /// name of the nearest class in its chain (BrowseGroupVM, DataVM, OrgGroupVM, SearchGroupVM),
+    /// the key with "NoLocation" after it first when the list hides the location.
     /// </summary>
     public class ResultsRowTemplateSelector : DataTemplateSelector
     {
@@ -81,15 +82,17 @@ namespace Evratra.Secretary.App
             while (d != null && !(d is ResultsView)) d = VisualTreeHelper.GetParent(d);
             ResultsView view = d as ResultsView;
             FrameworkElement lookup = (view != null) ? view : container as FrameworkElement;
-            if (lookup == null) return null;
+            if (item == null || lookup == null) return null;
 
-            string key = null;
-            if (item is BrowseGroupVM) key = "TrailRow";
-            else if (item is DataVM) key = (view == null || view.ShowLocation) ? "DataRow" : "DataRowNoLocation";
-            else if (item is OrgGroupVM) key = "GroupRow";
-            else if (item is SearchGroupVM) key = "SearchGroupRow";
-
-            return (key == null) ? null : lookup.TryFindResource(key) as DataTemplate;
+            bool showLocation = (view == null) || view.ShowLocation;
+            for (Type t = item.GetType(); t != null; t = t.BaseType)
+            {
+                DataTemplate template = null;
+                if (!showLocation) template = lookup.TryFindResource(t.Name + "NoLocation") as DataTemplate;
+                if (template == null) template = lookup.TryFindResource(t.Name) as DataTemplate;
+                if (template != null) return template;
+            }
+            return null;
         }
     }
 
