@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ShellLib;
 using System.Runtime.InteropServices;
+using IShellOrgRes = Evratra.Secretary.Organise.OrgRes;
 
 namespace Evratra.Secretary.App
 {

@@ -84,7 +84,7 @@ namespace ShellExtServers
                 {
                     ShowMainWindow();
                     PaneFocus.Focus("Organiser");
-                    Domain.Model.DoWhere(new OrganiserDisplayContext(groupid, itemid));
+                    Evratra.Secretary.App.Domain.Model.DoWhere(new OrganiserDisplayContext(groupid, itemid));
                 }
                 catch (Exception e)
                 {
@@ -116,7 +116,7 @@ namespace ShellExtServers
                     ShowMainWindow();
                     PaneFocus.SetRelation("", "Browse");
                     PaneFocus.Focus("Browse");
-                    Domain.Model.DoWhere(new BrowseDisplayContext(path, parent));
+                    Evratra.Secretary.App.Domain.Model.DoWhere(new BrowseDisplayContext(path, parent));
                 }
                 catch (Exception e)
                 {

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
+using System.Windows.Media.Animation;
 using Forms = System.Windows.Forms;
 
 
@@ -34,6 +35,7 @@ namespace ShellExtServers
         private void PopulateGroups()
         {
             shellItem = Evratra.Secretary.App.DataHelper.GetOrgItemFromDomainObjects(items[0]);
+            itemtext.Text = Evratra.Secretary.Common.DataMapUtils.ToText(items[0]);
             Evratra.Secretary.Organise.OrgItemCollection parents = shellItem.GetParents();
             foreach (Evratra.Secretary.Organise.OrgItem parent in parents)
             {
@@ -70,7 +72,7 @@ namespace ShellExtServers
         {
             try
             {
-                this.FormFadeOut.Begin();
+                ((Storyboard)FindResource("FormFadeOut")).Begin(this);
             }
             catch
             {
