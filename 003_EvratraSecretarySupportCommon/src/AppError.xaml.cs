@@ -24,6 +24,7 @@ namespace Evratra.Secretary.Support.Common
         {
             this.fatal = fatal;
             this.msg = message;
+            this.log = log;
             this.InitializeComponent();
 
             if (fatal)

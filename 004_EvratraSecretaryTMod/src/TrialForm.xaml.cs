@@ -112,7 +112,7 @@ namespace Evratra.Secretary.TMod
         private void EulaBlock_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             Trial.TrialLog("TrialForm_Eula");
-            System.Diagnostics.Process.Start(TrialPaths.URL_Eula);
+            System.Diagnostics.Process.Start(new ProcessStartInfo(TrialPaths.URL_Eula) { UseShellExecute = true });
         }
 
         private void PurchaseActivateLicenseBlock_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -800,12 +800,12 @@ namespace Evratra.Secretary.TMod
                 }
 
                 // Values are read back from the store rather than the text boxes, and each is
-                // URL-encoded. Process.Start with a URL opens it in the default browser.
-                Process.Start(String.Format(TrialPaths.URL_PurchaseTrial + "?email={0}&firstname={1}&lastname={2}&token={3}"
+                // URL-encoded. The shell opens the URL in the default browser.
+                Process.Start(new ProcessStartInfo(String.Format(TrialPaths.URL_PurchaseTrial + "?email={0}&firstname={1}&lastname={2}&token={3}"
                     , HttpUtility.UrlEncode(LSStore.Read(SupportPaths.RegKey_Email))
                     , HttpUtility.UrlEncode(LSStore.Read(TrialPaths.RegKey_Firstname))
                     , HttpUtility.UrlEncode(LSStore.Read(TrialPaths.RegKey_Lastname))
-                    , HttpUtility.UrlEncode(ActivationLib.EToken)));
+                    , HttpUtility.UrlEncode(ActivationLib.EToken))) { UseShellExecute = true });
                 ShowPurchaseActivate();
             }
             else

@@ -37,15 +37,18 @@ namespace Evratra.Secretary.Support
             LLog.Initialize(AppDir + "Log");
 
             Exit += App_Exit;
+            // no window yet: the trial dialog or an error shown before MainForm must not end the program
+            ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
 
             // Check if it is started before
             if (SupportArgs.HasExistingInstance)
             {
                 // Only shows updates, shutdown immediately
-                if (SupportArgs.ShowUpdates || (SupportArgs.ShowReport && SupportArgs.ReportMessage == null))
+                if (SupportArgs.ShowUpdates || (SupportArgs.ShowReport && SupportArgs.ToClearReportMessage))
                 { 
                     Application.Current.Shutdown();
+                    return;
                 }
             }
 
@@ -57,6 +60,7 @@ namespace Evratra.Secretary.Support
             if (Trial.IsNewTrial())
             {
                 Application.Current.Shutdown();
+                return;
             }
 
             LLog.Info("Secretary Support Started");
@@ -64,6 +68,7 @@ namespace Evratra.Secretary.Support
 
             // Start MainForm
             new MainForm();
+            ShutdownMode = ShutdownMode.OnLastWindowClose;
         }
 
         protected void App_Exit(object sender, ExitEventArgs e)

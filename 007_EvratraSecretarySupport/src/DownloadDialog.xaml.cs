@@ -31,7 +31,6 @@ namespace Evratra.Secretary.Support
             InitializeComponent();
             this.downloadVer = downloadVer;
             LSStore.Write(SupportPaths.RegKey_CheckVersion, downloadVer);
-            StartDownload();
         }
 
 
@@ -88,9 +87,9 @@ namespace Evratra.Secretary.Support
                     using (FileStream fileStream = new FileStream(path, FileMode.Create, FileAccess.Write))
                     {
                         HttpWebRequest myHTTP_REQUEST = (HttpWebRequest)WebRequest.Create(url);
+                        myHTTP_REQUEST.CookieContainer = WebUtils.ckc;
                         HttpWebResponse myHTTP_RESPONSE = (HttpWebResponse)myHTTP_REQUEST.GetResponse();
                         Stream myStream = myHTTP_RESPONSE.GetResponseStream();
-                        myHTTP_REQUEST.CookieContainer = WebUtils.ckc;
 
                         long bytesDownloaded = 0;
                         int bytesCount = 100000;
@@ -103,8 +102,8 @@ namespace Evratra.Secretary.Support
                             if (cancelDownload) break;
 
                             fileStream.Write(buffer, 0, count);
-                            count = myStream.Read(buffer, 0, bytesCount);
                             bytesDownloaded += count;
+                            count = myStream.Read(buffer, 0, bytesCount);
 
                             if (fileSize > 0) SetProgress((int)(100L * bytesDownloaded / fileSize));
 
@@ -200,6 +199,8 @@ namespace Evratra.Secretary.Support
         {
             HwndSource hwndSource = HwndSource.FromHwnd(new WindowInteropHelper(this).Handle);
             hwndSource.AddHook(WndProc);
+            // started once shown, so that a failed start can close the dialog
+            StartDownload();
         }
 
 

@@ -508,7 +508,7 @@ namespace Evratra.Secretary.Support
                     SetupUpgradeBtn();
                     break;
                 case "> A new version of Evratra Secretary is available. Click to find out more.":
-                    Process.Start(SupportPaths.URL_Upgrade);
+                    Process.Start(new ProcessStartInfo(SupportPaths.URL_Upgrade) { UseShellExecute = true });
                     break;
             }
         }
@@ -629,7 +629,7 @@ namespace Evratra.Secretary.Support
                             zip.AddFile(filepath, "");
 
                     // The description is encoded with the system default code page, not UTF-8.
-                    zip.AddEntry(@"Description", @"", new MemoryStream(Encoding.Default.GetBytes(ReportingTextBox.Text)));
+                    zip.AddEntry(@"Description", new MemoryStream(Encoding.Default.GetBytes(ReportingTextBox.Text)));
                     
                     zip.Save();
 
