@@ -17,7 +17,7 @@ namespace Evratra.Secretary.AppStore
         private static readonly object sync = new object();
 
         /// <summary>The file of the file store (not used where there is a registry).</summary>
-        public static string StorePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+        public static string StorePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify),
             "Evratra Corporation", "Evratra Secretary", "store.txt");
 
         private static bool HasRegistry
@@ -57,14 +57,14 @@ namespace Evratra.Secretary.AppStore
                 List<string> lines = new List<string>();
                 foreach (KeyValuePair<string, string> pair in values)
                 {
-                    lines.Add(pair.Key + "=" + Uri.EscapeDataString(pair.Value));
+                    lines.Add(pair.Key + "=" + pair.Value.Replace("%", "%25").Replace("\r", "%0D").Replace("\n", "%0A"));
                 }
                 Directory.CreateDirectory(Path.GetDirectoryName(StorePath));
                 File.WriteAllLines(StorePath, lines);
             }
         }
 
-        // one "key=value" line a key, the value escaped so that it stays on its line
+        // one "key=value" line a key; "%", CR and LF in a value are written as %25, %0D and %0A
         private static Dictionary<string, string> Load()
         {
             if (!File.Exists(StorePath))
