@@ -33,7 +33,7 @@ namespace Evratra.Secretary.Support.Common
         public static string File_Bin = FileMainPath + @"\bin";
         public static string File_BinTemp = FileMainPath + @"\binTemp";
 
-        public static string File_LSPath = File_Bin + @"\Evratra Secretary.exe";
+        public static string File_LSPath = File_Bin + @"\Evratra.Secretary.App.exe";
 
         public static string File_SupportExePath = File_Bin + @"\Secretary.Support.exe";
 

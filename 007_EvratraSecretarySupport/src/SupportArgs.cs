@@ -24,7 +24,9 @@ namespace Evratra.Secretary.Support
                 if (args[1].StartsWith("-r|"))
                 {
                     ShowReport = true;
-                    ReportMessage = args[1].Split(new char[] {'|'})[1];
+                    // -r|"message"|"log" from AppError: the log goes into the report after the message
+                    string[] report = args[1].Split(new char[] {'|'});
+                    ReportMessage = String.Join("\r\n", report, 1, report.Length - 1);
                 }
             }
             else

@@ -94,7 +94,7 @@ namespace Evratra.Secretary.Tests
 
         [Theory]
         [InlineData("-d", "True False Please describe any problems here True")]
-        [InlineData("-r|Crash text|log", "False True Crash text False")]
+        [InlineData("-r|Crash text|log", "False True Crash text|log False")]
         public void SupportArgsReadTheCommandLine(string arg, string expected)
         {
             ProcessStartInfo psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
@@ -188,7 +188,7 @@ namespace Evratra.Secretary.Tests
     {
         public static void Main(string[] args)
         {
-            Console.WriteLine(SupportArgs.ShowUpdates + " " + SupportArgs.ShowReport + " " + SupportArgs.ReportMessage + " "
+            Console.WriteLine(SupportArgs.ShowUpdates + " " + SupportArgs.ShowReport + " " + SupportArgs.ReportMessage.Replace("\r\n", "|") + " "
                 + SupportArgs.ToClearReportMessage);
         }
     }
