@@ -9,13 +9,9 @@ using Evratra.Secretary.Common;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using System.ServiceModel;
-using Evratra.Utility;
 using System.Drawing;
 
 
-using Domain.Model;
-using Evratra.Secretary.SearchImplement;
-using Evratra.Secretary.App.Options;
 using Evratra.Secretary.App;
 using System.Runtime.InteropServices;
 using Evratra.Secretary.BlackBox;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Evratra.Secretary.BlackBox;
-using Evratra.Secretary.DragDrop.WPF;
 using Evratra.Secretary.Common;
 using System.Windows.Shell;
 using Evratra.Secretary.TreeListView;

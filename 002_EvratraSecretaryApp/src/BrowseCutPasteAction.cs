@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
 using Evratra.Secretary.BlackBox;
-using Evratra.Secretary.DragDrop.WPF;
 using Evratra.Secretary.Common;
 using System.Windows.Shell;
 using Evratra.Secretary.TreeListView;

@@ -7,7 +7,6 @@ using Microsoft.Win32;
 
 using Evratra.Secretary.TreeListView.Tree;
 using Evratra.Secretary.Common;
-using Evratra.Secretary.Server;
 using Evratra.Secretary.BlackBox;
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.IO;
-using WpfDragDrop = Evratra.Secretary.DragDrop.WPF;
 using System.Windows;
 using System.Windows.Threading;
 using Evratra.Secretary.BlackBox;

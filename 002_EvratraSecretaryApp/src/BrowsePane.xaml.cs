@@ -15,7 +15,6 @@ using Evratra.Secretary.Common;
 using Evratra.Secretary.TreeListView.Tree;
 using System.Windows.Threading;
 using Evratra.Secretary.UTMod;
-using Evratra.Secretary.Audit;
 using Evratra.Secretary.DragDrop;
 
 namespace Evratra.Secretary.App

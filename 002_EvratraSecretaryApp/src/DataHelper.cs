@@ -6,12 +6,9 @@ using Evratra.Secretary.Organise;
 using Evratra.Secretary.Common;
 using System.Collections;
 using Evratra.Secretary.Common.Utils;
-using Domain.Model;
-using Domain.ViewModel;
 using Evratra.Secretary.BlackBox;
 using Evratra.Secretary.TreeListView.Tree;
 using System.Windows;
-using Evratra.Secretary.Common.Objects;
 
 
 

@@ -5,8 +5,6 @@ using Evratra.Secretary.UTMod;
 
 namespace Evratra.Secretary.App
 {
-    delegate void StaticDocChangedEventHandler(DocDataVM data);
-
     /// <summary>
     /// View model for one tab. One tab at a time is selected, tracked in a static field shared by
     /// all tabs.

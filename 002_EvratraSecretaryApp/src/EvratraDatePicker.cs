@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Windows.Controls;
+using System.Windows.Controls;
 using System.Windows;
 using System.Reflection;
 using System.ComponentModel;
@@ -43,15 +43,15 @@ namespace Evratra.Secretary.App
                 FieldInfo fi = typeof(DatePicker).GetField("_textBox", BindingFlags.Instance | BindingFlags.NonPublic);
                 if (fi != null)
                 {
-                    Microsoft.Windows.Controls.Primitives.DatePickerTextBox dpt =
-                        (Microsoft.Windows.Controls.Primitives.DatePickerTextBox)fi.GetValue(this);
+                    System.Windows.Controls.Primitives.DatePickerTextBox dpt =
+                        (System.Windows.Controls.Primitives.DatePickerTextBox)fi.GetValue(this);
 
                     if (regTextChanged == false)
                     {
                         regTextChanged = true;
                     }
 
-                    PropertyInfo pi = typeof(Microsoft.Windows.Controls.Primitives.DatePickerTextBox).GetProperty("Watermark",
+                    PropertyInfo pi = typeof(System.Windows.Controls.Primitives.DatePickerTextBox).GetProperty("Watermark",
                         BindingFlags.Instance | BindingFlags.NonPublic);
 
                     // Calls ToString on the watermark without a null check. A null value throws,

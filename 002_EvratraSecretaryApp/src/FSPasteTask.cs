@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using Evratra.Secretary.UTMod;
 using Evratra.Secretary.Common;
 using System.Collections.Generic;
-using Evratra.Secretary.IO;
 using Evratra.Secretary.BlackBox;
 using System;
 using System.Windows;

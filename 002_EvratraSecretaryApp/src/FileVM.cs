@@ -4,8 +4,6 @@ using Evratra.Secretary.Common;
 using Evratra.Secretary.Organise;
 using System.IO;
 using System.Windows.Media;
-using Evratra.Secretary.Jobs;
-using Evratra.Secretary.Support.Jobs;
 using System.Windows;
 using Evratra.Secretary.BlackBox;
 

@@ -4,12 +4,6 @@ using System.Windows.Controls;
 namespace Evratra.Secretary.App
 {   
     /// <summary>
-    /// Signature shared by every tip: raised with no arguments after any tip runs its trigger
-    /// actions.
-    /// </summary>
-    delegate void FunctionTipTriggered();
-
-    /// <summary>
     /// Base for a one-time usage tip. A tip shows only while not learnt (unless tips are forced on)
     /// and not yet tried or closed.
     /// </summary>

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Evratra.Secretary.BlackBox;
 using Evratra.Secretary.Organise;
-using Evratra.Secretary.UView;
 using Evratra.Secretary.Common;
 
 namespace Evratra.Secretary.App

@@ -15,7 +15,6 @@ using Evratra.Secretary.TreeListView.Tree;
 using Evratra.Secretary.Common;
 using Evratra.Secretary.BlackBox;
 using Evratra.Secretary.Organise;
-using Evratra.Secretary.Server;
 
 namespace Evratra.Secretary.App
 {

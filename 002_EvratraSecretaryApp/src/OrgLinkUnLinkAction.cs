@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Evratra.Secretary.Organise;
-using Domain.Model;
 
 
 namespace Evratra.Secretary.App

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Evratra.Secretary.Organise;
-using Domain.Model;
 
 namespace Evratra.Secretary.App
 {
@@ -32,7 +31,7 @@ namespace Evratra.Secretary.App
             {
                 // Changes are grouped between Begin and EndRangeModification; EndRangeModification
                 // also runs after an exception, since the catch is not rethrown.
-                LOrganise.BeginRangeModification();
+                Domain.Model.LOrganise.BeginRangeModification();
                 try
                 {
                     int counter = 0;
@@ -65,7 +64,7 @@ namespace Evratra.Secretary.App
                                     {
                                         if(srcGroup.Tags[key])
                                         {
-                                            LOrganise.SetTag(l.Item, key);
+                                            Domain.Model.LOrganise.SetTag(l.Item, key);
                                         }
                                     }
                                 }
@@ -84,7 +83,7 @@ namespace Evratra.Secretary.App
                 {
                     BlackBox.LLog.ErrorException(Exc.Message, Exc);
                 }
-                LOrganise.EndRangeModification();
+                Domain.Model.LOrganise.EndRangeModification();
             }
         }
 

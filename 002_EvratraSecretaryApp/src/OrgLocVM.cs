@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Evratra.Secretary.Organise;
-using Evratra.Secretary.ViewModel;
 using System.Collections.ObjectModel;
 using Evratra.Secretary.Common;
 using System.Windows.Threading;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.ComponentModel;
 using System.Collections;
 using Evratra.Secretary.TreeListView.Tree;
-using Evratra.Secretary.Uniview;
 using Evratra.Secretary.Organise;
 
 namespace Evratra.Secretary.App

@@ -1,5 +1,4 @@
 using Evratra.Secretary.Organise;
-using Domain.Model;
 using Evratra.Secretary.Common;
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Evratra.Secretary.Organise;
-using Domain.Model;
 
 namespace Evratra.Secretary.App
 {
@@ -29,7 +28,7 @@ namespace Evratra.Secretary.App
         {
             if (CheckOrg.IsOrgOK())
             {
-                LOrganise.BeginRangeModification();
+                Domain.Model.LOrganise.BeginRangeModification();
                 try
                 {                
                     int counter = 0;
@@ -65,7 +64,7 @@ namespace Evratra.Secretary.App
 
                 // Reached even when removal throws, because the empty catch swallows every
                 // exception.
-                LOrganise.EndRangeModification();
+                Domain.Model.LOrganise.EndRangeModification();
             }
         }
 

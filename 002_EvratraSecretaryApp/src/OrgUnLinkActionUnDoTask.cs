@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Evratra.Secretary.Organise;
-using Domain.Model;
 using Evratra.Secretary.BlackBox;
 
 
@@ -31,7 +30,7 @@ namespace Evratra.Secretary.App
             // Does nothing when the organiser is at capacity.
             if (CheckOrg.IsOrgOK())
             {
-                LOrganise.BeginRangeModification();
+                Domain.Model.LOrganise.BeginRangeModification();
                 try
                 {
                     int done = 0;
@@ -55,7 +54,7 @@ namespace Evratra.Secretary.App
                                 {
                                     if (link.Parent.Tags[tagID])
                                     {
-                                        LOrganise.SetTag(link.Item, tagID);
+                                        Domain.Model.LOrganise.SetTag(link.Item, tagID);
                                     }
                                 }
                             }
@@ -69,7 +68,7 @@ namespace Evratra.Secretary.App
                     LLog.ErrorException(exc.Message, exc);
                 }
 
-                LOrganise.EndRangeModification();
+                Domain.Model.LOrganise.EndRangeModification();
             }
         }
 

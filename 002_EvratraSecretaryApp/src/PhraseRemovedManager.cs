@@ -15,7 +15,7 @@ namespace Evratra.Secretary.App
 		/// </summary>
 		protected override void StartListening(EvratraSearch source)
 		{
-			source.Phrases.phraseRemoved += new PhraseRemoved(this.DeliverEvent);
+			source.Phrases.PhraseRemoved += new PhraseRemoved(this.DeliverEvent);
 		}
 
 		/// <summary>
@@ -24,7 +24,7 @@ namespace Evratra.Secretary.App
 		/// </summary>
 		protected override void StopListening(EvratraSearch source)
 		{
-			source.Phrases.phraseRemoved -= new PhraseRemoved(this.DeliverEvent);
+			source.Phrases.PhraseRemoved -= new PhraseRemoved(this.DeliverEvent);
 		}
 	}
 }

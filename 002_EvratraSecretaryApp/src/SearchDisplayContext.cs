@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Evratra.Secretary.Domain;
-using Domain = Evratra.Secretary.Domain;
 
 namespace Evratra.Secretary.App
 {

@@ -18,7 +18,6 @@ using Evratra.Secretary.Common;
 using Evratra.Secretary.Search;
 using Evratra.Secretary.TreeListView.Tree;
 using Evratra.Secretary.DragDrop;
-using Evratra.Secretary.App.Com;
 using Evratra.Secretary.UTMod;
 using Evratra.Secretary.IndexingService;
 using LBB = Evratra.Secretary.BlackBox;

@@ -9,17 +9,13 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.IO;
 using Microsoft.Win32;
-using Domain.Model;
-using Domain.Core;
 using System.Windows.Media;
 using Evratra.Secretary.TreeListView;
 using Evratra.Secretary.TreeListView.Tree;
-using Domain.Searching;
 using Evratra.Secretary.BlackBox;
 using Evratra.Secretary.UTMod;
 using Evratra.Secretary.Organise;
 using Evratra.Secretary.Common;
-using Evratra.Secretary.App.Properties;
 using System.Windows.Threading;
 
 namespace Evratra.Secretary.App
@@ -660,7 +656,7 @@ namespace Evratra.Secretary.App
                 }
                 else
                 {
-                    grp = new OrgGroupVM(LOrganise.SystemRoot.ID);
+                    grp = new OrgGroupVM(Domain.Model.LOrganise.SystemRoot.ID);
                 }
 
                 FloatContext.SetOrganiserItems(new List<Object> { grp });

@@ -8,8 +8,6 @@ using System.Windows;
 using ShellExtServers;
 namespace Evratra.Secretary.App
 {
-    delegate void ADelegate();
-
     /// <summary>
     /// Runs queued tasks one at a time on a single background thread behind the progress dialog.
     /// The queue is shared with UI callers and is not locked here.

@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using Evratra.Secretary.Search;

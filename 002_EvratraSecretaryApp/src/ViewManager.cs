@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Collections.Generic;
-using Evratra.Secretary.DataLayer;
 using Evratra.Secretary.Common;
 using Evratra.Secretary.UniView;
 using Evratra.Secretary.BlackBox;

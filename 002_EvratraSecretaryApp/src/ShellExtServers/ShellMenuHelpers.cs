@@ -8,7 +8,6 @@ using Evratra.Secretary.App;
 
 using Org = Evratra.Secretary.Organise;
 
-using Domain = Evratra.Secretary.Domain;
 
 using Evratra.Secretary.BlackBox;
 
