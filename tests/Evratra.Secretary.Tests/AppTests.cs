@@ -1,4 +1,3 @@
-#pragma warning disable CA1416 // the part assembly targets Windows; the classes tested here are plain
 using System.Collections.Generic;
 using System.Linq;
 using Evratra.Secretary.App;
