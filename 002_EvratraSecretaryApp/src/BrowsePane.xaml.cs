@@ -109,7 +109,7 @@ namespace Evratra.Secretary.App
 					// Dependent
 					dependentPath = ((LFolder)args.DocumentCol).Path;					
 				}
-				NavigateToFolder(((LFolder)(args.DocumentCol)).Path, Domain.Model.TrackedContext);
+				NavigateToFolder(((LFolder)(args.DocumentCol)).Path, (IDataDisplayContext)Domain.Model.TrackedContext);
 				isDoingNavigate = false;
 			}
 		}

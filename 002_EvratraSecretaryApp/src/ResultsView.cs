@@ -14,7 +14,7 @@ namespace Evratra.Secretary.App
     /// named ColumnIcon, ColumnA (ColumnAAppend), ColumnB and ColumnC (ResultsView.xaml), which the
     /// panes test on clicks.
     /// </summary>
-    public partial class ResultsView : TreeList
+    public class ResultsView : TreeList
     {
         /// <summary>
         /// False for a list of one folder's contents: the second column shows the date, named
@@ -26,7 +26,10 @@ namespace Evratra.Secretary.App
 
         public ResultsView()
         {
-            InitializeComponent();
+            ResourceDictionary look = new ResourceDictionary();
+            look.Source = new Uri("/Evratra.Secretary.App;component/ResultsView.xaml", UriKind.Relative);
+            Resources.MergedDictionaries.Add(look);
+            Style = (Style)look["ResultsViewStyle"];
         }
 
         public bool ShowLocation

@@ -659,7 +659,7 @@ namespace Evratra.Secretary.App
                     grp = new OrgGroupVM(Domain.Model.LOrganise.SystemRoot.ID);
                 }
 
-                FloatContext.SetOrganiserItems(new List<Object> { grp });
+                Domain.Model.FloatContext.SetOrganiserItems(new List<Object> { grp });
             }
         }
 

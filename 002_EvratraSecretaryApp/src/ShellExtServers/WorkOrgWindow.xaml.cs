@@ -70,7 +70,7 @@ namespace ShellExtServers
         {
             try
             {
-                this.FormFadeOut.Begin();
+                ((System.Windows.Media.Animation.Storyboard)FindResource("FormFadeOut")).Begin(this);
             }
             catch
             {
