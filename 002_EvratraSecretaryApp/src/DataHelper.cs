@@ -63,7 +63,7 @@ namespace Evratra.Secretary.App
             // entryID stays -1.
             if (oi.IsMeta(99) && Int32.TryParse(oi.GetMeta(99), out entryID))
             {
-                newPath = LMonitor.GetEntryPath(entryID);
+                newPath = Domain.Model.LMonitor.GetEntryPath(entryID);
             }
             
             // An empty result means no monitor entry has been registered yet, so the stored path
@@ -78,13 +78,13 @@ namespace Evratra.Secretary.App
                 {
                     newPath = path;
                 }
-                DataHelper.Monitor(o);
+                DataHelper.Monitor(oi);
             }
             // The comparison ignores case, so a change in letter case alone never rewrites the
             // entry.
             if (!newPath.ToLower().Equals(path.ToLower()))
             {
-                Boolean isOk = LMonitor.GetEntryStatus(entryID);
+                Boolean isOk = Domain.Model.LMonitor.GetEntryStatus(entryID);
 
                 if (isOk)
                 {
@@ -180,23 +180,23 @@ namespace Evratra.Secretary.App
                                     {
                                         if (nextO is FileVM)
                                         {
-                                            var eid1 = LMonitor.CreateEntry(((FileVM)nextO).File.Path);
+                                            var eid1 = Domain.Model.LMonitor.CreateEntry(((FileVM)nextO).File.Path);
                                             if (eid1 != -1) oi.SetMeta(99, eid1.ToString());
                                         }
                                         if (nextO is FolderVM)
                                         {
-                                            var eid1 = LMonitor.CreateEntry(((FolderVM)nextO).Folder.Path);
+                                            var eid1 = Domain.Model.LMonitor.CreateEntry(((FolderVM)nextO).Folder.Path);
                                             if (eid1 != -1) oi.SetMeta(99, eid1.ToString());
                                         } 
                                     }
                                     else if (nextO is LFile)
                                     {
-                                        var eid1 = LMonitor.CreateEntry(((LFile)nextO).Path);
+                                        var eid1 = Domain.Model.LMonitor.CreateEntry(((LFile)nextO).Path);
                                         if (eid1 != -1) oi.SetMeta(99, eid1.ToString());
                                     }
                                     else if (nextO is LFolder)
                                     {
-                                        var eid1 = LMonitor.CreateEntry(((LFolder)nextO).Path);
+                                        var eid1 = Domain.Model.LMonitor.CreateEntry(((LFolder)nextO).Path);
                                         if (eid1 != -1) oi.SetMeta(99, eid1.ToString());
                                     }
                                     
