@@ -78,6 +78,8 @@ namespace Evratra.Secretary.EvratraMonitor.Service
                 catch (Exception ex)
                 {
                     LLog.ErrorException(ex.Message, ex);
+                    // a pipe that cannot be made fails again at once
+                    Thread.Sleep(500);
                 }
             }
         }
