@@ -75,7 +75,7 @@ namespace Evratra.Secretary.App
                 {
                     newPath = path;
                 }
-                DataHelper.Monitor(o);
+                DataHelper.Monitor(oi);
             }
             // The comparison ignores case, so a change in letter case alone never rewrites the
             // entry.
