@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
-using System.Windows.Media.Animation;
 using Forms = System.Windows.Forms;
 
 
@@ -72,7 +71,7 @@ namespace ShellExtServers
         {
             try
             {
-                ((Storyboard)FindResource("FormFadeOut")).Begin(this);
+                ((System.Windows.Media.Animation.Storyboard)FindResource("FormFadeOut")).Begin(this);
             }
             catch
             {
