@@ -7,6 +7,8 @@ namespace Evratra.Secretary.Tests
     using AbstractShellPipeServer;
     using Xunit;
 
+    // StartTests runs the program's own server on the same pipe
+    [Collection("Organiser")]
     public class ShellServerTests
     {
         private class TagServer : AbstractShellServer
