@@ -104,13 +104,15 @@ namespace Evratra.Secretary.App
 				// sInternal is a static switch that makes externally raised folder changes behave
 				// as internal loads, so dependentPath is left alone.
 				isDoingNavigate = true;
+				bool wasInternal = internalLoad;
 				if (sInternal) internalLoad = sInternal;
 				if(!internalLoad) 
 				{
 					// Dependent
 					dependentPath = ((LFolder)args.DocumentCol).Path;					
 				}
-				NavigateToFolder(((LFolder)(args.DocumentCol)).Path, Domain.Model.TrackedContext);
+				NavigateToFolder(((LFolder)(args.DocumentCol)).Path, (IDataDisplayContext)Domain.Model.TrackedContext);
+				internalLoad = wasInternal;
 				isDoingNavigate = false;
 			}
 		}
@@ -887,14 +889,12 @@ namespace Evratra.Secretary.App
 					bool gray = false;
 					foreach (object tr in resultsList.SelectedItems)
 					{
-						if (((TreeNode)tr).Tag is BrowseGroupVM) gray = true;
-						break;
+						if (((TreeNode)tr).Tag is BrowseGroupVM) { gray = true; break; }
 					}
 
 					foreach (object tr in e.AddedItems)
 					{
-						if (((TreeNode)tr).Tag is BrowseGroupVM) gray = true;
-						break;
+						if (((TreeNode)tr).Tag is BrowseGroupVM) { gray = true; break; }
 					}
 					
 					if (gray)
@@ -1487,6 +1487,12 @@ namespace Evratra.Secretary.App
 			{
 				ContentsGrid.ColumnDefinitions[0].Width = AppState.State.Browsepane_col0_width;
 				NavigateToFolder(AppState.State.DisplayedBrowsePath, null);
+				// The saved selection is picked again once the folder has been listed.
+				object sel = AppState.State.BrowseSelectedObject;
+				if (sel is LFile || sel is LFolder)
+				{
+					Run(() => Highlight(DataMapUtils.ToPath(sel)), DispatcherPriority.ContextIdle);
+				}
 			}
 			catch(Exception e) { LLog.ErrorException(e.Message, e); }
 		}

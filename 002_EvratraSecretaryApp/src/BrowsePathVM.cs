@@ -89,13 +89,14 @@ namespace Evratra.Secretary.App
                                 paths.Remove(path);
                                 Col.RemoveAt(i);
                                 // Index 0 is left out of the context update, so removing the first
-                                // group does not retarget the tracked collection.
+                                // group does not retarget the tracked collection. Otherwise the
+                                // unit before the deleted one becomes the shown folder.
                                 if (i > 0)
                                 {//i'm avoiding updating where i'm showing archives, as it'll looks ugly. eg graphical.
                                     //update the tracked context
                                     Domain.Model.TrackedContext = null;
 
-                                    Domain.Model.TrackedCollection = b;
+                                    Domain.Model.TrackedCollection = ((BrowseGroupVM)Col[i - 1]).Folder;
                                 }
                                 break;
                             }

@@ -226,7 +226,8 @@ namespace Evratra.Secretary.App
                     if (FileTypeTester.IsOfficeFile(path))
                     {
                         string program = FindExeWin32.FindExecutable(path);
-                        if (program != "")
+                        // FindExecutable answers "Error: (n)" when no program is registered.
+                        if (program != "" && !program.StartsWith("Error: "))
                         {
                             try
                             {
@@ -237,12 +238,12 @@ namespace Evratra.Secretary.App
                             }
                             catch
                             {
-                                Process.Start(path);
+                                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
                             }
                         }
                         else
                         {
-                            Process.Start(path);
+                            Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
                         }
                     }
                     else
@@ -268,7 +269,7 @@ namespace Evratra.Secretary.App
                             }
                             catch
                             {
-                                Process.Start(path);
+                                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
                             }
                         }
                         else
@@ -331,6 +332,8 @@ namespace Evratra.Secretary.App
             if (!lfile.IsShortcut) return false;
 
             string target = GetShortcut(lfile.Path);
+            // An unreadable shortcut has no target and is neither kind.
+            if (target == "") return false;
 
             // A target that does not exist still counts as a file when it has an extension, e.g.
             // "D:\gone\report.pdf".
@@ -351,6 +354,7 @@ namespace Evratra.Secretary.App
             if (!lfile.IsShortcut) return false;
 
             string target = GetShortcut(lfile.Path);
+            if (target == "") return false;
 
             // In the same way, a missing target with no extension counts as a folder.
             if (Directory.Exists(target))

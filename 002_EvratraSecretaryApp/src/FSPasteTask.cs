@@ -87,8 +87,8 @@ namespace Evratra.Secretary.App
 						{
 							App.Current.Dispatcher.Invoke((Action)delegate()
 							{
-								System.Windows.Forms.MessageBox.Show("Cannot Move: The destination folder " + cleanPath + 
-								                                     " is a subfolder of the source folder " + sourcefolder, 
+								System.Windows.Forms.MessageBox.Show("Cannot Move: The destination folder " + destfolder + 
+								                                     " is a subfolder of the source folder " + cleanPath, 
 								                                     "Error moving file or folder", 
 								                                     System.Windows.Forms.MessageBoxButtons.OK, 
 								                                     System.Windows.Forms.MessageBoxIcon.Error);
@@ -186,7 +186,8 @@ namespace Evratra.Secretary.App
 								if (!System.IO.Directory.Exists(destPath))
 								{
 							        System.IO.Directory.CreateDirectory(destPath);
-							        iocpaths.Add(destPath);
+							        if (!cut)
+							        	iocpaths.Add(destPath);
 
 								} 
 				                else if (!cut && destpathsame != false) 
@@ -382,6 +383,8 @@ namespace Evratra.Secretary.App
 					        } else if (System.IO.Directory.Exists(p)) {
 					          System.IO.Directory.Delete(p, true);
 					        }
+					        // Undo of a move pastes back the moved items, each at its new place.
+					        iocpaths.Add(System.IO.Path.Combine(destfolder.TrimEnd('\\') + "\\", System.IO.Path.GetFileName(p.TrimEnd('\\'))));
 					    } catch (Exception e1) {
 				        	// A failed delete is logged and the remaining sources are still
 				        	// processed.

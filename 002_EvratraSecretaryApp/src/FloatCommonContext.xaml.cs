@@ -371,7 +371,7 @@ namespace Evratra.Secretary.App
 
                 if (oi != null)
                 {
-                    if (oi.Type != OrgType.empty)
+                    if (oi.Type != OrgType.Group)
                         someInOrg = true;
                     if (!oi.IsSystem())
                         someNotSys = true;

@@ -135,7 +135,7 @@ namespace Evratra.Secretary.App
 
         private void btnManual_Click(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("http://www.evratra.example/Guide/start.aspx");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.evratra.example/Guide/start.aspx") { UseShellExecute = true });
         }
 
         private void btnSupport_PreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -614,9 +614,9 @@ namespace Evratra.Secretary.App
                 leftGrid.RowDefinitions[big].Height = new GridLength(1, GridUnitType.Star);
                 
                 Storyboard anim = new Storyboard();
-                // Index 0 is also the value used when nothing has been assigned, so a shrink aimed
-                // at row 0 is never animated. When Organiser is expanded, no index is ever 0.
-                if (small1 != 0)
+                // Index 0 is also the value used when nothing has been assigned, so a shrink is
+                // animated only for a row other than the one growing.
+                if (small1 != big)
                 {
                     GridLengthAnimation shrink1 = new GridLengthAnimation();
                     shrink1.From = new GridLength(leftGrid.RowDefinitions[small1].ActualHeight, GridUnitType.Pixel);
@@ -628,7 +628,7 @@ namespace Evratra.Secretary.App
                     anim.Children.Add(shrink1);
                 }
 
-                if (small2 != 0)
+                if (small2 != big)
                 {
                     GridLengthAnimation shrink2 = new GridLengthAnimation();
                     shrink2.From = new GridLength(leftGrid.RowDefinitions[small2].ActualHeight, GridUnitType.Pixel);
@@ -667,7 +667,7 @@ namespace Evratra.Secretary.App
 
             if (pane == Organiser) { UsageTracker.AddStat(LSStats.paneContractBrowse); }
             if (pane == Search) { UsageTracker.AddStat(LSStats.paneContractSearch); }
-            if (pane == Browse) { UsageTracker.AddStat(LSStats.paneExpandBrowse); }
+            if (pane == Browse) { UsageTracker.AddStat(LSStats.paneContractBrowse); }
 
             double[] minHeight = paneMinHeight;
             if (secondary) { minHeight = paneMinSecondaryHeight; }
@@ -805,7 +805,7 @@ namespace Evratra.Secretary.App
             // Hide the InView content, we get enough of a preview of its size in the grid
             InView.viewhost.Visibility = System.Windows.Visibility.Hidden;
 
-            if (sender == leftSplit1) { UsageTracker.AddStat(LSStats.paneAdjustSplitterFunctionsInview); }
+            if (sender == centreLeftSplit || sender == centreRightSplit) { UsageTracker.AddStat(LSStats.paneAdjustSplitterFunctionsInview); }
         }
 
         private void centreRightSplit_DragDelta(object sender, DragDeltaEventArgs e)

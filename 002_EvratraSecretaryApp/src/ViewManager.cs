@@ -15,11 +15,16 @@ namespace Evratra.Secretary.App
 	{
 		/// <summary>
 		/// The action loop runs commands queued by WritePipe; loads and finds run on their own
-		/// threads so each can be aborted when a newer command arrives.
+		/// threads, and each is stopped when a newer command arrives: a load or find whose run
+		/// number is no longer the latest does not reach the viewer, and the viewer does one
+		/// thing at a time.
 		/// </summary>
 		Thread loadThread;
 		Thread findThread;
 		Thread actionloop;
+		int loadRun, findRun;
+		readonly object viewLock = new object();
+		volatile bool closed;
 		UniViewer view;
 		/// <summary>
 		/// Static, so every ViewManager shares one event and the last viewer to report sets
@@ -128,8 +133,8 @@ namespace Evratra.Secretary.App
 		}
 
 		/// <summary>
-		/// Starts the loop thread only if none is running; it never exits by itself and ends only
-		/// when it is aborted or the process exits.
+		/// Starts the loop thread only if none is running; it ends only when the manager is closed
+		/// or the process exits.
 		/// </summary>
 		private void LoopBuffer()
 		{
@@ -137,7 +142,7 @@ namespace Evratra.Secretary.App
 			{
 				actionloop = new Thread(() =>
 				{
-					while(true)
+					while(!closed)
 					{
 						try
 						{
@@ -157,24 +162,12 @@ namespace Evratra.Secretary.App
 								string s = buffer.Dequeue();
 								if (s.StartsWith("Load"))
 								{
-									try
-									{
-										if (loadThread != null)
-											loadThread.Abort();
-									}
-									catch (Exception ex)
-									{ LLog.ErrorException(ex.Message, ex); }
-									try
-									{
-										if (findThread != null)
-											findThread.Abort();
-									}
-									catch (Exception ex)
-									{ LLog.ErrorException(ex.Message, ex); }
+									int run = Interlocked.Increment(ref loadRun);
+									Interlocked.Increment(ref findRun);
 									
-									loadThread = new Thread(LoadDoc);
+									loadThread = new Thread(() => LoadDoc(s, run));
 									loadThread.IsBackground = true;
-									loadThread.Start(s);
+									loadThread.Start();
 								}
 								else if (s.StartsWith("Find"))
 								{
@@ -183,40 +176,26 @@ namespace Evratra.Secretary.App
 									// it is still the latest request.
 									if (View.IsConversionNeeded())
 									{
-										Find(s);
+										Find(s, findRun);
 										// Only the most recent Find request gets a thread; an
 										// older one already passed over by a newer request is
 										// dropped.
 										if (s.Equals(lastFind))
 										{
-											try
-											{
-												if (findThread != null)
-													findThread.Abort();
-											}
-											catch (Exception ex)
-											{ LLog.ErrorException(ex.Message, ex); }
-
-											findThread = new Thread(Find);
+											int run = Interlocked.Increment(ref findRun);
+											findThread = new Thread(() => Find(s, run));
 											findThread.IsBackground = true;
 											findThread.Priority = ThreadPriority.Lowest;
-											findThread.Start(s);
+											findThread.Start();
 										}
 									}
 									else if (s.Equals(lastFind))
 									{
-										try
-										{
-											if (findThread != null)
-												findThread.Abort();
-										}
-										catch (Exception ex)
-										{ LLog.ErrorException(ex.Message, ex); }
-
-										findThread = new Thread(Find);
+										int run = Interlocked.Increment(ref findRun);
+										findThread = new Thread(() => Find(s, run));
 										findThread.IsBackground = true;
 										findThread.Priority = ThreadPriority.Lowest;
-										findThread.Start(s);
+										findThread.Start();
 									}
 								}
 									
@@ -234,16 +213,13 @@ namespace Evratra.Secretary.App
 		}
 
 		/// <summary>
-		/// Aborts all three threads and disposes the view; nothing is queued after Close.
+		/// Stops all three threads and disposes the view; nothing is queued after Close.
 		/// </summary>
 		private void CloseProg()
 		{
-			if (actionloop != null && actionloop.IsAlive)
-				actionloop.Abort();
-			if (loadThread != null && loadThread.IsAlive)
-				loadThread.Abort();
-			if (findThread != null && findThread.IsAlive)
-				findThread.Abort();
+			closed = true;
+			Interlocked.Increment(ref loadRun);
+			Interlocked.Increment(ref findRun);
 			if (this.View != null)
 				View.Dispose();
 		}
@@ -252,11 +228,13 @@ namespace Evratra.Secretary.App
 		/// Only LoadEmpty, LoadFile and LoadHtml are handled; LoadDirectory is dequeued but loads
 		/// nothing.
 		/// </summary>
-		private void LoadDoc(object o)
+		private void LoadDoc(string s, int run)
 		{
 			try
 			{
-				string s = (string)o;
+				lock (viewLock)
+				{
+				if (run != loadRun || closed) return;
 				if (s.StartsWith("LoadEmpty"))
 				{
 					View.LoadEmpty();
@@ -271,16 +249,19 @@ namespace Evratra.Secretary.App
 				{
 					View.LoadHtml(s.Substring(9));
 				}
+				}
 			}
 			catch (Exception ex)
 			{ LLog.ErrorException(ex.Message, ex); }
 		}
 
-		private void Find(object o)
+		private void Find(string s, int run)
 		{
 			try
 			{
-				string s = (string)o;
+				lock (viewLock)
+				{
+				if (run != findRun || closed) return;
 				if (s.StartsWith("FindNew"))
 				{
 					View.FindNext("");
@@ -294,6 +275,7 @@ namespace Evratra.Secretary.App
 				else if (s.StartsWith("FindPrevious"))
 				{
 					View.FindPrevious(s.Substring(13));
+				}
 				}
 			}
 			catch (Exception ex)

@@ -71,6 +71,10 @@ namespace Evratra.Secretary.App
         private HistoryVM<DocViewHistory> historyTabs = new HistoryVM<DocViewHistory>();
 
         private Thread findProgres;
+        /// <summary>
+        /// Stops findProgres: it ends at its next step once this is cancelled.
+        /// </summary>
+        private CancellationTokenSource findProgresStop = new CancellationTokenSource();
         private FindTextTip findTextTip;
 
         private int detailsState;
@@ -1684,8 +1688,10 @@ namespace Evratra.Secretary.App
                     DocDataVM dvm = (DocDataVM)this.DataContext;
                     if (dvm.ViewManager.View.SearchCount == -1)
                     {
-                        if (findProgres == null || !findProgres.IsAlive)
+                        if (findProgres == null || !findProgres.IsAlive || findProgresStop.IsCancellationRequested)
                         {
+                            findProgresStop = new CancellationTokenSource();
+                            CancellationToken stop = findProgresStop.Token;
                             findProgres = new Thread(new ThreadStart(delegate()
                             {
                                 try
@@ -1693,11 +1699,10 @@ namespace Evratra.Secretary.App
                                     String ptext = "";
                                     while (true)
                                     {
-                                        Thread.Sleep(800);
                                         // The thread ends by itself once the count is known. It is
-                                        // also aborted when results arrive or the search text is
+                                        // also stopped when results arrive or the search text is
                                         // empty.
-                                        if (dvm.ViewManager.View.SearchCount != -1)
+                                        if (stop.WaitHandle.WaitOne(800) || dvm.ViewManager.View.SearchCount != -1)
                                         {
                                             return;
                                         }
@@ -1710,7 +1715,7 @@ namespace Evratra.Secretary.App
                                         ptext += ".";
                                         this.Dispatcher.Invoke(DispatcherPriority.Send, new ADelegate(delegate()
                                         {
-                                            SearchCountText.Text = ptext;
+                                            if (!stop.IsCancellationRequested) SearchCountText.Text = ptext;
                                         }));
                                     }
                                 }
@@ -1728,10 +1733,7 @@ namespace Evratra.Secretary.App
                     }
                     else if (this.SearchText.Text.Trim().Length > 0)
                     {
-                        if (findProgres != null && findProgres.IsAlive)
-                        {
-                            findProgres.Abort();
-                        }
+                        findProgresStop.Cancel();
                         int sc = dvm.ViewManager.View.SearchCount;
                         // Negative counts are shown as 0.
                         if (sc < 0)
@@ -1754,10 +1756,7 @@ namespace Evratra.Secretary.App
                     }
                     else
                     {
-                        if (findProgres != null && findProgres.IsAlive)
-                        {
-                            findProgres.Abort();
-                        }
+                        findProgresStop.Cancel();
                         SearchCountText.Text = "";
                         btndownsearch.IsEnabled = false;
                         btnupsearch.IsEnabled = false;
@@ -2142,6 +2141,13 @@ namespace Evratra.Secretary.App
                     }
                     ++i;
                 }
+                // The saved selection is shown again (the first tab when there is none), so the
+                // pane always has a current tab.
+                CreateFirstTab();
+                int sel = AppState.State.InViewSelectedIndex;
+                DocDataVM seltab = tabs[(sel > 0 && sel < tabs.Count) ? sel : 0];
+                LoadTab(seltab, seltab.ToLoadFile, false);
+                seltab.ToLoadFile = false;
                 RefreshPhrases();
                 if (AppState.State.InView_Details_Shown)
                 {
