@@ -665,7 +665,7 @@ namespace Evratra.Secretary.App
         {
             if (!allowSimultaneous && !canAnimatePanes) { return; };
 
-            if (pane == Organiser) { UsageTracker.AddStat(LSStats.paneContractBrowse); }
+            if (pane == Organiser) { UsageTracker.AddStat(LSStats.paneContractOrg); }
             if (pane == Search) { UsageTracker.AddStat(LSStats.paneContractSearch); }
             if (pane == Browse) { UsageTracker.AddStat(LSStats.paneContractBrowse); }
 

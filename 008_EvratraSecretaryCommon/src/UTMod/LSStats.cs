@@ -7,7 +7,7 @@ namespace Evratra.Secretary.UTMod
     {
         mainFCCBlue, mainFCCOrange, mainTrial,
         paneAdjustSplitterFunctionsInview, paneAdjustSplitterOrgBrowse, paneAdjustSplitterSearchOrg,
-        paneContractBrowse, paneContractInView, paneContractSearch, paneExpandBrowse, paneExpandInView,
+        paneContractBrowse, paneContractInView, paneContractOrg, paneContractSearch, paneExpandBrowse, paneExpandInView,
         paneExpandOrg, paneExpandSearch,
         browseBack, browseForward, browseItemsLeftContext, browseItemsLeftSelect, browseItemsPathRightSelect,
         browseItemsRightContext, browseItemsRightOpen, browseItemsRightOpenIcon, browseItemsRightSelect, browseRedo,
