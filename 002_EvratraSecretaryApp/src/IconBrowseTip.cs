@@ -80,7 +80,7 @@ namespace Evratra.Secretary.App
 
             toShow = true;
             SetCurrent(this, Priority);
-            View.SetText("\nClick a folder's icon to open it");
+            View.SetText("Click a folder's icon to open it");
             SetViewPos();
         }
 

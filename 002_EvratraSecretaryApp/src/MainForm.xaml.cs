@@ -531,11 +531,9 @@ namespace Evratra.Secretary.App
                     // Set to usersized, nominate pane with highest current mmbox
                     paneExpandMode = PaneExpandMode.UserSized;
                     int nominated = 0;
-                    // The comparisons are made in turn, and each later match overrides the earlier
-                    // ones, so the pane nominated is not always the tallest of the three.
-                    if (leftGrid.RowDefinitions[0].ActualHeight > leftGrid.RowDefinitions[2].ActualHeight) { nominated = 0; }
-                    if (leftGrid.RowDefinitions[2].ActualHeight > leftGrid.RowDefinitions[4].ActualHeight) { nominated = 2; }
-                    if (leftGrid.RowDefinitions[4].ActualHeight > leftGrid.RowDefinitions[0].ActualHeight) { nominated = 4; }
+                    // Each pane is compared with the tallest found so far.
+                    if (leftGrid.RowDefinitions[2].ActualHeight > leftGrid.RowDefinitions[nominated].ActualHeight) { nominated = 2; }
+                    if (leftGrid.RowDefinitions[4].ActualHeight > leftGrid.RowDefinitions[nominated].ActualHeight) { nominated = 4; }
 
                     // Set proportions
                     paneProportion[0] = paneProportion[2] = paneProportion[4] = 40 / (leftGrid.ActualHeight - 6);
@@ -940,7 +938,10 @@ namespace Evratra.Secretary.App
                 paneProportion[2] = AppState.State.Mainform_col0_row1_height_user;
                 paneProportion[4] = AppState.State.Mainform_col0_row2_height_user;
 
-                // Ensure the top pane is not restored too small
+                // Ensure the top pane is not restored too small, once the window is laid out (at
+                // SourceInitialized every height is still 0).
+                Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(delegate
+                {
                 if (leftGrid.RowDefinitions[0].ActualHeight < 200)
                 {
                     try
@@ -955,6 +956,7 @@ namespace Evratra.Secretary.App
                     }
                     catch { }
                 }
+                }));
 
                 if (AppState.State.Mainform_fcc_shown) { ShowFCC(); }
                 else { HideFCC(); }
