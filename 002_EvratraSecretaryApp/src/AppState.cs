@@ -35,6 +35,9 @@ namespace Evratra.Secretary.App
         public bool Mainform_fcc_shown { get; set; }
         public string FocusPane { get; set; } = "Organiser";
 
+        public double Organiserpane_col0_width { get; set; } = 200;
+        public int DisplayedOrgGroup { get; set; }
+
         public string DisplayedBrowsePath { get; set; } = "";
         public object BrowseDisplayContext { get; set; }
         public object BrowseSelectedObject { get; set; }

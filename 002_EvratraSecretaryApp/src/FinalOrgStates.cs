@@ -76,7 +76,7 @@ namespace Evratra.Secretary.App
                 OrgItemCollection list = OrgItem.GetUnique(orgString).GetParents();
                 foreach (OrgItem o in list)
                 {
-                    if (o.ID < 2 && o.ID > 4)
+                    if (o.ID < 2 || o.ID > 4)
                     {
                         ugroup = true;
                         break;

@@ -477,10 +477,10 @@ namespace Evratra.Secretary.App
         private void SetupTreeViewHandlers()
         {
             selectTreeFolderListener = new WeakEventListener<SelectTreeFolderEventArgs>(FolderVM_SelectTreeFolder);
-            SelectTreeFolderManager.AddListener(new StaticSource(), selectTreeFolderListener);
+            SelectTreeFolderManager.AddListener(null, selectTreeFolderListener);
 
             expandTreeFolderListener = new WeakEventListener<ExpandTreeFolderEventArgs>(FolderVM_ExpandTreeFolder);
-            ExpandTreeFolderManager.AddListener(new StaticSource(), expandTreeFolderListener);
+            ExpandTreeFolderManager.AddListener(null, expandTreeFolderListener);
 
             //note: no matter what, we include the seperator in our string and this function 
             //does not, so we add a trailing seperator

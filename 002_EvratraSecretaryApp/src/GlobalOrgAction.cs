@@ -110,7 +110,7 @@ namespace Evratra.Secretary.App
             if (action is OrgLinkUnLinkAction)
                 us.ActionText = "Undo Move";
             if (action is OrgRenameGroupAction)
-                us.ActionText = "Undo Delete";
+                us.ActionText = "Undo Rename";
         }
 
         private void SetRedoToolTip(IAction action)
@@ -123,7 +123,7 @@ namespace Evratra.Secretary.App
             if (action is OrgLinkUnLinkAction)
                 rs.ActionText = "Redo Move";
             if (action is OrgRenameGroupAction)
-                rs.ActionText = "Redo Delete";
+                rs.ActionText = "Redo Rename";
         }
     }
 }

@@ -13,11 +13,14 @@ namespace Evratra.Secretary.App
     /// </summary>
     static class OrgAdded
     {
-        public static void Init()
+        /// <summary>
+        /// Called by the model as it opens the organiser, before Domain.Model is set.
+        /// </summary>
+        public static void Init(EvratraOrganiser organiser)
         {
-            Domain.Model.LOrganise.orgItemAdded += new OrgItemAdded(LOrganise_orgItemAdded);
-            Domain.Model.LOrganise.orgItemRemoved += new OrgItemRemoved(LOrganise_orgItemRemoved);
-            Domain.Model.LOrganise.orgEndRangeModification += new OrgEndRangeModification(LOrganise_orgEndRangeModification);
+            organiser.orgItemAdded += new OrgItemAdded(LOrganise_orgItemAdded);
+            organiser.orgItemRemoved += new OrgItemRemoved(LOrganise_orgItemRemoved);
+            organiser.orgEndRangeModification += new OrgEndRangeModification(LOrganise_orgEndRangeModification);
         }
 
 

@@ -145,7 +145,8 @@ namespace Evratra.Secretary.App
                                             {
                                                 // Dropping onto the source group returns straight
                                                 // away. No undo is pushed and InformOrgModified is
-                                                // skipped, but EndRangeModification still runs.
+                                                // skipped; the range is closed here.
+                                                Domain.Model.LOrganise.EndRangeModification();
                                                 return;
                                             }
                                             if (!(cf))

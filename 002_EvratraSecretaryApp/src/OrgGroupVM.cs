@@ -500,7 +500,13 @@ namespace Evratra.Secretary.App
             }
         }
 
-        public bool IsGray  { get; set; }
+        private bool isGray;
+
+        public bool IsGray
+        {
+            get { return isGray; }
+            set { isGray = value; DoPropertyChanged("IsGray"); }
+        }
 
         public bool IsBold
         {
@@ -743,10 +749,10 @@ namespace Evratra.Secretary.App
         private void SetupTreeViewHandlers()
         {
             selectOrgGroupListener = new WeakEventListener<SelectOrgGroupEventArgs>(OrgGroupVM_SelectOrgGroup);
-            SelectOrgGroupManager.AddListener(new StaticSource(), selectOrgGroupListener);
+            SelectOrgGroupManager.AddListener(null, selectOrgGroupListener);
 
             expandOrgGroupListener = new WeakEventListener<ExpandOrgGroupEventArgs>(OrgGroupVM_ExpandOrgGroup);
-            ExpandOrgGroupManager.AddListener(new StaticSource(), expandOrgGroupListener);
+            ExpandOrgGroupManager.AddListener(null, expandOrgGroupListener);
 
             // A group created after a SelectGroup call applies the pending expand or select
             // straight away, since it missed the broadcast.

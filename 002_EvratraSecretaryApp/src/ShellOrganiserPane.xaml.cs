@@ -29,18 +29,27 @@ namespace Evratra.Secretary.App
 
         DataVM emptyColVM = new EmptyVM();
         ObservableCollection<Object> finalRes = new ObservableCollection<object> { new VisualGroupVM(), new VisualGroupVM() };
-        OrgTreeVM orgTreeVM;
+        private protected OrgTreeVM orgTreeVM;
         OrgPathVM orgPathVM;
 
         // Tracked state
         private bool pathInternalLoad = false;
-        private OrgGroupVM currentGroup;
+        private protected OrgGroupVM currentGroup;
         private bool ignoreSelChange = false;
         private bool internalignoreSelChange = false;
         private bool reselecting = false;
 
 
         public ShellOrganiserPane()
+            : this(true)
+        {
+        }
+
+        /// <summary>
+        /// The shell's popup keeps a fixed, always active frame; the main pane (OrganiserPane) takes
+        /// part in the pane focus instead.
+        /// </summary>
+        private protected ShellOrganiserPane(bool popup)
         {
             try
             {
@@ -52,7 +61,8 @@ namespace Evratra.Secretary.App
                 InitGroupsTree();
                 InitColumns();
                 InitResultsList();
-                InitFixedFocusedPane();
+                if (popup)
+                    InitFixedFocusedPane();
             }
             catch (Exception e)
             {
@@ -659,7 +669,7 @@ namespace Evratra.Secretary.App
                     grp = new OrgGroupVM(Domain.Model.LOrganise.SystemRoot.ID);
                 }
 
-                FloatContext.SetOrganiserItems(new List<Object> { grp });
+                Domain.Model.FloatContext.SetOrganiserItems(new List<Object> { grp });
             }
         }
 
@@ -851,6 +861,7 @@ namespace Evratra.Secretary.App
                                             {
                                                 int pid = parent.ID;
                                                 int iid = item.ID;
+                                                TrackSelection(new OrganiserDisplayContext(pid, iid), dob);
                                             }
                                         }
                                     }
@@ -867,6 +878,7 @@ namespace Evratra.Secretary.App
                     {
                         LDocumentSet lds = new LDocumentSet();
                         lds.AddRange(DataHelper.GetSelectedDomainObjects(this.resultsList));
+                        TrackSelection(null, null);
                     }
                 }
             }
@@ -874,6 +886,14 @@ namespace Evratra.Secretary.App
             {
                 LLog.ErrorException(e.Message, e);
             }
+        }
+
+        /// <summary>
+        /// A single document selected in a group (its context and itself), or null for several. The
+        /// popup leaves the tracked document alone.
+        /// </summary>
+        private protected virtual void TrackSelection(OrganiserDisplayContext context, object document)
+        {
         }
 
         private void OpenResultItem(object o)

@@ -1401,7 +1401,6 @@ namespace Evratra.Secretary.App
             UsageTracker.AddStat(LSStats.inviewAddToGroup);
             if (CheckOrg.IsOrgOK())
             {
-                Domain.Model.LOrganise.BeginRangeModification();
                 // Width of the orange frame over the tab strip: width / max(n,3) * max(n-1,2).
                 // With 600 units and 4 tabs this gives 600/4*3 = 450; with 1 tab, 600/3*2 = 400.
                 this.tabsOrangeBorder.Width = ((double)this.viewtabs.ActualWidth) / Math.Max(this.tabs.Count, 3) * Math.Max(this.tabs.Count - 1, 2);
@@ -1417,6 +1416,8 @@ namespace Evratra.Secretary.App
                 // null means the input box was cancelled.
                 if (str1 != null)
                 {
+                    // Ended by the task.
+                    Domain.Model.LOrganise.BeginRangeModification();
                     OrgItem item = OrgItem.CreateNew();
                     item.SetData(DataMapUtils.ToData(new LGroup(str1, item.ID)));
                     parent.AddItem(item);
