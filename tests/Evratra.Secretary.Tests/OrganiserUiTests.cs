@@ -2,6 +2,7 @@
 namespace Evratra.Secretary.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using Evratra.Secretary.App;
     using Evratra.Secretary.Common;
@@ -50,6 +51,31 @@ namespace Evratra.Secretary.Tests
             Assert.False(FinalOrgStates.GetFinalInOrgState(onlyTagged));
             Assert.True(FinalOrgStates.ClearFinalStates());
             Assert.False(FinalOrgStates.ClearFinalStates());
+        }
+        [Fact]
+        public void UndoAndRedoStacksNameTheChangeOnTop()
+        {
+            GlobalOrgAction actions = new GlobalOrgAction();
+            OrgLinkAction add = new OrgLinkAction(new List<OrgLink>());
+            OrgRenameGroupAction rename = new OrgRenameGroupAction(org.InView, "InView", "Tabs");
+
+            actions.PushUndo(add);
+            actions.PushUndo(new OrgUnLinkAction(new List<OrgLink>()));
+            Assert.Equal("Undo Remove", actions.us.ActionText);
+            actions.PopUndo();
+            actions.PushUndo(rename);
+            Assert.Equal("Undo Rename", actions.us.ActionText);
+
+            Assert.Same(rename, actions.PopUndo());
+            Assert.Equal("Undo Add", actions.us.ActionText);
+            actions.PushRedo(rename);
+            Assert.Equal("Redo Rename", actions.rs.ActionText);
+            Assert.Same(add, actions.PopUndo());
+            Assert.Null(actions.PopUndo());
+            Assert.False(actions.us.CanDo);
+            actions.ClearRedo();
+            Assert.Equal("", actions.rs.ActionText);
+            Assert.False(actions.rs.CanDo);
         }
     }
 }
