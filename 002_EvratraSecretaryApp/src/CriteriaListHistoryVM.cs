@@ -106,8 +106,9 @@ namespace Evratra.Secretary.App
 		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
 		/// <summary>
-		/// Rebuilds the live list from the current snapshot with Clear then Add; the internalOp
-		/// flag stops AddState from recording each step.
+		/// Rebuilds the live list from copies of the current snapshot with Clear then Add, so a
+		/// later rename leaves the snapshot as it was; the internalOp flag stops AddState from
+		/// recording each step.
 		/// </summary>
 		private void SetCurrentHistoryItem()
 		{
@@ -116,7 +117,7 @@ namespace Evratra.Secretary.App
 			Domain.Model.LSearch.Phrases.Clear();
 			foreach (PhraseCriteria ps in history.CurrentItem)
 			{
-				Domain.Model.LSearch.Phrases.Add(ps);
+				Domain.Model.LSearch.Phrases.Add(new PhraseCriteria(ps.Phrase));
 			}
 			internalOp = false;
 		}

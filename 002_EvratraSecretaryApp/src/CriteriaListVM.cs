@@ -166,10 +166,11 @@ namespace Evratra.Secretary.App
             set
             {
                 // Items[value] is read when the queued delegate runs at Send priority, not when
-                // the setter is called.
+                // the setter is called; no row (-1, as when the list is emptied) chooses nothing.
                 Run(delegate()
                 {
-                    Evratra.Secretary.App.Domain.Model.LSearch.SearchQuery.ActiveCriteria = this.Items[value].Criteria;
+                    if (value >= 0 && value < this.Count)
+                        Evratra.Secretary.App.Domain.Model.LSearch.SearchQuery.ActiveCriteria = this.Items[value].Criteria;
                 }, DispatcherPriority.Send);
             }
         }

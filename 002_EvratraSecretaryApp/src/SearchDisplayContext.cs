@@ -189,6 +189,9 @@ namespace Evratra.Secretary.App
             Domain.Model.LSearch.Phrases.PhrasesCleared += new Search.PhrasesCleared(Phrases_PhrasesCleared);
 
             // Matches
+            Domain.Model.LSearch.Matches.PhraseAdded += new Search.PhraseAdded(Matches_PhraseAdded);
+            Domain.Model.LSearch.Matches.PhraseRemoved += new Search.PhraseRemoved(Matches_PhraseRemoved);
+            Domain.Model.LSearch.Matches.PhrasesCleared += new Search.PhrasesCleared(Matches_PhrasesCleared);
             Domain.Model.LSearch.Matches.PhraseSet += new Search.PhraseSet(Matches_PhraseSet);
             Domain.Model.LSearch.Phrases.PhraseInserted += new Search.PhraseInserted(Phrases_PhraseInserted);
             Domain.Model.LSearch.Phrases.PhraseRenamed += new Search.PhraseRenamed(Phrases_PhraseRenamed);
@@ -251,7 +254,7 @@ namespace Evratra.Secretary.App
 
 
         /// <summary>
-        /// Builds a label such as "Item is from Search: a + b (pdf) " for ticked phrases a and b.
+        /// Builds a label such as "Item is from Search: a + b (Documents) " for ticked phrases a and b.
         /// </summary>
         public object Display
         {
@@ -260,21 +263,14 @@ namespace Evratra.Secretary.App
                 string s = "Item is from Search: ";
                 if (ActiveCriteria == "Matches")
                 {
-                    foreach (string st in TickedCriterias)
-                    {
-                        s += st + " + ";
-                    }
-                    // Drops the trailing "+ " and leaves one space. With no ticked phrases it cuts
-                    // the last two characters of the prefix instead.
-                    s = s.Substring(0, s.Length - 2);
+                    s += String.Join(" + ", TickedCriterias);
                 }
                 else
                 {
                     s += ActiveCriteria;
                 }
                 s += " (" + DocumentType + ") ";
-                // String.Format throws if the text holds braces, for example from a phrase.
-                return String.Format(s);
+                return s;
             }
         }
     }

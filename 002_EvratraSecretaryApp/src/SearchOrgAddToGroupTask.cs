@@ -16,6 +16,13 @@ namespace Evratra.Secretary.App
         private OrgItem folder = null;
         private ResultsVM resultsVM = null;
 
+        /// <summary>
+        /// 0 while waiting in the queue, 1 once the queued part has started, 2 once cancelled
+        /// before that: the range begun with the group (SearchPane.AddToGroup) is ended by
+        /// whichever comes first.
+        /// </summary>
+        private int state;
+
         public SearchOrgAddToGroupTask(OrgItem group, ResultsVM resultsVM)
         {
             Name = "Save search results to SavedSearch Group";
@@ -29,6 +36,9 @@ namespace Evratra.Secretary.App
 
         public override void RunQueuedActions()
         {
+            if (System.Threading.Interlocked.CompareExchange(ref state, 1, 0) != 0)
+                return;
+
             if (CheckOrg.IsOrgOK())
             {
                 try
@@ -122,6 +132,8 @@ namespace Evratra.Secretary.App
 
         public override void RunCancelActions()
         {
+            if (System.Threading.Interlocked.CompareExchange(ref state, 2, 0) == 0)
+                Domain.Model.LOrganise.EndRangeModification();
             FinalOrgStates.ClearFinalStates();
         }
 

@@ -325,15 +325,11 @@ namespace Evratra.Secretary.App
 
             if (Domain.Model.LSearch.SearchQuery.ActiveCriteria is MatchesCriteria)
             {
+                // The ticked phrases joined as "a + b"; with none ticked the name is empty.
                 foreach (PhraseCriteria pc in Domain.Model.LSearch.Matches.TickedPhrases)
                 {
-                    name += pc.Phrase + " + ";
+                    name += (name.Length > 0 ? " + " : "") + pc.Phrase;
                 }
-
-                // Strips the trailing "+ " (two characters), keeping the space after the last
-                // phrase so the type suffix reads "a + b (All". With no ticked phrases the name is
-                // empty and Substring(0, -2) throws.
-                name = name.Substring(0, name.Length - 2);
             }
             else
             {
@@ -591,9 +587,9 @@ namespace Evratra.Secretary.App
 
         private void SetSearchType(string type)
         {
-            // Maps model search type names to list indexes; an unknown name gives -1, which clears
-            // the selection. Index 6 ("Folders") and 7 point past the seven items built in
-            // InitFilters.
+            // Maps model search type names to the indexes of the seven items built in InitFilters;
+            // a name with no button ("Folders") or an unknown one gives -1, which clears the
+            // selection.
             int i = -1;
             if (type == "All") i = 0;
             if (type == "Documents") i = 1;
@@ -601,8 +597,7 @@ namespace Evratra.Secretary.App
             if (type == "Pictures") i = 3;
             if (type == "Music") i = 4;
             if (type == "Videos") i = 5;
-            if (type == "Folders") i = 6;
-            if (type == "Unclassified") i = 7;
+            if (type == "Unclassified") i = 6;
 
             // The comparison avoids re-raising SelectionChanged when the list already matches.
             if (FilterListVisual.SelectedIndex != i)

@@ -162,6 +162,12 @@ namespace Evratra.Secretary.App
         private List<object> cItems;
         private List<object> res;
 
+        /// <summary>
+        /// 0 while waiting in the queue, 1 once the queued part has started, 2 once cancelled
+        /// before that: the range begun with the group is ended by whichever comes first.
+        /// </summary>
+        private int state;
+
         public FCCSaveSearchTask(List<object> cItems)
         {
             this.Name = "Save selected search results to SavedSearch Group";
@@ -173,13 +179,12 @@ namespace Evratra.Secretary.App
             String search = "";
             if (Domain.Model.LSearch.SearchQuery.ActiveCriteria is Evratra.Secretary.Search.MatchesCriteria)
             {
+                // Phrases "a" and "b" give "a + b" before the search type is appended; with none
+                // ticked the text is empty.
                 foreach (Evratra.Secretary.Search.PhraseCriteria criteria in Domain.Model.LSearch.Matches.TickedPhrases)
                 {
-                    search = search + criteria.Phrase + " + ";
+                    search = search + (search.Length > 0 ? " + " : "") + criteria.Phrase;
                 }
-                // Dropping the last two characters removes only the final "+ ". For example,
-                // phrases "a" and "b" give "a + b " before the search type is appended.
-                search = search.Substring(0, search.Length - 2);
             }
             else
             {
@@ -246,6 +251,11 @@ namespace Evratra.Secretary.App
 
         public override void RunQueuedActions()
         {
+            // Nothing was made when the name box was cancelled, and a task cancelled while
+            // waiting has ended its range already.
+            if (res == null || System.Threading.Interlocked.CompareExchange(ref state, 1, 0) != 0)
+                return;
+
             if (CheckOrg.IsOrgOK())
             {
                 try
@@ -310,6 +320,8 @@ namespace Evratra.Secretary.App
 
         public override void RunCancelActions()
         {
+            if (res != null && System.Threading.Interlocked.CompareExchange(ref state, 2, 0) == 0)
+                Domain.Model.LOrganise.EndRangeModification();
             FinalOrgStates.ClearFinalStates();
         }
 
