@@ -535,7 +535,7 @@ namespace Evratra.Secretary.App
 
         private void FilterFoldername_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            UsageTracker.AddStat(LSStats.searchFilterDetailsFilename);
+            UsageTracker.AddStat(LSStats.searchFilterDetailsFoldername);
         }
 
         private void FilterSubject_MouseDown(object sender, MouseButtonEventArgs e)

@@ -31,8 +31,8 @@ namespace Evratra.Secretary.UTMod
         searchCommandEntryExclude, searchCommandEntryInclude, searchCommandEntryRemove, searchCommandEntryRename,
         searchCommandEntrySetClear, searchFilterDetailsClear, searchFilterDetailsDateend,
         searchFilterDetailsDatelist, searchFilterDetailsDatestart, searchFilterDetailsFilename,
-        searchFilterDetailsFilesize, searchFilterDetailsFiletype, searchFilterDetailsFrom,
-        searchFilterDetailsSubject, searchFilterDetailsTo, searchFilterTypeAll, searchFilterTypeDocuments,
+        searchFilterDetailsFilesize, searchFilterDetailsFiletype, searchFilterDetailsFoldername,
+        searchFilterDetailsFrom, searchFilterDetailsSubject, searchFilterDetailsTo, searchFilterTypeAll, searchFilterTypeDocuments,
         searchFilterTypeEmails, searchFilterTypeMusic, searchFilterTypePictures, searchFilterTypeUnclassified,
         searchFilterTypeVideos, searchForward, searchItemsContext, searchItemsOpen, searchItemsSelect
     }
