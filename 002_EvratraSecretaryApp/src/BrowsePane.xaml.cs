@@ -15,7 +15,6 @@ using Evratra.Secretary.Common;
 using Evratra.Secretary.TreeListView.Tree;
 using System.Windows.Threading;
 using Evratra.Secretary.UTMod;
-using Evratra.Secretary.Audit;
 using Evratra.Secretary.DragDrop;
 
 namespace Evratra.Secretary.App
@@ -110,7 +109,7 @@ namespace Evratra.Secretary.App
 					// Dependent
 					dependentPath = ((LFolder)args.DocumentCol).Path;					
 				}
-				NavigateToFolder(((LFolder)(args.DocumentCol)).Path, Domain.Model.TrackedContext);
+				NavigateToFolder(((LFolder)(args.DocumentCol)).Path, (IDataDisplayContext)Domain.Model.TrackedContext);
 				isDoingNavigate = false;
 			}
 		}
