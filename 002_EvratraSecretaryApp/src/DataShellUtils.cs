@@ -223,7 +223,8 @@ namespace Evratra.Secretary.App
                     if (FileTypeTester.IsOfficeFile(path))
                     {
                         string program = FindExeWin32.FindExecutable(path);
-                        if (program != "")
+                        // FindExecutable answers "Error: (n)" when no program is registered.
+                        if (program != "" && !program.StartsWith("Error: "))
                         {
                             try
                             {
@@ -234,12 +235,12 @@ namespace Evratra.Secretary.App
                             }
                             catch
                             {
-                                Process.Start(path);
+                                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
                             }
                         }
                         else
                         {
-                            Process.Start(path);
+                            Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
                         }
                     }
                     else
@@ -265,7 +266,7 @@ namespace Evratra.Secretary.App
                             }
                             catch
                             {
-                                Process.Start(path);
+                                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
                             }
                         }
                         else
@@ -328,6 +329,8 @@ namespace Evratra.Secretary.App
             if (!lfile.IsShortcut) return false;
 
             string target = GetShortcut(lfile.Path);
+            // An unreadable shortcut has no target and is neither kind.
+            if (target == "") return false;
 
             // A target that does not exist still counts as a file when it has an extension, e.g.
             // "D:\gone\report.pdf".
@@ -348,6 +351,7 @@ namespace Evratra.Secretary.App
             if (!lfile.IsShortcut) return false;
 
             string target = GetShortcut(lfile.Path);
+            if (target == "") return false;
 
             // In the same way, a missing target with no extension counts as a folder.
             if (Directory.Exists(target))

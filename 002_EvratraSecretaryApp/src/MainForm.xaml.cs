@@ -131,7 +131,7 @@ namespace Evratra.Secretary.App
 
         private void btnManual_Click(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("http://www.evratra.example/Guide/start.aspx");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.evratra.example/Guide/start.aspx") { UseShellExecute = true });
         }
 
         private void btnSupport_PreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -531,11 +531,9 @@ namespace Evratra.Secretary.App
                     // Set to usersized, nominate pane with highest current mmbox
                     paneExpandMode = PaneExpandMode.UserSized;
                     int nominated = 0;
-                    // The comparisons are made in turn, and each later match overrides the earlier
-                    // ones, so the pane nominated is not always the tallest of the three.
-                    if (leftGrid.RowDefinitions[0].ActualHeight > leftGrid.RowDefinitions[2].ActualHeight) { nominated = 0; }
-                    if (leftGrid.RowDefinitions[2].ActualHeight > leftGrid.RowDefinitions[4].ActualHeight) { nominated = 2; }
-                    if (leftGrid.RowDefinitions[4].ActualHeight > leftGrid.RowDefinitions[0].ActualHeight) { nominated = 4; }
+                    // Each pane is compared with the tallest found so far.
+                    if (leftGrid.RowDefinitions[2].ActualHeight > leftGrid.RowDefinitions[nominated].ActualHeight) { nominated = 2; }
+                    if (leftGrid.RowDefinitions[4].ActualHeight > leftGrid.RowDefinitions[nominated].ActualHeight) { nominated = 4; }
 
                     // Set proportions
                     paneProportion[0] = paneProportion[2] = paneProportion[4] = 40 / (leftGrid.ActualHeight - 6);
@@ -610,9 +608,9 @@ namespace Evratra.Secretary.App
                 leftGrid.RowDefinitions[big].Height = new GridLength(1, GridUnitType.Star);
                 
                 Storyboard anim = new Storyboard();
-                // Index 0 is also the value used when nothing has been assigned, so a shrink aimed
-                // at row 0 is never animated. When Organiser is expanded, no index is ever 0.
-                if (small1 != 0)
+                // Index 0 is also the value used when nothing has been assigned, so a shrink is
+                // animated only for a row other than the one growing.
+                if (small1 != big)
                 {
                     GridLengthAnimation shrink1 = new GridLengthAnimation();
                     shrink1.From = new GridLength(leftGrid.RowDefinitions[small1].ActualHeight, GridUnitType.Pixel);
@@ -624,7 +622,7 @@ namespace Evratra.Secretary.App
                     anim.Children.Add(shrink1);
                 }
 
-                if (small2 != 0)
+                if (small2 != big)
                 {
                     GridLengthAnimation shrink2 = new GridLengthAnimation();
                     shrink2.From = new GridLength(leftGrid.RowDefinitions[small2].ActualHeight, GridUnitType.Pixel);
@@ -661,9 +659,9 @@ namespace Evratra.Secretary.App
         {
             if (!allowSimultaneous && !canAnimatePanes) { return; };
 
-            if (pane == Organiser) { UsageTracker.AddStat(LSStats.paneContractBrowse); }
+            if (pane == Organiser) { UsageTracker.AddStat(LSStats.paneContractOrg); }
             if (pane == Search) { UsageTracker.AddStat(LSStats.paneContractSearch); }
-            if (pane == Browse) { UsageTracker.AddStat(LSStats.paneExpandBrowse); }
+            if (pane == Browse) { UsageTracker.AddStat(LSStats.paneContractBrowse); }
 
             double[] minHeight = paneMinHeight;
             if (secondary) { minHeight = paneMinSecondaryHeight; }
@@ -801,7 +799,7 @@ namespace Evratra.Secretary.App
             // Hide the InView content, we get enough of a preview of its size in the grid
             InView.viewhost.Visibility = System.Windows.Visibility.Hidden;
 
-            if (sender == leftSplit1) { UsageTracker.AddStat(LSStats.paneAdjustSplitterFunctionsInview); }
+            if (sender == centreLeftSplit || sender == centreRightSplit) { UsageTracker.AddStat(LSStats.paneAdjustSplitterFunctionsInview); }
         }
 
         private void centreRightSplit_DragDelta(object sender, DragDeltaEventArgs e)
@@ -940,7 +938,10 @@ namespace Evratra.Secretary.App
                 paneProportion[2] = AppState.State.Mainform_col0_row1_height_user;
                 paneProportion[4] = AppState.State.Mainform_col0_row2_height_user;
 
-                // Ensure the top pane is not restored too small
+                // Ensure the top pane is not restored too small, once the window is laid out (at
+                // SourceInitialized every height is still 0).
+                Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(delegate
+                {
                 if (leftGrid.RowDefinitions[0].ActualHeight < 200)
                 {
                     try
@@ -955,6 +956,7 @@ namespace Evratra.Secretary.App
                     }
                     catch { }
                 }
+                }));
 
                 if (AppState.State.Mainform_fcc_shown) { ShowFCC(); }
                 else { HideFCC(); }

@@ -71,6 +71,10 @@ namespace Evratra.Secretary.App
         private HistoryVM<DocViewHistory> historyTabs = new HistoryVM<DocViewHistory>();
 
         private Thread findProgres;
+        /// <summary>
+        /// Stops findProgres: it ends at its next step once this is cancelled.
+        /// </summary>
+        private CancellationTokenSource findProgresStop = new CancellationTokenSource();
         private FindTextTip findTextTip;
 
         private int detailsState;
@@ -1401,7 +1405,6 @@ namespace Evratra.Secretary.App
             UsageTracker.AddStat(LSStats.inviewAddToGroup);
             if (CheckOrg.IsOrgOK())
             {
-                Domain.Model.LOrganise.BeginRangeModification();
                 // Width of the orange frame over the tab strip: width / max(n,3) * max(n-1,2).
                 // With 600 units and 4 tabs this gives 600/4*3 = 450; with 1 tab, 600/3*2 = 400.
                 this.tabsOrangeBorder.Width = ((double)this.viewtabs.ActualWidth) / Math.Max(this.tabs.Count, 3) * Math.Max(this.tabs.Count - 1, 2);
@@ -1417,6 +1420,8 @@ namespace Evratra.Secretary.App
                 // null means the input box was cancelled.
                 if (str1 != null)
                 {
+                    // Ended by the task.
+                    Domain.Model.LOrganise.BeginRangeModification();
                     OrgItem item = OrgItem.CreateNew();
                     item.SetData(DataMapUtils.ToData(new LGroup(str1, item.ID)));
                     parent.AddItem(item);
@@ -1684,8 +1689,10 @@ namespace Evratra.Secretary.App
                     DocDataVM dvm = (DocDataVM)this.DataContext;
                     if (dvm.ViewManager.View.SearchCount == -1)
                     {
-                        if (findProgres == null || !findProgres.IsAlive)
+                        if (findProgres == null || !findProgres.IsAlive || findProgresStop.IsCancellationRequested)
                         {
+                            findProgresStop = new CancellationTokenSource();
+                            CancellationToken stop = findProgresStop.Token;
                             findProgres = new Thread(new ThreadStart(delegate()
                             {
                                 try
@@ -1693,11 +1700,10 @@ namespace Evratra.Secretary.App
                                     String ptext = "";
                                     while (true)
                                     {
-                                        Thread.Sleep(800);
                                         // The thread ends by itself once the count is known. It is
-                                        // also aborted when results arrive or the search text is
+                                        // also stopped when results arrive or the search text is
                                         // empty.
-                                        if (dvm.ViewManager.View.SearchCount != -1)
+                                        if (stop.WaitHandle.WaitOne(800) || dvm.ViewManager.View.SearchCount != -1)
                                         {
                                             return;
                                         }
@@ -1710,7 +1716,7 @@ namespace Evratra.Secretary.App
                                         ptext += ".";
                                         this.Dispatcher.Invoke(DispatcherPriority.Send, new ADelegate(delegate()
                                         {
-                                            SearchCountText.Text = ptext;
+                                            if (!stop.IsCancellationRequested) SearchCountText.Text = ptext;
                                         }));
                                     }
                                 }
@@ -1728,10 +1734,7 @@ namespace Evratra.Secretary.App
                     }
                     else if (this.SearchText.Text.Trim().Length > 0)
                     {
-                        if (findProgres != null && findProgres.IsAlive)
-                        {
-                            findProgres.Abort();
-                        }
+                        findProgresStop.Cancel();
                         int sc = dvm.ViewManager.View.SearchCount;
                         // Negative counts are shown as 0.
                         if (sc < 0)
@@ -1754,10 +1757,7 @@ namespace Evratra.Secretary.App
                     }
                     else
                     {
-                        if (findProgres != null && findProgres.IsAlive)
-                        {
-                            findProgres.Abort();
-                        }
+                        findProgresStop.Cancel();
                         SearchCountText.Text = "";
                         btndownsearch.IsEnabled = false;
                         btnupsearch.IsEnabled = false;
@@ -2142,6 +2142,13 @@ namespace Evratra.Secretary.App
                     }
                     ++i;
                 }
+                // The saved selection is shown again (the first tab when there is none), so the
+                // pane always has a current tab.
+                CreateFirstTab();
+                int sel = AppState.State.InViewSelectedIndex;
+                DocDataVM seltab = tabs[(sel > 0 && sel < tabs.Count) ? sel : 0];
+                LoadTab(seltab, seltab.ToLoadFile, false);
+                seltab.ToLoadFile = false;
                 RefreshPhrases();
                 if (AppState.State.InView_Details_Shown)
                 {

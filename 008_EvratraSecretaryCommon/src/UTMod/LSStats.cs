@@ -7,7 +7,7 @@ namespace Evratra.Secretary.UTMod
     {
         mainFCCBlue, mainFCCOrange, mainTrial,
         paneAdjustSplitterFunctionsInview, paneAdjustSplitterOrgBrowse, paneAdjustSplitterSearchOrg,
-        paneContractBrowse, paneContractInView, paneContractSearch, paneExpandBrowse, paneExpandInView,
+        paneContractBrowse, paneContractInView, paneContractOrg, paneContractSearch, paneExpandBrowse, paneExpandInView,
         paneExpandOrg, paneExpandSearch,
         browseBack, browseForward, browseItemsLeftContext, browseItemsLeftSelect, browseItemsPathRightSelect,
         browseItemsRightContext, browseItemsRightOpen, browseItemsRightOpenIcon, browseItemsRightSelect, browseRedo,
@@ -31,8 +31,8 @@ namespace Evratra.Secretary.UTMod
         searchCommandEntryExclude, searchCommandEntryInclude, searchCommandEntryRemove, searchCommandEntryRename,
         searchCommandEntrySetClear, searchFilterDetailsClear, searchFilterDetailsDateend,
         searchFilterDetailsDatelist, searchFilterDetailsDatestart, searchFilterDetailsFilename,
-        searchFilterDetailsFilesize, searchFilterDetailsFiletype, searchFilterDetailsFrom,
-        searchFilterDetailsSubject, searchFilterDetailsTo, searchFilterTypeAll, searchFilterTypeDocuments,
+        searchFilterDetailsFilesize, searchFilterDetailsFiletype, searchFilterDetailsFoldername,
+        searchFilterDetailsFrom, searchFilterDetailsSubject, searchFilterDetailsTo, searchFilterTypeAll, searchFilterTypeDocuments,
         searchFilterTypeEmails, searchFilterTypeMusic, searchFilterTypePictures, searchFilterTypeUnclassified,
         searchFilterTypeVideos, searchForward, searchItemsContext, searchItemsOpen, searchItemsSelect
     }
