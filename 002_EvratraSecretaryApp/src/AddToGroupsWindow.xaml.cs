@@ -39,6 +39,14 @@ namespace Evratra.Secretary.App
         }
 
         /// <summary>
+        /// IsCancel closes only a window shown as a dialog; this one is not.
+        /// </summary>
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        /// <summary>
         /// As the context menu's Add to groups: the new group is made first, named by the user and
         /// tagged as its container, then the task links the items (as view models) into every group.
         /// </summary>

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
 using Evratra.Secretary.Activation;
@@ -64,8 +65,12 @@ namespace Evratra.Secretary.App
             AppState.Load(dataPath);
             // the panes reach the model while they are built
             Domain.Model = new DomainModel(dataPath);
+            OrgAdded.Init();
             MainForm = new MainForm();
             MainWindow = MainForm;
+            // the task queue hooks the main window's events as it is first used, which must be here and not on
+            // the shell server's thread
+            RuntimeHelpers.RunClassConstructor(typeof(TaskManager).TypeHandle);
             ShutdownMode = ShutdownMode.OnMainWindowClose;
             Exit += App_Exit;
             MainForm.Show();

@@ -61,7 +61,6 @@ namespace Evratra.Secretary.App
 			LLog.Trace("Create Evratra Organiser");
 			organiser = new EvratraOrganiser();
 			organiser.Initialize(DataPath + @"OrgDB");
-			OrgAdded.Init(organiser);
 
 			LLog.Trace("Create Evratra Service Access");
 			monitor = new MonitorServiceAccess();

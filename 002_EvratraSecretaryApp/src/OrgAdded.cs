@@ -13,14 +13,11 @@ namespace Evratra.Secretary.App
     /// </summary>
     static class OrgAdded
     {
-        /// <summary>
-        /// Called by the model as it opens the organiser, before Domain.Model is set.
-        /// </summary>
-        public static void Init(EvratraOrganiser organiser)
+        public static void Init()
         {
-            organiser.orgItemAdded += new OrgItemAdded(LOrganise_orgItemAdded);
-            organiser.orgItemRemoved += new OrgItemRemoved(LOrganise_orgItemRemoved);
-            organiser.orgEndRangeModification += new OrgEndRangeModification(LOrganise_orgEndRangeModification);
+            Domain.Model.LOrganise.orgItemAdded += new OrgItemAdded(LOrganise_orgItemAdded);
+            Domain.Model.LOrganise.orgItemRemoved += new OrgItemRemoved(LOrganise_orgItemRemoved);
+            Domain.Model.LOrganise.orgEndRangeModification += new OrgEndRangeModification(LOrganise_orgEndRangeModification);
         }
 
 

@@ -63,17 +63,20 @@ namespace ShellExtServers
 
 
         /// <summary>
-        /// Must run on the UI thread; the other methods here call it from inside RunImmd. A
-        /// minimised window is restored as maximised.
+        /// Runs on the UI thread: the shell menu calls it from the server's thread while tasks run.
+        /// A minimised window is restored as maximised.
         /// </summary>
         public static void ShowMainWindow()
         {
-            App.MainForm.Show();
-            if (App.MainForm.WindowState == WindowState.Minimized)
+            RunImmd(() =>
             {
-                App.MainForm.WindowState = WindowState.Maximized;
-            }
-            App.MainForm.Activate();
+                App.MainForm.Show();
+                if (App.MainForm.WindowState == WindowState.Minimized)
+                {
+                    App.MainForm.WindowState = WindowState.Maximized;
+                }
+                App.MainForm.Activate();
+            }, DispatcherPriority.Send);
         }
 
         public static void OpenInOrg(int itemid, int groupid)
