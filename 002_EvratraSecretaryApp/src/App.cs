@@ -36,25 +36,21 @@ namespace Evratra.Secretary.App
             // no main window yet: closing the licence or trial dialogs must not end the program
             ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
-            LSActivator.ActivationState activation = LSActivator.Activate();
-            if (activation == LSActivator.ActivationState.ActivationNotSuccessful)
-            {
-                Shutdown();
-                return;
-            }
-            if (activation == LSActivator.ActivationState.ActivationSuccessfulDownload)
-            {
-                // the update the user accepted is downloaded and installed by the Support program
-                ProcessUtils.RunProcess(SupportPaths.File_SupportExePath, "-d");
-                Shutdown();
-                return;
-            }
-
+            // a new install gets its serial, and its first activation, from the trial form
             if (Trial.IsNewTrial())
             {
                 Trial.ShowActivateTrial();
             }
             if (Trial.IsNewTrial())
+            {
+                Shutdown();
+                return;
+            }
+
+            LSActivator.ActivationState activation = LSActivator.Activate();
+            // an accepted update: the update prompt has started the Support program, which installs it
+            if (activation == LSActivator.ActivationState.ActivationNotSuccessful
+                || activation == LSActivator.ActivationState.ActivationSuccessfulDownload)
             {
                 Shutdown();
                 return;
