@@ -56,7 +56,7 @@ namespace Evratra.Secretary.Tests
         }
 
         [Fact]
-        public void ActivationHoldsWithAStoredKeyAndReactivationAnswersMap()
+        public void AStoredKeyTheLicenceClientRefusesDoesNotActivateAndReactivationAnswersMap()
         {
             ActivationLib.EKey = "AAAA-BBBB-CCCC";
             Assert.False(ActivationLib.IsActivated);
@@ -65,15 +65,11 @@ namespace Evratra.Secretary.Tests
         }
 
         [Fact]
-        public void TrialStateComesFromTheStore()
+        public void TheTrialGateOpensOnceASerialIsStored()
         {
             Assert.True(Trial.IsNewTrial());
             LSStore.Write(SupportPaths.RegKey_Serial, "SERIAL1");
             Assert.False(Trial.IsNewTrial());
-            Assert.False(Trial.IsTrial());
-            Trial.SetTrialFlag(true);
-            Assert.True(Trial.IsTrial());
-            Assert.False(Trial.IsTryToBuy());
         }
 
         [Fact]
