@@ -167,6 +167,10 @@ namespace Evratra.Secretary.App
             {
                 // Items[value] is read when the queued delegate runs at Send priority, not when
                 // the setter is called; no row (-1, as when the list is emptied) chooses nothing.
+                // The row of the active criterion only moved (Matches went in or a phrase went out
+                // above it): nothing is chosen, or the old row would be chosen over Matches.
+                if (value == SelectedIndex)
+                    return;
                 Run(delegate()
                 {
                     if (value >= 0 && value < this.Count)

@@ -84,7 +84,6 @@ namespace Evratra.Secretary.App
 
         /// <summary>
         /// Choosing the present key again turns the order round; another key starts increasing.
-        /// Relevance counts down, the best first.
         /// </summary>
         public DataVMSorter.ComparisonType SortBy
         {
@@ -224,12 +223,13 @@ namespace Evratra.Secretary.App
 
         private DataVMSorter NewSorter()
         {
-            return new DataVMSorter(sortBy, sortBy == DataVMSorter.ComparisonType.Relevance ? !increasing : increasing);
+            return new DataVMSorter(sortBy, increasing);
         }
 
         /// <summary>
         /// Fills the groups from the type shown of the latest results; a group whose hits are the
-        /// same as before is left as it is.
+        /// same as before is left as it is, unless it has none: it is emptied again, so that its
+        /// count ("Similar": its prompt until the search is done) is read anew.
         /// </summary>
         private void Show()
         {
@@ -252,7 +252,7 @@ namespace Evratra.Secretary.App
             bool same = before.Count == hits.Count;
             for (int i = 0; same && i < hits.Count; i++)
                 same = before[i] == hits[i];
-            if (same)
+            if (same && hits.Count > 0)
                 return;
 
             shownHits[group] = hits;

@@ -78,7 +78,7 @@ namespace Evratra.Secretary.Tests
             Assert.Same(p, search.SearchQuery.ActiveCriteria);
             Assert.True(search.Matches.IsTick(p));
             Assert.Equal(new[] { "notes.txt", "Red_car report.txt" }, Names(r));
-            Assert.Contains(r.Root.Groups["All"].Groups[SearchResults.Exact].Items, h => h.Relevance == 100);
+            Assert.Contains(r.Root.Groups["All"].Groups[SearchResults.Exact].Items, h => h.Relevance == 0);
 
             Write("later.txt", "red car again");
             Assert.Equal(2, Names(Await(() => search.SearchQuery.ActiveCriteria = p)).Count);

@@ -85,7 +85,7 @@ namespace Evratra.Secretary.Search
             foreach (IndexHit h in found)
             {
                 object item = h.IsFolder ? (object)new LFolder(h.Path) : new LFile(h.Path);
-                hits.Add(new SearchHit(item, Math.Max(1, (int)Math.Round(100 * h.Relevance / found[0].Relevance))));
+                hits.Add(new SearchHit(item, 100 - (int)Math.Round(100 * h.Relevance / found[0].Relevance)));
             }
             lock (cache)
                 cache[key] = hits;

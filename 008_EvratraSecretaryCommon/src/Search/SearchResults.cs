@@ -6,7 +6,8 @@ namespace Evratra.Secretary.Search
     using Evratra.Secretary.Common;
 
     /// <summary>
-    /// A found item (LFile, LFolder or LMail) and its relevance, 1 to 100 (100 for the best of its search).
+    /// A found item (LFile, LFolder or LMail) and its relevance, as DataVM takes it: 0 for the best of its
+    /// search, up to 100 for the least relevant.
     /// </summary>
     public class SearchHit
     {
