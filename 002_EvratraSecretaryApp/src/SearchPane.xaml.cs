@@ -1487,6 +1487,10 @@ namespace Evratra.Secretary.App
                         try
                         {
                             AppState.State.DisplayedSearchData.Restore();
+                            // The result selected when the program closed is selected again, as
+                            // "Where" does, once the restored search has found it.
+                            if (AppState.State.SearchSelectedObject != null)
+                                WhereInResults(new SearchDisplayContext(DataHelper.GetDataVM(AppState.State.SearchSelectedObject)));
                         }
                         catch (Exception e)
                         {
