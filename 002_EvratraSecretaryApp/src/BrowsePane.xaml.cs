@@ -242,10 +242,11 @@ namespace Evratra.Secretary.App
 				string s = "";
 				string c = npath;
 				// deepestPath keeps the deepest folder reached along the current branch, so the
-				// trail can still show the folders below the current one. The match is a
-				// case-insensitive substring test. Example: deepestPath C:\a\b\c and npath C:\a
-				// gives c = C:\a\b\c.
-				if (deepestPath.ToLower().Contains(c.ToLower())) c = deepestPath;
+				// trail can still show the folders below the current one. The match is
+				// case-insensitive and at a folder boundary, as the gray test below. Example:
+				// deepestPath C:\a\b\c and npath C:\a gives c = C:\a\b\c, but
+				// deepestPath C:\a 2019 and npath C:\a keeps c = C:\a.
+				if (deepestPath.ToLower().Contains(c.ToLower() + "\\") || deepestPath.ToLower().Equals(c.ToLower())) c = deepestPath;
 				else deepestPath = c;
 
 				ObservableCollection<object> pathUnits = new ObservableCollection<object>();

@@ -977,14 +977,13 @@ namespace Evratra.Secretary.App
         }
 
         /// <summary>
-        /// &amp;&amp; binds tighter than ||, so the expression has two alternatives. The first is a
-        /// copy made inside the app, pasted onto one selected group. The second is a cut made in
-        /// the organiser, which enables paste whatever is selected.
+        /// Organiser paste needs one selected group and a non-empty clipboard: a copy made inside
+        /// the app, or a cut made in the organiser.
         /// </summary>
         public bool ItemsInClipboard_Org()
         {
-            return (this.cItems.Count == 1 && (this.cItems[0] is OrgGroupVM && !LClipboard.IsCut && LClipboard.IsIntra && LClipboard.GetDomain().Count > 0) || 
-                (LClipboard.IsCut && LClipboard.IsOrgIntra && LClipboard.GetDomain().Count > 0));
+            return (this.cItems.Count == 1 && this.cItems[0] is OrgGroupVM && ((!LClipboard.IsCut && LClipboard.IsIntra && LClipboard.GetDomain().Count > 0) || 
+                (LClipboard.IsCut && LClipboard.IsOrgIntra && LClipboard.GetDomain().Count > 0)));
         }
 
         public bool ItemsInClipboard_Browse()

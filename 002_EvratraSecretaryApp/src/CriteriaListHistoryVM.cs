@@ -26,6 +26,7 @@ namespace Evratra.Secretary.App
 			// for as long as it lives.
 			Domain.Model.LSearch.Phrases.PhraseAdded += new Evratra.Secretary.Search.PhraseAdded(Phrases_PhraseAdded);
 			Domain.Model.LSearch.Phrases.PhraseInserted += new Evratra.Secretary.Search.PhraseInserted(Phrases_PhraseInserted);
+			Domain.Model.LSearch.Phrases.PhraseRemoved += new Evratra.Secretary.Search.PhraseRemoved(Phrases_PhraseRemoved);
 			Domain.Model.LSearch.Phrases.PhraseRenamed += new Evratra.Secretary.Search.PhraseRenamed(Phrases_PhraseRenamed);
 			Domain.Model.LSearch.Phrases.PhrasesCleared += new Evratra.Secretary.Search.PhrasesCleared(Phrases_PhrasesCleared);
 			// Raises the initial button states; the history starts with no recorded states.
@@ -33,10 +34,12 @@ namespace Evratra.Secretary.App
 		}
 	
 
-		/// <summary>
-		/// Removals are not subscribed, so removing a phrase records no state.
-		/// </summary>
 		void Phrases_PhraseAdded(object sender, SearchPhraseCriteriaEventArgs args)
+		{
+			AddState();
+		}
+
+		void Phrases_PhraseRemoved(object sender, SearchPhraseCriteriaEventArgs args)
 		{
 			AddState();
 		}

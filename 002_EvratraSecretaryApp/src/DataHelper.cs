@@ -168,7 +168,7 @@ namespace Evratra.Secretary.App
                                     var oi = nextO as OrgItem;
                                     if (oi.Type == OrgType.Item)
                                     {
-                                        // A Ref entry is resolved to the object its data
+                                        // An Item entry is resolved to the object its data
                                         // describes, and that object is then registered.
                                         nextO = DataMapUtils.ToObject(oi.Data);
                                     }

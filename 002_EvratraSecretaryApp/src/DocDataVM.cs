@@ -150,6 +150,7 @@ namespace Evratra.Secretary.App
             set
             {
                  isSameFirsttab = value;
+                 OnPropertyChanged(new PropertyChangedEventArgs("IsSameFirsttab"));
                  OnPropertyChanged(new PropertyChangedEventArgs("AddTabOpacity"));
             }
         }

@@ -126,7 +126,7 @@ namespace Evratra.Secretary.App
 							    // Prompts run through the dispatcher because this method runs off
 							    // the UI thread.
 							    System.Windows.Application.Current.Dispatcher.Invoke((Action)delegate() {
-							    	res = System.Windows.Forms.MessageBox.Show(msgtext, "Deleting...", 
+							    	res = System.Windows.Forms.MessageBox.Show(msgtext, "Moving...", 
 							                      System.Windows.Forms.MessageBoxButtons.YesNo,
 							                      System.Windows.Forms.MessageBoxIcon.Question);
 							    });

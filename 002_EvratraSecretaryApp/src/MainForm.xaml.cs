@@ -594,7 +594,7 @@ namespace Evratra.Secretary.App
 
             // If it is not already close to the max height
             //                             1st pane        3rd pane        2 Splitters
-            if (leftGrid.RowDefinitions[big].ActualHeight < leftGrid.ActualHeight - leftGrid.RowDefinitions[0].ActualHeight - 40 - 40 - 3 - 3)
+            if (leftGrid.RowDefinitions[big].ActualHeight < leftGrid.ActualHeight - 40 - 40 - 3 - 3)
             {
                 if (pane == Organiser) { UsageTracker.AddStat(LSStats.paneExpandOrg); }
                 if (pane == Search) { UsageTracker.AddStat(LSStats.paneExpandSearch); }

@@ -108,7 +108,7 @@ namespace Evratra.Secretary.App
         }
 
         /// <summary>
-        /// Also true when any Holding child, at any depth, has newly added groups. OrgItem.Get(pid)
+        /// Also true when any child group, at any depth, has newly added groups. OrgItem.Get(pid)
         /// must find the item, or reading its Items fails.
         /// </summary>
         public static bool HasNewlyAdded(int pid)
@@ -129,8 +129,8 @@ namespace Evratra.Secretary.App
         }
 
         /// <summary>
-        /// Sums direct entries and those of Holding children recursively, e.g. 2 under the parent
-        /// plus 1 under a holding child gives 3.
+        /// Sums direct entries and those of child groups recursively, e.g. 2 under the parent
+        /// plus 1 under a child group gives 3.
         /// </summary>
         public static int TotalNewlyAdded(int pid)
         {

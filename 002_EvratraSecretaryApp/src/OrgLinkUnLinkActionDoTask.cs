@@ -50,8 +50,8 @@ namespace Evratra.Secretary.App
 						// 50, 75 and 100.
 						ReportProgress(100 * (++cnt) / fin);
 
-						// A link that already sits in the source group is only repositioned. Every
-						// other item is added to the new parent and then removed from the source.
+						// A group that already sits in the source group is only repositioned. Every
+						// other link is added to the new parent and then removed from the source.
 						if ((link.Item.Type == OrgType.Group) && srcGroup.Items.Contains(link.Item))
 						{
 							// just an internal org item restructure

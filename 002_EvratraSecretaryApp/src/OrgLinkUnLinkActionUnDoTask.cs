@@ -48,7 +48,7 @@ namespace Evratra.Secretary.App
                             // reads 100: with 3 links, 33, 66, 100.
                             ReportProgress((100 * (++counter)) / size);
 
-                            // An organisation still in its parent is moved as a whole; other items
+                            // A group still in its parent is moved as a whole; other items
                             // are copied back into the source group.
                             if (l.Item.Type == OrgType.Group && l.Parent.Items.Contains(l.Item))
                             {

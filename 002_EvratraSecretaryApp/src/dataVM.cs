@@ -181,8 +181,9 @@ namespace Evratra.Secretary.App
                         orgitem = null; //orgitem was removed, thus need to regrab it by calling the property orgitem
                         domainItem = null;
                     }
-                    //always null out orgitem 
+                    //always null out orgitem, and clear the flag so the next OrgItem read finds it again
                     orgitem = null;
+                    checkedOrg = false;
                     // Data changes can alter the icon and the columns, so these are raised here
                     // and not in the other handlers.
                     OnPropertyChanged(new PropertyChangedEventArgs("Icon"));
@@ -263,7 +264,8 @@ namespace Evratra.Secretary.App
             get
             {
                 // Once a lookup by data has been done, including one that found nothing, the
-                // cached result is returned without locking until the add handler clears the flag.
+                // cached result is returned without locking until the add or data-changed handler
+                // clears the flag.
                 if (checkedOrg)
                     return orgitem;
 

@@ -253,6 +253,7 @@ namespace Evratra.Secretary.TMod
             ActivateLicenseBlock.Visibility = Visibility.Visible;
             PurchaseLicenseBlock.Visibility = Visibility.Visible;
             ActivateTrialBlock.Visibility = Visibility.Hidden;
+            SetBackNotVisible();
             TrialTitle.Text = "Activate Trial";
             
 

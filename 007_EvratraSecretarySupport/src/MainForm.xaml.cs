@@ -374,9 +374,9 @@ namespace Evratra.Secretary.Support
                 var dlgbox = new DownloadDialog(UpdateLib.AvailableDownloadVersion);
                 dlgbox.ShowDialog();
 
-                // The copier is started and the window closed only if the dialog left a valid zip.
-                // A cancelled or failed download just returns to this window.
-                if (ZipFileChecker.IsZipFileValid(SupportPaths.File_UpdateZipFile))
+                // The copier is started and the window closed only if the dialog left a valid zip
+                // and recorded its version. A cancelled or failed download just returns to this window.
+                if (ZipFileChecker.IsZipFileValid(SupportPaths.File_UpdateZipFile) && !string.IsNullOrEmpty(LSS.LSStore.Read(SupportPaths.RegKey_DownloadedUpdateVersion)))
                 {
                     ProcessUtils.RunProcess(SupportPaths.File_UpdateRollbackCopierPath, "-u");
                     Close();
@@ -494,7 +494,7 @@ namespace Evratra.Secretary.Support
 
         private void UpdatesCheck_Unchecked(object sender, RoutedEventArgs e)
         {
-            LSS.LSStore.Write(SupportPaths.RegKey_AutoUpdate, "");
+            LSS.LSStore.Write(SupportPaths.RegKey_AutoUpdate, "0");
         }
 
 
