@@ -1526,6 +1526,10 @@ namespace Evratra.Secretary.App
 		#region Dispose
 		public void Dispose()
 		{
+			Domain.Model.TrackedDocumentChanged -= Model_DocumentChanged;
+			Domain.Model.TrackedCollectionChanged -= Model_DocumentColChanged;
+			Domain.Model.WhereEvent -= Model_DoWhereEvent;
+			Domain.Model.LOrganise.orgItemRemoved -= LOrganise_orgItemRemoved;
 			dvm.Dispose();
 		}
 		#endregion		

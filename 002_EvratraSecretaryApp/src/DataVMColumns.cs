@@ -55,7 +55,7 @@ namespace Evratra.Secretary.App
                 {
                     columnAWidth = value;
                     SetColumns();
-                    DoPropertyChanged("ColumnAWidth", new string[] { "ColumnBLeft", "ColumnCLeft", "TotalWidth" });
+                    DoPropertyChanged("ColumnAWidth", new string[] { "ColumnAAddIconWidth", "ColumnBLeft", "ColumnCLeft", "TotalWidth" });
 
                 }
             }

@@ -105,11 +105,11 @@ namespace Evratra.Secretary.App
                     title2 = yItem.ColumnA;
                     return this.naturalComparer.Compare(title1, title2);
 
-                // An item that is not a file, folder or mail keeps whatever date the last compare
-                // left in the field.
+                // An item that is not a file, folder or mail gets the earliest date.
                 case ComparisonType.Date:
                     object x2Item = xItem.DomainItem;
                     object y2Item = yItem.DomainItem;
+                    this.date1 = this.date2 = new System.DateTime();
                     if (x2Item is LFile)
                         this.date1 = ((LFile)x2Item).LastModified;
                     if (x2Item is LFolder)

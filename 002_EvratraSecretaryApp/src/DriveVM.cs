@@ -26,9 +26,9 @@ namespace Evratra.Secretary.App
             get 
             {
                 // DriveInfo is created on first read and reused; a label of "Data" on "D:\" gives
-                // "Data (D:)".
+                // "Data (D:)". A drive with no media has no label to read and gives " (E:)".
                 if (di == null) di = new DriveInfo(Folder.Path);
-                return di.VolumeLabel + " (" + Folder.Path.TrimEnd('\\') + ")";
+                return (di.IsReady ? di.VolumeLabel : "") + " (" + Folder.Path.TrimEnd('\\') + ")";
             }
         }
     }

@@ -109,7 +109,7 @@ namespace Evratra.Secretary.App
 		{
 			get
 			{
-				// The icon is looked up once on first read and cached after that.
+				// The icon is looked up on first read and cached until the file is created or deleted.
 				if (icon == null)
 				{
 					icon = IconManager.GetFileIcon(File.Path, false);
@@ -210,8 +210,9 @@ namespace Evratra.Secretary.App
 				{
 					
 
-					// Raising "Icon" lets bindings read the property again after the file appears
-					// on disk.
+					// The cached icon is dropped and "Icon" raised, so bindings read it again after
+					// the file appears on disk.
+					icon = null;
 					DoPropertyChanged("Icon");
 
 
@@ -232,7 +233,7 @@ namespace Evratra.Secretary.App
                     return;
                 if (e.FullPath.Equals(File.Path, StringComparison.InvariantCultureIgnoreCase))
 				{
-					
+					icon = null;
 					DoPropertyChanged("Icon");
 
 				}

@@ -64,9 +64,12 @@ namespace Evratra.Secretary.App
 
             for (int i = 0; i < x1.Length && i < y1.Length; i++)
             {
+                // Parts that differ only in form, such as "01" and "1", compare equal, and the
+                // next parts decide.
                 if (x1[i] != y1[i])
                 {
-                    return PartCompare(x1[i], y1[i]);
+                    int result = PartCompare(x1[i], y1[i]);
+                    if (result != 0) return result;
                 }
             }
 

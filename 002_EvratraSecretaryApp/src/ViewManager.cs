@@ -65,9 +65,10 @@ namespace Evratra.Secretary.App
 		/// collapse into the last one.
 		/// </summary>
 		bool sleep = true;
-		string lastFind = "";
+		volatile string lastFind = "";
 		/// <summary>
-		/// Written by callers and read by the action loop with no lock.
+		/// Written by callers and read by the action loop; every change and every Dequeue takes
+		/// this queue's lock, and lastFind is set under it too.
 		/// </summary>
 		Queue<string> buffer = new Queue<string>();
 
@@ -158,7 +159,12 @@ namespace Evratra.Secretary.App
 							}
 							while (buffer.Count > 0)
 							{
-								string s = buffer.Dequeue();
+								string s;
+								lock (buffer)
+								{
+									if (buffer.Count == 0) break;
+									s = buffer.Dequeue();
+								}
 								if (s.StartsWith("Load"))
 								{
 									int run = Interlocked.Increment(ref loadRun);
@@ -200,7 +206,8 @@ namespace Evratra.Secretary.App
 									
 							}
 						}
-						catch {}
+						catch (Exception ex)
+						{ LLog.ErrorException(ex.Message, ex); }
 					}
 				});
 				
@@ -286,6 +293,8 @@ namespace Evratra.Secretary.App
 		/// </summary>
 		private void WritePipe(string data)
 		{
+			lock (buffer)
+			{
 			if (data.StartsWith("Find"))
 				lastFind = data;
 			if (data.StartsWith("Load"))
@@ -301,6 +310,7 @@ namespace Evratra.Secretary.App
 			}
 			buffer.Enqueue(data);
 			LoopBuffer();
+			}
 		}
 	}
 }

@@ -637,8 +637,9 @@ namespace Evratra.Secretary.App
             else
             {
                 int ind = tabs.IndexOf(dvm);
-                // The host child is detached before the tab's view is closed.
-                this.viewhost.Child = null;
+                // When the closed tab is the one shown, the host child is detached before its view
+                // is closed; another tab's view stays in the host.
+                if (isSel) this.viewhost.Child = null;
                 // If the closed tab held the same document as the first tab, the first tab loses
                 // its italic "same as kept tab" mark.
                 if (tabs[0].DataVM != null && !(tabs[0].DataVM is EmptyVM) && dvm.DataVM.DomainItem.Equals(tabs[0].DataVM.DomainItem))
@@ -854,11 +855,12 @@ namespace Evratra.Secretary.App
 
         /// <summary>
         /// Pins the first tab's document into a new tab at index 1 and empties the first tab.
-        /// Expects tabs[0] to exist. Does nothing when the first tab is empty or its document
-        /// already has a kept tab.
+        /// Creates the first tab when there is none. Does nothing when the first tab is empty or
+        /// its document already has a kept tab.
         /// </summary>
         private void CreateNewTab()
         {
+            CreateFirstTab();
             if (tabs.Count > 20)
             {
                 System.Windows.Forms.MessageBox.Show("Number of added tabs is limited to 20", "Warning",
@@ -1916,8 +1918,8 @@ namespace Evratra.Secretary.App
         }
 
         /// <summary>
-        /// A tab with no data hides the finder, the details and the toggle. A missing file or an
-        /// unknown item hides them too.
+        /// A tab with no data hides the finder, the details and the toggle. A missing file that was
+        /// not recorded as just deleted, or an unknown item, hides them too.
         /// </summary>
         private void SetDetails(DocDataVM tab)
         {
@@ -1933,7 +1935,9 @@ namespace Evratra.Secretary.App
                 if (o is LFile)
                 {
                     FileInfo f = ((LFile)o).FileInfo;
-                    if (f != null && f.Exists)
+                    // A missing file keeps its details only when it was recorded as just deleted,
+                    // so that mark can be shown; it then has no size or date to show.
+                    if (f != null && (f.Exists || deleteFileName.Any(df => df.Equals(f.FullName, StringComparison.InvariantCultureIgnoreCase) || f.FullName.StartsWith(df + "\\", StringComparison.InvariantCultureIgnoreCase))))
                     {
                         Location.Text = f.FullName;
                         if (DataShellUtils.IsShortcut((LFile)o))
@@ -1954,8 +1958,8 @@ namespace Evratra.Secretary.App
                                 }
                             }
                         }
-                        Size.Text = StringUtils.SizeToString(f.Length);
-                        Modified.Text = f.LastWriteTime.ToShortDateString() + ", " + f.LastWriteTime.ToShortTimeString();
+                        Size.Text = f.Exists ? StringUtils.SizeToString(f.Length) : "";
+                        Modified.Text = f.Exists ? f.LastWriteTime.ToShortDateString() + ", " + f.LastWriteTime.ToShortTimeString() : "";
                         EmailDetails.Visibility = Visibility.Collapsed;
                         FileDetails.Visibility = Visibility.Visible;
                         expander.Visibility = Visibility.Visible;

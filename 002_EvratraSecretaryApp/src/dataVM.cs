@@ -22,8 +22,8 @@ namespace Evratra.Secretary.App
         #region Read Only Static Members
 
         /// <summary>
-        /// Shared by every DataVM. UI-side callers push and the background thread pops, so the most
-        /// recently requested item is loaded first.
+        /// Shared by every DataVM. UI-side callers push and the background thread pops, each under
+        /// the stack's lock, so the most recently requested item is loaded first.
         /// </summary>
         private static Stack<DataVM> delaydatavmstack = new Stack<DataVM>();
         
@@ -83,9 +83,10 @@ namespace Evratra.Secretary.App
                         Thread.Sleep(100);
                         while (delaydatavmstack.Count > 0)
                         {
-                            // The stack is a plain Stack<T> with no lock, and the UI side pushes
-                            // to it while this thread pops.
-                            DataVM dvm = delaydatavmstack.Pop();
+                            // The UI side pushes while this thread pops, so both take the stack's
+                            // lock.
+                            DataVM dvm;
+                            lock (delaydatavmstack) dvm = delaydatavmstack.Pop();
                             dvm.LoadDelayedValues();
                         }
                     }
@@ -691,7 +692,7 @@ namespace Evratra.Secretary.App
             // Set before the push so repeated getter calls queue the item only once. The event
             // handlers clear it to allow another refresh.
             dIsFetched = true;
-            delaydatavmstack.Push(this);
+            lock (delaydatavmstack) delaydatavmstack.Push(this);
         }
 
 
@@ -711,6 +712,8 @@ namespace Evratra.Secretary.App
                 bool b_new_usrgrp = IsInUserGroup;
                 // ColumnC must not be null, because Equals is called on it below.
                 string c_new = ColumnC; //to calculate overlay, yeah
+                string a_new = ColumnA;
+                string b_new = ColumnB;
 
                 if (b_new_k != dIsKIS)
                 {
@@ -736,11 +739,23 @@ namespace Evratra.Secretary.App
                     OnPropertyChanged(new PropertyChangedEventArgs("DelayedIsInUserGroup"));
                 }
 
-                // A case-only difference in the column text is not treated as a change.
+                // A case-only difference in a column's text is not treated as a change.
                 if (!c_new.Equals(dColumnC, StringComparison.InvariantCultureIgnoreCase))
                 {
                     dColumnC = c_new;
                     OnPropertyChanged(new PropertyChangedEventArgs("DelayedColumnC"));
+                }
+
+                if (!String.Equals(a_new, dColumnA, StringComparison.InvariantCultureIgnoreCase))
+                {
+                    dColumnA = a_new;
+                    OnPropertyChanged(new PropertyChangedEventArgs("DelayedColumnA"));
+                }
+
+                if (!String.Equals(b_new, dColumnB, StringComparison.InvariantCultureIgnoreCase))
+                {
+                    dColumnB = b_new;
+                    OnPropertyChanged(new PropertyChangedEventArgs("DelayedColumnB"));
                 }
 
                 // if the object is not found (eg. deleted. moved to some place else not with the secretary)
