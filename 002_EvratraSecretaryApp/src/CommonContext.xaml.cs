@@ -436,9 +436,9 @@ namespace Evratra.Secretary.App
                 this.flagAddGroupDirty = true;
                 this.AddPendingAddToGroup();
 
-                // This method does not call ResetValues, so the cached flags read below are the
-                // ones computed by the last call that did.
                 cItems = objs;
+
+                this.ResetValues();
 
                 // set visibility
                 if (objs.Count == 0)
@@ -1751,7 +1751,11 @@ namespace Evratra.Secretary.App
             // The list starts at the organiser's system root, so every group reachable from it is
             // offered.
             this.MenuAddToGroups.ItemsSource = (new AddOrgGroupVM(Domain.Model.LOrganise.SystemRoot.ID)).Groups;
+            this.flagAddGroupDirty = false;
 
+            // Each rebuild hooks the handlers once, dropping the pair of the previous build.
+            this.MenuAddToGroups.SubmenuClosed -= new RoutedEventHandler(MenuAddToGroups_SubmenuClosed);
+            this.MenuAddToGroups.SubmenuOpened -= new RoutedEventHandler(MenuAddToGroups_SubMenuBrowseOpened);
             this.MenuAddToGroups.SubmenuClosed += new RoutedEventHandler(MenuAddToGroups_SubmenuClosed);
             this.MenuAddToGroups.SubmenuOpened += new RoutedEventHandler(MenuAddToGroups_SubMenuBrowseOpened);
         }
@@ -2042,11 +2046,13 @@ namespace Evratra.Secretary.App
         private void NotifyCreated(string path)
         {
             ADelegate ad = null;
-            if (cItems != null)
+            // The UI thread may replace cItems meanwhile, so this watcher thread reads one list.
+            List<Object> items = cItems;
+            if (items != null)
             {
-                if (cItems.Count == 1)
+                if (items.Count == 1)
                 {
-                    if (cItems[0] is FolderVM || cItems[0] is FileVM)
+                    if (items[0] is FolderVM || items[0] is FileVM)
                     {
                         if (ad == null)
                         {
@@ -2093,11 +2099,13 @@ namespace Evratra.Secretary.App
         private void NotifyDeleted(string path)
         {
             ADelegate ad = null;
-            if (cItems != null)
+            // The UI thread may replace cItems meanwhile, so this watcher thread reads one list.
+            List<Object> items = cItems;
+            if (items != null)
             {
-                if (cItems.Count == 1)
+                if (items.Count == 1)
                 {
-                    if (cItems[0] is FolderVM || cItems[0] is FileVM)
+                    if (items[0] is FolderVM || items[0] is FileVM)
                     {
                         if (ad == null)
                         {

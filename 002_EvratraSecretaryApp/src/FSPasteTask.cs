@@ -349,6 +349,8 @@ namespace Evratra.Secretary.App
 					                	// selection, so its source is not deleted.
 					                	keptPaths.Add(p);
 					                }
+
+					                count++;
 					            } else {
 						            // Reached after a folder merge was accepted: existing files
 						            // are overwritten without asking.
@@ -356,6 +358,8 @@ namespace Evratra.Secretary.App
 						            
 						            if (!cut)
 							    		iocpaths.Add(destPath);
+
+						            count++;
 	                            }
 	                        }
 	                            

@@ -7,7 +7,7 @@ namespace Evratra.Secretary.App
     public class FindExeWin32
     {
         [DllImport("shell32.dll", EntryPoint = "FindExecutable")]
-        public static extern Int64 FindExecutableA(String lpFile, String lpDirectory, StringBuilder lpResult);
+        public static extern IntPtr FindExecutableA(String lpFile, String lpDirectory, StringBuilder lpResult);
 
         /// <summary>
         /// Returns the program registered to open the file. Shell results of 32 or less are errors;
@@ -16,11 +16,11 @@ namespace Evratra.Secretary.App
         public static string FindExecutable(string pv_strFilename)
         {
             StringBuilder objResultBuffer = new StringBuilder(1024);
-            Int64 lngResultInfo = 0;
+            IntPtr lngResultInfo = IntPtr.Zero;
 
             lngResultInfo = FindExecutableA(pv_strFilename, string.Empty, objResultBuffer);
 
-            if (lngResultInfo >= 32)
+            if (lngResultInfo.ToInt64() > 32)
             {
                 return objResultBuffer.ToString();
             }

@@ -1492,6 +1492,10 @@ namespace Evratra.Secretary.App
             // are applied when the submenu closes.
             MenuAddToGroups.StaysOpenOnClick = true;
             MenuAddToGroups.ItemsSource = (new AddOrgGroupVM(Domain.Model.LOrganise.SystemRoot.ID)).Groups;
+            flagAddGroupDirty = false;
+            // Each rebuild hooks the handlers once, dropping the pair of the previous build.
+            MenuAddToGroups.SubmenuClosed -= new RoutedEventHandler(MenuAddToGroups_SubmenuClosed);
+            MenuAddToGroups.SubmenuOpened -= MenuAddToGroups_SubMenuBrowseOpened;
             MenuAddToGroups.SubmenuClosed += new RoutedEventHandler(MenuAddToGroups_SubmenuClosed);
             MenuAddToGroups.SubmenuOpened += MenuAddToGroups_SubMenuBrowseOpened;            
         }
@@ -1763,9 +1767,11 @@ namespace Evratra.Secretary.App
         {
             ADelegate method = null;
 
-            if (cItems != null && (cItems.Count == 1))
+            // The UI thread may replace cItems meanwhile, so this watcher thread reads one list.
+            List<object> items = cItems;
+            if (items != null && (items.Count == 1))
             {
-                if ( (cItems[0] is FolderVM) || (cItems[0] is FileVM) )
+                if ( (items[0] is FolderVM) || (items[0] is FileVM) )
                 {
                     if (method == null)
                     {
@@ -1805,9 +1811,10 @@ namespace Evratra.Secretary.App
         {
             ADelegate method = null;
 
-            if (cItems != null && (cItems.Count == 1))
+            List<object> items = cItems;
+            if (items != null && (items.Count == 1))
             {
-                if ((cItems[0] is FolderVM) || (cItems[0] is FileVM))
+                if ((items[0] is FolderVM) || (items[0] is FileVM))
                 {
                     if (method == null)
                     {

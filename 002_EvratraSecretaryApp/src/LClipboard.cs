@@ -185,59 +185,65 @@ namespace Evratra.Secretary.App
             // The flag must be on before Clipboard.Clear, since clearing also raises the monitor's
             // change event.
             internalChange = true;
-            sObjs.Clear();
-            Clipboard.Clear();
-            IDataObject data = new DataObject();
-            sObjs = new List<object>(objs);
+            try
+            {
+                sObjs.Clear();
+                Clipboard.Clear();
+                IDataObject data = new DataObject();
+                sObjs = new List<object>(objs);
 
-            if (intra)
-            {
-                data.SetData("EvratraOrgIntra", new object());
-            }
-            if (isCut)
-            {
-                data.SetData("EvratraCut", new object());
-            }
-            // Always written, so IsIntra marks any data placed by this class.
-            data.SetData("EvratraIntra", new object());
-
-            // Intra transfers skip the file list, so other programs see nothing to paste.
-            if (!intra)
-            {
-                List<string> toandle = new List<string>();
-                foreach (object obj in objs)
+                if (intra)
                 {
-                    if (obj is FileVM)
-                    {
-                        toandle.Add(((FileVM)obj).File.Path);
-                    }
-                    if (obj is FolderVM)
-                    {
-                        toandle.Add(((FolderVM)obj).Folder.Path);
-                    }
-                    // Mail is offered only on copy and only when its backing file exists; cutting
-                    // mail would have Explorer move an internal file.
-                    if ((obj is MailVM) && !isCut && File.Exists(((MailVM)obj).Mail.InternalPath))
-                    {
-                        toandle.Add(((MailVM)obj).Mail.InternalPath);
-                    }
+                    data.SetData("EvratraOrgIntra", new object());
                 }
-                data.SetData(DataFormats.FileDrop, toandle.ToArray());
+                if (isCut)
+                {
+                    data.SetData("EvratraCut", new object());
+                }
+                // Always written, so IsIntra marks any data placed by this class.
+                data.SetData("EvratraIntra", new object());
 
-                MemoryStream ms = new MemoryStream(4);
-                // The first byte is 2 for a move or 5 for copy plus link, the same values IsCut
-                // checks; the rest pads it to four bytes.
-                byte[] bytes = { (byte)(isCut ? 2 : 5), 0, 0, 0 }; // From: System.Windows.DragDropEffects
-                ms.Write(bytes, 0, bytes.Length);
+                // Intra transfers skip the file list, so other programs see nothing to paste.
+                if (!intra)
+                {
+                    List<string> toandle = new List<string>();
+                    foreach (object obj in objs)
+                    {
+                        if (obj is FileVM)
+                        {
+                            toandle.Add(((FileVM)obj).File.Path);
+                        }
+                        if (obj is FolderVM)
+                        {
+                            toandle.Add(((FolderVM)obj).Folder.Path);
+                        }
+                        // Mail is offered only on copy and only when its backing file exists; cutting
+                        // mail would have Explorer move an internal file.
+                        if ((obj is MailVM) && !isCut && File.Exists(((MailVM)obj).Mail.InternalPath))
+                        {
+                            toandle.Add(((MailVM)obj).Mail.InternalPath);
+                        }
+                    }
+                    data.SetData(DataFormats.FileDrop, toandle.ToArray());
 
-                data.SetData("Preferred DropEffect", ms);
+                    MemoryStream ms = new MemoryStream(4);
+                    // The first byte is 2 for a move or 5 for copy plus link, the same values IsCut
+                    // checks; the rest pads it to four bytes.
+                    byte[] bytes = { (byte)(isCut ? 2 : 5), 0, 0, 0 }; // From: System.Windows.DragDropEffects
+                    ms.Write(bytes, 0, bytes.Length);
+
+                    data.SetData("Preferred DropEffect", ms);
+                }
+
+                Clipboard.SetDataObject(data);
+                DoClipboardChanged();
             }
-
-            Clipboard.SetDataObject(data);
-            DoClipboardChanged();
-            // Reset only after the notification; an exception before this line leaves the flag
-            // set, and later outside changes would no longer clear the cache.
-            internalChange = false;
+            finally
+            {
+                // Reset only after the notification, and also when a clipboard call throws (another
+                // program holds it open), so later outside changes still clear the cache.
+                internalChange = false;
+            }
         }
 
         private static ClipboardChangedEvent clipboardChangedHandler;

@@ -213,7 +213,7 @@ namespace Evratra.Secretary.App
             switch (PaneFocus.GetFocused())
             {
                 case "Organiser":
-                    if (fullRefresh) { colex.Opacity = 1; fcc.Margin = new Thickness(0, 0, 0, 0); fcc.VerticalAlignment = VerticalAlignment.Top; colex.VerticalAlignment = VerticalAlignment.Top; }
+                    if (fullRefresh) { colex.Opacity = 1; fcc.Opacity = 1; fcc.Margin = new Thickness(0, 0, 0, 0); fcc.VerticalAlignment = VerticalAlignment.Top; colex.VerticalAlignment = VerticalAlignment.Top; }
 
                     // The toggle is centred on the focused pane; taller panes are treated as 450
                     // pixels, the panel's height, and 20 pixels comes off for the button. For
@@ -221,7 +221,7 @@ namespace Evratra.Secretary.App
                     colex.Margin = new Thickness(0, (Math.Min(Organiser.ActualHeight, 450) / 2 - 20), 0, 0);
                     break;
                 case "Search":
-                    if (fullRefresh) { colex.Opacity = 1; fcc.VerticalAlignment = VerticalAlignment.Top; colex.VerticalAlignment = VerticalAlignment.Top; }
+                    if (fullRefresh) { colex.Opacity = 1; fcc.Opacity = 1; fcc.VerticalAlignment = VerticalAlignment.Top; colex.VerticalAlignment = VerticalAlignment.Top; }
 
                     double top1 = Organiser.ActualHeight + 7;
                     // If the panel would run past the bottom of the grid, it is pinned 450 pixels
@@ -232,7 +232,7 @@ namespace Evratra.Secretary.App
                     colex.Margin = new Thickness(0, Organiser.ActualHeight + (Math.Min(Search.ActualHeight, 450) / 2 - 20), 0, 0);
                     break;
                 case "Browse":
-                    if (fullRefresh) { colex.Opacity = 1; fcc.VerticalAlignment = VerticalAlignment.Top; colex.VerticalAlignment = VerticalAlignment.Top; }
+                    if (fullRefresh) { colex.Opacity = 1; fcc.Opacity = 1; fcc.VerticalAlignment = VerticalAlignment.Top; colex.VerticalAlignment = VerticalAlignment.Top; }
 
                     double top2 = (Search.ActualHeight + Organiser.ActualHeight + 14);
                     if ((mainGrid.ActualHeight - top2) < fcc.ActualHeight) { top2 = mainGrid.ActualHeight - 450; }
@@ -241,9 +241,8 @@ namespace Evratra.Secretary.App
                     colex.Margin = new Thickness(0, (Search.ActualHeight + Organiser.ActualHeight + (Math.Min(Browse.ActualHeight, 450) / 2 - 20)), 0, 0);
                     break;
                 case "InView":
-                    // When InView is primary the context controls are dimmed to 0.3. Nothing here
-                    // sets them back to 1 apart from the toggle, whose opacity is reset when a
-                    // function pane takes focus.
+                    // When InView is primary the context controls are dimmed to 0.3; a function
+                    // pane taking focus sets them back to 1.
                     if (InView.PaneFocus.IsPrimary)
                     {
                         if (fullRefresh) { colex.Opacity = 0.3; fcc.Opacity = 0.3; }

@@ -300,8 +300,8 @@ namespace Evratra.Secretary.App
                     }
                     else
                     {
-                        // If the data is none of file, mail or folder, o1 stays null and
-                        // Contains(null) is false, so a null entry is added to the lists.
+                        // If the data is none of file, mail or folder, o1 stays null and nothing
+                        // is added.
                         object o1 = null;
 
                         if (o is LFile)
@@ -320,7 +320,7 @@ namespace Evratra.Secretary.App
 
                         // Contains is checked before adding, so an event for an item already shown
                         // changes nothing.
-                        if (!Contains(o1))
+                        if (o1 != null && !Contains(o1))
                         {
                             items.AddSorted(o1);
                             allitems.AddSorted(o1);
@@ -647,9 +647,12 @@ namespace Evratra.Secretary.App
                             {
                                 o1 = new FolderVM(g.ID, groupID);
                             }
-                            items.AddSorted(o1);
-                            allitems.AddSorted(o1);
-                            containsChecker.Add(g.ID);
+                            if (o1 != null)
+                            {
+                                items.AddSorted(o1);
+                                allitems.AddSorted(o1);
+                                containsChecker.Add(g.ID);
+                            }
                         }
                     }
                     catch (Exception e)

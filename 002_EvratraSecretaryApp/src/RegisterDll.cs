@@ -54,7 +54,7 @@ namespace Evratra.Secretary.App
 
         /// <summary>
         /// Signature of the export a COM DLL provides for self-registration; it returns an HRESULT,
-        /// which is ignored here.
+        /// negative on failure.
         /// </summary>
         internal delegate uint DllRegisterServer();
 
@@ -85,24 +85,31 @@ namespace Evratra.Secretary.App
             return result;
         }
 
-        public static void RegisterCOMDll(string file)
+        /// <summary>
+        /// True only if the export ran and returned a success HRESULT.
+        /// </summary>
+        public static bool RegisterCOMDll(string file)
         {
+            IntPtr h = IntPtr.Zero;
             try
             {
                 //Load the DLL into the current process
-                IntPtr h = LoadLibraryEx(file, IntPtr.Zero, 0);
+                h = LoadLibraryEx(file, IntPtr.Zero, 0);
                 //Get the address of the function
                 IntPtr fnAddr = GetProcAddress(h, "DllRegisterServer");
                 DllRegisterServer fn = (DllRegisterServer)Marshal.GetDelegateForFunctionPointer(fnAddr, typeof(DllRegisterServer));
-                fn();
-                // FreeLibrary is skipped whenever an exception is thrown above, so the module may
-                // stay loaded after a failure.
-                FreeLibrary(h);
+                return (int)fn() >= 0;
             }
             catch (Exception ex)
             {
-                // Failures are only logged; the caller is never told that registration failed.
                 Evratra.Secretary.BlackBox.LLog.ErrorException(ex.Message, ex);
+                return false;
+            }
+            finally
+            {
+                // Freed on failure too, so no module stays loaded.
+                if (h != IntPtr.Zero)
+                    FreeLibrary(h);
             }
         }
     }

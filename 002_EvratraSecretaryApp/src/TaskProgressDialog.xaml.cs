@@ -26,8 +26,7 @@ namespace Evratra.Secretary.App
         private static TaskProgressDialog diag;
         private static CancelAllTasks cancelAllTasksHandler;
         /// <summary>
-        /// Task list held while no dialog exists; it is handed to the dialog when the dialog is
-        /// built.
+        /// Latest task list; it is handed to the dialog when the dialog is built.
         /// </summary>
         private static string[] taskListing = null;
         private static string diagText = "Processing...";
@@ -160,17 +159,20 @@ namespace Evratra.Secretary.App
 
         public static void UpdateProgress(int progress)
         {
-            if (diag != null)
+            // Read once: the close step on the UI thread may null diag meanwhile.
+            TaskProgressDialog d = diag;
+            if (d != null)
             {
-                diag.UpdateInstanceProgress(progress);
+                d.UpdateInstanceProgress(progress);
             }
         }
 
         public static void UpdateStatus(String status)
         {
-            if (diag != null)
+            TaskProgressDialog d = diag;
+            if (d != null)
             {
-                diag.UpdateInstanceStatus(status);
+                d.UpdateInstanceStatus(status);
             }
         }
 
@@ -180,25 +182,23 @@ namespace Evratra.Secretary.App
         public static void UpdateText(string text)
         {
             diagText = text;
-            if (diag != null)
+            TaskProgressDialog d = diag;
+            if (d != null)
             {
-                diag.UpdateInstanceText(text);
+                d.UpdateInstanceText(text);
             }
         }
 
         /// <summary>
-        /// A list sent while the dialog exists is not stored, so a later dialog would show the
-        /// older stored list.
+        /// The list is always stored, so a later dialog starts with the latest list.
         /// </summary>
         public static void UpdateTaskList(string[] taskList)
         {
-            if (diag != null)
+            taskListing = taskList;
+            TaskProgressDialog d = diag;
+            if (d != null)
             {
-                diag.UpdateInstanceTaskList(taskList);
-            }
-            else
-            {
-                taskListing = taskList;
+                d.UpdateInstanceTaskList(taskList);
             }
         }
 
