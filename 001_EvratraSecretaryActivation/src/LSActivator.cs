@@ -66,9 +66,9 @@ namespace Evratra.Secretary.Activation
                 if (UpdateLib.IsAutoUpdateEnabled)
                 {
                     string downloadVersion = UpdateLib.AvailableDownloadVersion;                   
-                    // Ordinal string comparison, so "10.0" sorts before "9.0"; a version already
-                    // declined is not offered again, only a later one.
-                    if (downloadVersion != null && downloadVersion != "" && UpdateLib.CancelledDownloadVersion.CompareTo(downloadVersion) < 0)
+                    // Versions are compared as numbers, so "10.0" is later than "9.0"; a version
+                    // already declined is not offered again, only a later one.
+                    if (downloadVersion != null && downloadVersion != "" && UpdateLib.ParseVersion(UpdateLib.CancelledDownloadVersion) < UpdateLib.ParseVersion(downloadVersion))
                     {
                         if (UpdatesAvailable.ShowUpdatesAvailable() == System.Windows.Forms.DialogResult.Yes)
                         {

@@ -18,8 +18,8 @@ namespace Evratra.Secretary.Support.Common
             p.StartInfo.FileName = name;
             p.StartInfo.Arguments = para ?? "";
             p.Start();
-            p.WaitForExit(timeout);
-            return p.ExitCode;
+            // -1 when the process is still running at the timeout
+            return p.WaitForExit(timeout) ? p.ExitCode : -1;
         }
 
         public static void KillProcess(string name, int timeout)

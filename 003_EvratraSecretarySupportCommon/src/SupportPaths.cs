@@ -52,21 +52,21 @@ namespace Evratra.Secretary.Support.Common
 
         //web services
 
-        public static string URL_Activation = @"http://" + LSServer + @"/app/activate/activation.aspx";
-        public static string URL_Reactivation = @"http://" + LSServer + @"/app/activate/reactivation.aspx";
-        public static string URL_OfflineActivation = @"http://" + LSServer + @"/offlineactivation.aspx";
-        public static string URL_CheckConnection = @"http://" + LSServer + @"/app/session/checkconnection.aspx";
-        public static string URL_CheckSessionAlive = @"http://" + LSServer + @"/app/session/checksessionalive.aspx";
-        public static string URL_ServerToClientChallenge = @"http://" + LSServer + @"/app/session/servertoclientchallenge.aspx";
-        public static string URL_ClientToServerChallenge = @"http://" + LSServer + @"/app/session/clienttoserverchallenge.aspx";
-        public static string URL_GetUpdateVersion = @"http://" + LSServer + @"/app/update/getupdateversion.aspx";
-        public static string URL_GetUserEmail = @"http://" + LSServer + @"/app/update/getuseremail.aspx";
-        public static string URL_SetUserEmail = @"http://" + LSServer + @"/app/update/setuseremail.aspx";
-        public static string URL_SetUpdateInfo = @"http://" + LSServer + @"/app/update/setupdateinfo.aspx";
-        public static string URL_DownloadUpdates = @"http://" + LSServer + @"/app/update/downloadupdates.aspx";
-        public static string URL_Upgrade = @"http://" + LSServer + @"/upgrade.aspx";
-        public static string Url_UploadReport = @"http://" + LSServer + @"/app/report/uploadreport.aspx";
-        public static string Url_UploadUsage = @"http://" + LSServer + @"/app/report/uploadusage.aspx";
-        public static string URL_GetAppMessage = @"http://" + LSServer + @"/app/message/getappmessage.aspx";
+        public static string URL_Activation = @"https://" + LSServer + @"/app/activate/activation.aspx";
+        public static string URL_Reactivation = @"https://" + LSServer + @"/app/activate/reactivation.aspx";
+        public static string URL_OfflineActivation = @"https://" + LSServer + @"/offlineactivation.aspx";
+        public static string URL_CheckConnection = @"https://" + LSServer + @"/app/session/checkconnection.aspx";
+        public static string URL_CheckSessionAlive = @"https://" + LSServer + @"/app/session/checksessionalive.aspx";
+        public static string URL_ServerToClientChallenge = @"https://" + LSServer + @"/app/session/servertoclientchallenge.aspx";
+        public static string URL_ClientToServerChallenge = @"https://" + LSServer + @"/app/session/clienttoserverchallenge.aspx";
+        public static string URL_GetUpdateVersion = @"https://" + LSServer + @"/app/update/getupdateversion.aspx";
+        public static string URL_GetUserEmail = @"https://" + LSServer + @"/app/update/getuseremail.aspx";
+        public static string URL_SetUserEmail = @"https://" + LSServer + @"/app/update/setuseremail.aspx";
+        public static string URL_SetUpdateInfo = @"https://" + LSServer + @"/app/update/setupdateinfo.aspx";
+        public static string URL_DownloadUpdates = @"https://" + LSServer + @"/app/update/downloadupdates.aspx";
+        public static string URL_Upgrade = @"https://" + LSServer + @"/upgrade.aspx";
+        public static string Url_UploadReport = @"https://" + LSServer + @"/app/report/uploadreport.aspx";
+        public static string Url_UploadUsage = @"https://" + LSServer + @"/app/report/uploadusage.aspx";
+        public static string URL_GetAppMessage = @"https://" + LSServer + @"/app/message/getappmessage.aspx";
     }
 }

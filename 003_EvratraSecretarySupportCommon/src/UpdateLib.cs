@@ -75,7 +75,7 @@ namespace Evratra.Secretary.Support.Common
                         string[] versions = vers.Split(',');
                         if (versions.Length > 0 && versions[0]!="")
                         {
-                            if (CurrentInstalledVersion[0].CompareTo(versions[0][0]) == 0 && CurrentInstalledVersion.CompareTo(versions[0]) < 0)
+                            if (ParseVersion(CurrentInstalledVersion).Major == ParseVersion(versions[0]).Major && ParseVersion(CurrentInstalledVersion) < ParseVersion(versions[0]))
                             {
                                 return versions[0];
                             }
@@ -101,9 +101,9 @@ namespace Evratra.Secretary.Support.Common
                         string[] versions = vers.Split(',');
                         if (versions.Length > 1 && versions[1] != "")
                         {
-                            // An upgrade is offered only when the leading character of the second
-                            // listed version is greater, which means a change of major version.
-                            if (CurrentInstalledVersion[0].CompareTo(versions[1][0]) < 0)
+                            // An upgrade is offered only when the major version of the second
+                            // listed version is greater.
+                            if (ParseVersion(CurrentInstalledVersion).Major < ParseVersion(versions[1]).Major)
                             {
                                 return versions[1];
                             }
@@ -126,6 +126,13 @@ namespace Evratra.Secretary.Support.Common
             // The query uses the installed version, not the curVer parameter.
             string URL = SupportPaths.URL_GetUpdateVersion + "?dtver=" + CurrentInstalledVersion;
             return WebUtils.WebCall(URL);
+        }
+
+        // Versions are compared part by part as numbers; an empty or unreadable text counts as 0.0.
+        public static Version ParseVersion(string version)
+        {
+            Version parsed;
+            return Version.TryParse(version, out parsed) ? parsed : new Version();
         }
 
         #endregion

@@ -88,8 +88,8 @@ namespace Evratra.Secretary.Support
                     {
                         HttpWebRequest myHTTP_REQUEST = (HttpWebRequest)WebRequest.Create(url);
                         myHTTP_REQUEST.CookieContainer = WebUtils.ckc;
-                        HttpWebResponse myHTTP_RESPONSE = (HttpWebResponse)myHTTP_REQUEST.GetResponse();
-                        Stream myStream = myHTTP_RESPONSE.GetResponseStream();
+                        using HttpWebResponse myHTTP_RESPONSE = (HttpWebResponse)myHTTP_REQUEST.GetResponse();
+                        using Stream myStream = myHTTP_RESPONSE.GetResponseStream();
 
                         long bytesDownloaded = 0;
                         int bytesCount = 100000;

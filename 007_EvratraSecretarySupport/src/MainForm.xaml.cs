@@ -124,7 +124,7 @@ namespace Evratra.Secretary.Support
                         try
                         {
                             // Reached only if every Setup call above finished without throwing.
-                            // Otherwise the Loading pane stays visible.
+                            // Otherwise the catch below shows the not-available pane.
                             UpdatesOKPane.Visibility = Visibility.Visible;
                             UpdatesNoAccessPane.Visibility = Visibility.Collapsed;
                             UpdatesLoadingPane.Visibility = Visibility.Collapsed;
@@ -135,8 +135,16 @@ namespace Evratra.Secretary.Support
                     },
                     DispatcherPriority.Send);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LLog.ErrorException("Support Error", ex);
+                Run(
+                    delegate
+                    {
+                        UpdatesNoAccessPane.Visibility = Visibility.Visible;
+                        UpdatesLoadingPane.Visibility = Visibility.Collapsed;
+                    },
+                    DispatcherPriority.Send);
             }
         }
 
@@ -209,7 +217,7 @@ namespace Evratra.Secretary.Support
                 {
                     // If the server offers a version newer than the one already downloaded, the
                     // user is sent to download it again instead of installing the stale package.
-                    if (availableversion.CompareTo(localversion) > 0)
+                    if (UpdateLib.ParseVersion(availableversion) > UpdateLib.ParseVersion(localversion))
                     {
                         Run(
                             delegate
@@ -235,9 +243,9 @@ namespace Evratra.Secretary.Support
                     return;
                 }
 
-                // CompareTo here is a string comparison, so ordering follows the characters of the
-                // version text rather than numeric parts.
-                if (UpdateLib.CurrentInstalledVersion.CompareTo(availableversion) < 0)
+                // Versions are compared part by part as numbers; an empty available version ("") is
+                // never newer.
+                if (UpdateLib.ParseVersion(UpdateLib.CurrentInstalledVersion) < UpdateLib.ParseVersion(availableversion))
                 {
                     Run(
                         delegate

@@ -81,11 +81,11 @@ namespace Evratra.Secretary.Support
         private static string GetProcessOwner(int processId)
         {
             string query = "Select * From Win32_Process Where ProcessID = " + processId;
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
 
             try
             {
-                ManagementObjectCollection processList = searcher.Get();
+                using ManagementObjectCollection processList = searcher.Get();
 
                 foreach (ManagementObject obj in processList)
                 {

@@ -166,6 +166,27 @@ namespace Evratra.Secretary.Tests
             }
         }
 
+        [Fact]
+        public void ActivationAndUpdateDownloadGoToTheServerOverHttps()
+        {
+            Assert.Equal("https://" + SupportPaths.LSServer + "/app/activate/activation.aspx", SupportPaths.URL_Activation);
+            Assert.Equal("https://" + SupportPaths.LSServer + "/app/update/downloadupdates.aspx", SupportPaths.URL_DownloadUpdates);
+        }
+
+        [Fact]
+        public void UpdateVersionsCompareByTheirNumbers()
+        {
+            // minor 9 to minor 10, and nothing declined yet
+            Assert.True(UpdateLib.ParseVersion("1.9.0.0") < UpdateLib.ParseVersion("1.10.0.0"));
+            Assert.True(UpdateLib.ParseVersion("") < UpdateLib.ParseVersion("1.0.0.5"));
+        }
+
+        [Fact]
+        public void WaitingForAProcessThatOutlivesTheTimeoutDoesNotThrow()
+        {
+            Assert.Equal(-1, ProcessUtils.RunAndWaitProcess("sleep", "2", 100));
+        }
+
         private static int IndexOf(byte[] data, byte[] part)
         {
             for (int i = 0; i + part.Length <= data.Length; i++)
