@@ -38,9 +38,12 @@ namespace Evratra.Secretary.App
             InformPropertiesChanged();
         }
 
+        /// <summary>
+        /// The index counts phrases only; an active matches row at index 0 moves it down one.
+        /// </summary>
         private void Phrases_PhraseInserted(object sender, SearchPhraseInsertedEventArgs args)
         {
-            this.Insert(args.Index, new CriteriaVM(args.Criteria));
+            this.Insert(args.Index + (ContainsCriteria(Domain.Model.LSearch.Matches) ? 1 : 0), new CriteriaVM(args.Criteria));
 
             InformPropertiesChanged();
         }
@@ -67,12 +70,14 @@ namespace Evratra.Secretary.App
         }
 
         /// <summary>
-        /// Replaces the item in place. Count does not change, so HasCriterias is not re-announced.
+        /// Replaces the item in place, below an active matches row as in Phrases_PhraseInserted.
+        /// Count does not change, so HasCriterias is not re-announced.
         /// </summary>
         private void Phrases_PhraseSet(object sender, SearchPhraseSetEventArgs args)
         {
-            this.RemoveAt(args.Index);
-            this.Insert(args.Index, new CriteriaVM(args.Criteria));
+            Int32 index = args.Index + (ContainsCriteria(Domain.Model.LSearch.Matches) ? 1 : 0);
+            this.RemoveAt(index);
+            this.Insert(index, new CriteriaVM(args.Criteria));
         }
 
         /// <summary>
@@ -160,21 +165,24 @@ namespace Evratra.Secretary.App
                         return -1; // Valinta ei kelpaa
                 }
 
-                return h;
+                // An active criterion that is not listed (or none) selects no row either.
+                return h < this.Count ? h : -1;
             }
 
             set
             {
-                // Items[value] is read when the queued delegate runs at Send priority, not when
-                // the setter is called; no row (-1, as when the list is emptied) chooses nothing.
+                // The row is taken when the setter is called and chosen when the queued delegate
+                // runs at Send priority, if it is still listed then; no row (-1, as when the list
+                // is emptied) chooses nothing.
                 // The row of the active criterion only moved (Matches went in or a phrase went out
                 // above it): nothing is chosen, or the old row would be chosen over Matches.
-                if (value == SelectedIndex)
+                if (value == SelectedIndex || value < 0 || value >= this.Count)
                     return;
+                CriteriaVM chosen = this.Items[value];
                 Run(delegate()
                 {
-                    if (value >= 0 && value < this.Count)
-                        Evratra.Secretary.App.Domain.Model.LSearch.SearchQuery.ActiveCriteria = this.Items[value].Criteria;
+                    if (this.Contains(chosen))
+                        Evratra.Secretary.App.Domain.Model.LSearch.SearchQuery.ActiveCriteria = chosen.Criteria;
                 }, DispatcherPriority.Send);
             }
         }

@@ -267,8 +267,9 @@ namespace Evratra.Secretary.App
                     return;
                 }
                 // TryParse writes the default value into the field on failure, so unparsable text
-                // also clears the date, but then no change is raised and no refilter is done.
-                if (System.DateTime.TryParse(value, out this.dateStart))
+                // also clears the date, and then raises change and refilters if a date was set.
+                System.DateTime old = this.dateStart;
+                if (System.DateTime.TryParse(value, out this.dateStart) || !this.dateStart.Equals(old))
                 {
                     this.OnPropertyChanged("DateStart");
                     this.SetFilters();
@@ -295,7 +296,8 @@ namespace Evratra.Secretary.App
                     }
                     return;
                 }
-                if (System.DateTime.TryParse(value, out this.dateEnd))
+                System.DateTime old = this.dateEnd;
+                if (System.DateTime.TryParse(value, out this.dateEnd) || !this.dateEnd.Equals(old))
                 {
                     this.OnPropertyChanged("DateEnd");
                     this.SetFilters();
@@ -346,8 +348,8 @@ namespace Evratra.Secretary.App
         }
 
         /// <summary>
-        /// The date fields are written directly, so clearing them raises no DateStart or DateEnd
-        /// change notices; every other setter here refilters on its own.
+        /// Every field is cleared through its setter, so each raises its change notice and
+        /// refilters on its own.
         /// </summary>
         public void Clear()
         {
@@ -356,8 +358,8 @@ namespace Evratra.Secretary.App
             this.Foldername = "";
             this.Filetype = "";
             this.From = "";
-            this.dateStart = new System.DateTime();
-            this.dateEnd = new System.DateTime();
+            this.DateStart = "";
+            this.DateEnd = "";
             this.Size = "Any";
             this.To = "";
         }

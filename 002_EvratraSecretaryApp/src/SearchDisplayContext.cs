@@ -94,7 +94,7 @@ namespace Evratra.Secretary.App
             try
             {
                 // A deserialized instance has no event subscriptions and cannot know what changed,
-                // so it reloads everything and subscribes again.
+                // so the first restore reloads everything and subscribes again, once.
                 if (!isInMem)
                 {
                     reloadSearchType = true;
@@ -102,6 +102,7 @@ namespace Evratra.Secretary.App
                     reloadPhrases = true;
                     reloadTicks = true;
                     RegisterEvents();
+                    isInMem = true;
                 }
 
                 // Load phrases
@@ -117,16 +118,16 @@ namespace Evratra.Secretary.App
                     {
                         pc = new Search.PhraseCriteria(s);
                         Domain.Model.LSearch.Phrases.Add(pc);
-                        // A duplicate phrase in Criterias makes Add throw, which aborts the rest
-                        // of the restore.
-                        d.Add(s, pc);
+                        // A phrase renamed to another's text is listed twice; the later one is
+                        // looked up, and the rest of the restore goes on.
+                        d[s] = pc;
                     }
                 }
                 else
                 {
                     foreach (Search.PhraseCriteria c in Domain.Model.LSearch.Phrases)
                     {
-                        d.Add(c.Phrase, c);
+                        d[c.Phrase] = c;
                     }
                 }
 

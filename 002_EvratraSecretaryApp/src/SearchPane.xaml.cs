@@ -264,6 +264,10 @@ namespace Evratra.Secretary.App
 
                         joinedText = joinedText.Trim();
 
+                        // Text of only spaces and commas leaves no phrase to add.
+                        if (joinedText.Length == 0)
+                            return;
+
                         // An existing phrase with the same text is ticked again instead of being
                         // added twice.
                         PhraseCriteria p = Domain.Model.LSearch.Phrases[joinedText];

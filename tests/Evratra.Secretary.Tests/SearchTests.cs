@@ -5,9 +5,13 @@ namespace Evratra.Secretary.Tests
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Reflection;
+    using System.Runtime.CompilerServices;
     using System.Threading;
+    using Evratra.Secretary.App;
     using Evratra.Secretary.Common;
     using Evratra.Secretary.IndexingService;
+    using Evratra.Secretary.Organise;
     using Evratra.Secretary.Search;
     using Xunit;
 
@@ -64,6 +68,21 @@ namespace Evratra.Secretary.Tests
             PhraseCriteria p = new PhraseCriteria(phrase);
             search.Phrases.Add(p);
             return p;
+        }
+
+        /// <summary>
+        /// Makes this search the program's model for part 002's search classes. DomainModel's
+        /// constructor hooks the Windows clipboard, so the model is made without it and given the
+        /// search and an organiser with no store.
+        /// </summary>
+        private EvratraOrganiser UseAsModel()
+        {
+            DomainModel model = (DomainModel)RuntimeHelpers.GetUninitializedObject(typeof(DomainModel));
+            EvratraOrganiser org = new EvratraOrganiser();
+            typeof(DomainModel).GetField("search", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(model, search);
+            typeof(DomainModel).GetField("organiser", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(model, org);
+            Domain.Model = model;
+            return org;
         }
 
         [Fact]
@@ -192,6 +211,36 @@ namespace Evratra.Secretary.Tests
             Assert.False(completed.ContainsKey(older));
             Assert.False(search.SearchQuery.IsSimilarCompleted);
             Assert.Equal(new[] { "beta.txt" }, Names(search.SearchQuery.SearchResults));
+        }
+
+        [Fact]
+        public void SearchContextRestoresItsTicksAndType()
+        {
+            UseAsModel();
+            PhraseCriteria a = Add("a");
+            Add("b");
+            search.Matches.UnTick(Add("c"));
+            SearchDisplayContext context = new SearchDisplayContext(null);
+            search.Phrases.Rename(a, "x");
+            context.Restore();
+            Assert.Equal(new[] { "a", "b" }, search.Matches.TickedPhrases.Select(p => p.Phrase));
+
+            // a phrase renamed to another's text
+            search.Phrases.Rename(search.Phrases["b"], "a");
+            context = new SearchDisplayContext(null);
+            search.SearchQuery.SearchType = "Documents";
+            context.Restore();
+            Assert.Equal("All", search.SearchQuery.SearchType);
+        }
+
+        [Fact]
+        public void SaveSearchCancelledAtTheNameBoxEndsNoOtherRange()
+        {
+            EvratraOrganiser org = UseAsModel();
+            org.BeginRangeModification();
+            // the name box was cancelled, so the immediate part made no group
+            new FCCSaveSearchTask(new List<object>()).RunQueuedActions();
+            Assert.True(org.InRangeModification);
         }
     }
 }
