@@ -278,7 +278,6 @@ namespace Evratra.Secretary.App
 				                    if (!cut)
 							    		iocpaths.Add(destPath);
 
-				                    count++;
 								} 
 				                else if (!cut && destpathsame != false) 
 				                {
@@ -316,7 +315,6 @@ namespace Evratra.Secretary.App
 				                    if (!cut)
 							    		iocpaths.Add(destPath);
 							    		
-				                    count++;
 			                	} 
 				                else if (!foldercopyreplaceno) 
 				                {
@@ -349,8 +347,6 @@ namespace Evratra.Secretary.App
 					                	// selection, so its source is not deleted.
 					                	keptPaths.Add(p);
 					                }
-
-					                count++;
 					            } else {
 						            // Reached after a folder merge was accepted: existing files
 						            // are overwritten without asking.
@@ -358,9 +354,10 @@ namespace Evratra.Secretary.App
 						            
 						            if (!cut)
 							    		iocpaths.Add(destPath);
-
-						            count++;
 	                            }
+
+	                            // Every file counts, copied, replaced or kept, so progress reaches 100.
+	                            count++;
 	                        }
 	                            
 						} //end foreach subpath in sp

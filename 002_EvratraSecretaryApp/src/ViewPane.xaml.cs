@@ -1935,23 +1935,24 @@ namespace Evratra.Secretary.App
                 if (o is LFile)
                 {
                     FileInfo f = ((LFile)o).FileInfo;
+                    // A file counts as just deleted when its path equals a recorded path,
+                    // ignoring case ("c:\docs\a.txt" matches "C:\Docs\a.txt"), or lies under a
+                    // recorded folder and no longer exists.
+                    Func<string, bool> justDeleted = df => df.Equals(f.FullName, StringComparison.InvariantCultureIgnoreCase) || (f.FullName.StartsWith(df + "\\", StringComparison.InvariantCultureIgnoreCase) && !File.Exists(f.FullName));
                     // A missing file keeps its details only when it was recorded as just deleted,
                     // so that mark can be shown; it then has no size or date to show.
-                    if (f != null && (f.Exists || deleteFileName.Any(df => df.Equals(f.FullName, StringComparison.InvariantCultureIgnoreCase) || f.FullName.StartsWith(df + "\\", StringComparison.InvariantCultureIgnoreCase))))
+                    if (f != null && (f.Exists || deleteFileName.Any(justDeleted)))
                     {
                         Location.Text = f.FullName;
                         if (DataShellUtils.IsShortcut((LFile)o))
                         {
                             Location.Text = f.FullName + " (Shortcut to " + DataShellUtils.GetShortcut(((LFile)o).Path) + ")";
                         }
-                        // A file counts as just deleted when its path equals a recorded path,
-                        // ignoring case ("c:\docs\a.txt" matches "C:\Docs\a.txt"), or lies under a
-                        // recorded folder and no longer exists.
                         if (deleteFileName.Count > 0)
                         {
                             foreach (String df in deleteFileName)
                             {
-                                if (df.Equals(f.FullName, StringComparison.InvariantCultureIgnoreCase) || (f.FullName.StartsWith(df + "\\", StringComparison.InvariantCultureIgnoreCase) && !File.Exists(f.FullName)))
+                                if (justDeleted(df))
                                 {
                                     Location.Text = f.FullName + " (just deleted)";
                                     break;
