@@ -89,12 +89,15 @@ namespace Evratra.Secretary.Support
 
                 foreach (ManagementObject obj in processList)
                 {
-                    string[] argList = new string[] { string.Empty };
-                    int returnVal = Convert.ToInt32(obj.InvokeMethod("GetOwner", argList));
-
-                    if (returnVal == 0)
+                    using (obj)
                     {
-                        return argList[0];
+                        string[] argList = new string[] { string.Empty };
+                        int returnVal = Convert.ToInt32(obj.InvokeMethod("GetOwner", argList));
+
+                        if (returnVal == 0)
+                        {
+                            return argList[0];
+                        }
                     }
                 }
             }
