@@ -75,7 +75,8 @@ namespace Evratra.Secretary.Support.Common
                         string[] versions = vers.Split(',');
                         if (versions.Length > 0 && versions[0]!="")
                         {
-                            if (ParseVersion(CurrentInstalledVersion).Major == ParseVersion(versions[0]).Major && ParseVersion(CurrentInstalledVersion) < ParseVersion(versions[0]))
+                            Version installed = ParseVersion(CurrentInstalledVersion), offered = ParseVersion(versions[0]);
+                            if (installed.Major == offered.Major && installed < offered)
                             {
                                 return versions[0];
                             }
