@@ -10,7 +10,7 @@ namespace Evratra.Secretary.Tests
     using Xunit;
 
     /// <summary>
-    /// The monitor service (part 006) run under Mono with a data folder of its own, reached through the program's client.
+    /// The monitor service (EvratraWS) run under Mono with a data folder of its own, reached through the program's client.
     /// </summary>
     public class MonitorTests : IDisposable
     {

@@ -10,7 +10,7 @@ namespace Evratra.Secretary.Tests
     using Xunit;
 
     /// <summary>
-    /// Part 002's organiser classes that run without WPF, over a store of their own.
+    /// The main program's organiser classes that run without WPF, over a store of their own.
     /// </summary>
     [Collection("Organiser")]
     public class OrganiserUiTests : IDisposable

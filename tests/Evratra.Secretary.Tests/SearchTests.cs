@@ -71,7 +71,7 @@ namespace Evratra.Secretary.Tests
         }
 
         /// <summary>
-        /// Makes this search the program's model for part 002's search classes. DomainModel's
+        /// Makes this search the program's model for the main program's search classes. DomainModel's
         /// constructor hooks the Windows clipboard, so the model is made without it and given the
         /// search and an organiser with no store.
         /// </summary>

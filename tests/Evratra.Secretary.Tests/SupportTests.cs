@@ -19,7 +19,7 @@ using Xunit;
 
 namespace Evratra.Secretary.Tests
 {
-    // Parts 001, 003, 004, 005, 007 and their classes in 008, each test on a store of its own.
+    // Activation, support library, trial, reminder and the Support program, with their classes in Evratra.Secretary.Common, each test on a store of its own.
     public class SupportTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "support-" + Guid.NewGuid().ToString("N"));

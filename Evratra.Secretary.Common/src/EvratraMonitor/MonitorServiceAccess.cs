@@ -7,7 +7,7 @@ namespace Evratra.Secretary.EvratraMonitor.Service
     using Evratra.Secretary.BlackBox;
 
     /// <summary>
-    /// The program's client of the monitor service (part 006). Each call sends one request over the request pipe and
+    /// The program's client of the monitor service (EvratraWS). Each call sends one request over the request pipe and
     /// waits briefly for the reply on the reply pipe; a service that is absent or silent only means "not tracked".
     /// </summary>
     public class MonitorServiceAccess

@@ -1,7 +1,7 @@
 namespace Evratra.Secretary.EvratraMonitor.Service
 {
     /// <summary>
-    /// The client's copy of the service's request and pipe names (ServiceStr in part 006, which is internal there).
+    /// The client's copy of the service's request and pipe names (ServiceStr in EvratraWS, which is internal there).
     /// </summary>
     internal static class MonitorStr
     {
