@@ -12,8 +12,8 @@ namespace Evratra.Secretary.Support.Common
             {
                 // Matching is by process name only, so any process named "Secretary.Support"
                 // counts as running.
-                Process[] ticalerteProc = Process.GetProcessesByName("Secretary.Support");
-                return (ticalerteProc.Length > 0);
+                Process[] supportProcesses = Process.GetProcessesByName("Secretary.Support");
+                return (supportProcesses.Length > 0);
             }
         }
     }
