@@ -33,7 +33,7 @@ namespace Evratra.Secretary.SupportUploader
         protected override WebRequest GetWebRequest(Uri address)
         {
             WebRequest request = base.GetWebRequest(address);
-            if ((object)request is HttpWebRequest)
+            if (request is HttpWebRequest)
             {
                 // assign cookie
                 (request as HttpWebRequest).CookieContainer = this.m_container;
