@@ -95,24 +95,23 @@ namespace Evratra.Secretary.Support.Common
                 return false;
         }
 
-        public static string WebCall(string txturl)
+        public static string WebCall(string url)
         {
-            string get_data = "";
-            HttpWebRequest hwebreq = (HttpWebRequest)WebRequest.Create(txturl);
+            string data = "";
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
             // Every request shares one cookie container, which keeps the authenticated session
             // across calls.
-            hwebreq.CookieContainer = ckc;
-            StreamReader sr = new StreamReader(((HttpWebResponse)hwebreq.GetResponse()).GetResponseStream());
-            get_data = sr.ReadToEnd();
+            request.CookieContainer = ckc;
+            StreamReader sr = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream());
+            data = sr.ReadToEnd();
             sr.Close();
-            return get_data;
+            return data;
         }
 
         public static string Encode(string val)
         {
-            string valEncoded = HttpUtility.UrlEncode(val);
-            return valEncoded;
+            return HttpUtility.UrlEncode(val);
         }
         #endregion
         #region Methods............................
