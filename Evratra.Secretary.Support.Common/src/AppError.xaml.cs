@@ -98,7 +98,7 @@ namespace Evratra.Secretary.Support.Common
                     }
                 }
             }
-            catch (Exception e) { }
+            catch (Exception) { }
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)
