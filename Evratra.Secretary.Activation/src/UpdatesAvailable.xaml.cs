@@ -38,9 +38,9 @@ namespace Evratra.Secretary.Activation
         /// </summary>
         public static DialogResult ShowUpdatesAvailable()
         {
-            UpdatesAvailable UpdatesAvailable = new UpdatesAvailable();
-            UpdatesAvailable.ShowDialog();
-            return UpdatesAvailable.Result;
+            UpdatesAvailable updatesAvailable = new UpdatesAvailable();
+            updatesAvailable.ShowDialog();
+            return updatesAvailable.Result;
         }
 
 
@@ -74,7 +74,7 @@ namespace Evratra.Secretary.Activation
         /// </summary>
         static IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            return (IntPtr)0;
+            return IntPtr.Zero;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
