@@ -948,19 +948,19 @@ namespace Evratra.Secretary.TMod
         {
             if (history.Count > 1)
             {
-                TextBlock tb1 = history.Pop();
-                TextBlock tb2 = history.Pop();
-                if (tb2 == backBlock)
+                TextBlock current = history.Pop();
+                TextBlock previous = history.Pop();
+                if (previous == backBlock)
                 {
                     // Runs with the stack already popped twice, so it peeks the entry below the
                     // returned-to page and replaces what the caller's own SetBack showed.
                     SetBack();
-                    history.Push(tb2);
+                    history.Push(previous);
                 }
                 else
                 {
-                    history.Push(tb2);
-                    history.Push(tb1);
+                    history.Push(previous);
+                    history.Push(current);
                     history.Push(backBlock);
                 }
             }
