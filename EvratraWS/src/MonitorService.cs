@@ -32,9 +32,9 @@ namespace Evratra.Secretary.EvratraMonitor.Service
             {
                 Directory.CreateDirectory(path);
             }
-            System.IO.DirectoryInfo fd = new System.IO.DirectoryInfo(path);
+            System.IO.DirectoryInfo folder = new System.IO.DirectoryInfo(path);
             // Keeps the log folder out of the Windows content index.
-            fd.Attributes = fd.Attributes | FileAttributes.NotContentIndexed;
+            folder.Attributes = folder.Attributes | FileAttributes.NotContentIndexed;
             // Logging must be initialized before OnStart, which logs immediately.
             LLog.Initialize(path + "Log");
         }
@@ -45,8 +45,8 @@ namespace Evratra.Secretary.EvratraMonitor.Service
             // control manager, so OnStart is called directly with no arguments.
             if (ServiceHelper.IsDebug)
             {
-                MonitorService mys = new MonitorService();
-                mys.OnStart(new string[]{});
+                MonitorService service = new MonitorService();
+                service.OnStart(new string[]{});
             }
             else
             {
