@@ -86,31 +86,31 @@ namespace Evratra.Secretary.Support
 
                     using (FileStream fileStream = new FileStream(path, FileMode.Create, FileAccess.Write))
                     {
-                        HttpWebRequest myHTTP_REQUEST = (HttpWebRequest)WebRequest.Create(url);
-                        myHTTP_REQUEST.CookieContainer = WebUtils.ckc;
-                        using HttpWebResponse myHTTP_RESPONSE = (HttpWebResponse)myHTTP_REQUEST.GetResponse();
-                        using Stream myStream = myHTTP_RESPONSE.GetResponseStream();
+                        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+                        request.CookieContainer = WebUtils.ckc;
+                        using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                        using Stream responseStream = response.GetResponseStream();
 
                         long bytesDownloaded = 0;
                         int bytesCount = 100000;
-                        long fileSize = myHTTP_RESPONSE.ContentLength;
+                        long fileSize = response.ContentLength;
                         byte[] buffer = new byte[bytesCount];
 
-                        int count = myStream.Read(buffer, 0, bytesCount);
+                        int count = responseStream.Read(buffer, 0, bytesCount);
                         while (count > 0)
                         {
                             if (cancelDownload) break;
 
                             fileStream.Write(buffer, 0, count);
                             bytesDownloaded += count;
-                            count = myStream.Read(buffer, 0, bytesCount);
+                            count = responseStream.Read(buffer, 0, bytesCount);
 
                             if (fileSize > 0) SetProgress((int)(100L * bytesDownloaded / fileSize));
 
                             System.Threading.Thread.Sleep(10);
                         }
 
-                        myStream.Close();
+                        responseStream.Close();
                         fileStream.Flush();
                         fileStream.Close();
 
