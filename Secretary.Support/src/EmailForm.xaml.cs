@@ -33,24 +33,24 @@ namespace Evratra.Secretary.Support
 
         private string GetEmail(string serial)
         {
-            String getEmail = LSStore.Read(SupportPaths.RegKey_Email);
-            if (getEmail == null)
+            String email = LSStore.Read(SupportPaths.RegKey_Email);
+            if (email == null)
             {
                 try {
                     if (WebUtils.Connect())
                     {
-                        String getCall = WebUtils.WebCall(SupportPaths.URL_GetUserEmail +
+                        String serverEmail = WebUtils.WebCall(SupportPaths.URL_GetUserEmail +
                             "?token=" + HttpUtility.UrlEncode(ActivationLib.EToken));
-                        if (getCall != null && getCall != "")
+                        if (serverEmail != null && serverEmail != "")
                         {
-                            LSStore.Write(SupportPaths.RegKey_Email, getCall);
+                            LSStore.Write(SupportPaths.RegKey_Email, serverEmail);
                         }
-                        getEmail = getCall;
+                        email = serverEmail;
                     }
                 }
                 catch (Exception) { }
             }
-            return getEmail ?? "";
+            return email ?? "";
         }
 
         private void Submit()
@@ -59,9 +59,9 @@ namespace Evratra.Secretary.Support
             {
                 if (WebUtils.Connect())
                 {
-                    String callString = WebUtils.WebCall(SupportPaths.URL_SetUserEmail +
+                    String reply = WebUtils.WebCall(SupportPaths.URL_SetUserEmail +
                             "?token=" + HttpUtility.UrlEncode(ActivationLib.EToken) + "&email=" + HttpUtility.UrlEncode(EmailTxt.Text));
-                    if (callString == "OK")
+                    if (reply == "OK")
                     {
                         LSStore.Write(SupportPaths.RegKey_Email, EmailTxt.Text);
                         MsgTxt.Text = "Your email has been updated successfully. Subsequent support and updates will be sent to " + EmailTxt.Text + ".";
