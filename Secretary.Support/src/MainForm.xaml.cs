@@ -453,12 +453,12 @@ namespace Evratra.Secretary.Support
             if (Directory.Exists(SupportPaths.File_Backup))
             {
                 var UserChoice = LSS.LSStore.Read(SupportPaths.RegKey_AllowRollBack);
-                // Despite the name, this lists files directly in the backup folder; subfolders
-                // alone count as nothing to restore.
-                string[] allFolders = Directory.GetFiles(SupportPaths.File_Backup);
+                // Only files directly in the backup folder count; subfolders alone count as
+                // nothing to restore.
+                string[] backupFiles = Directory.GetFiles(SupportPaths.File_Backup);
 
                 // Check if theres something to restore
-                if (allFolders.Length != 0
+                if (backupFiles.Length != 0
                     && UserChoice == "1")
                     return true;
             }
@@ -769,7 +769,7 @@ namespace Evratra.Secretary.Support
 
                     var startDate = AuthServicesClient.GetDateTimeFromSerial(serial);
 
-                    string cre = startDate.ToString("dd/MM/yyyy");
+                    string licenseStart = startDate.ToString("dd/MM/yyyy");
 
                     var lastupdatedstr = LSS.LSStore.Read(SupportPaths.RegKey_LastUpdateDate);
                     var rollbackonstr = LSS.LSStore.Read(SupportPaths.RegKey_RollBackon);
@@ -779,7 +779,7 @@ namespace Evratra.Secretary.Support
                     var Text = string.Format(
                         "Product Name:\tEvratra Secretary \r\nProduct Version:\t{0} \r\nProduct Serial:\t{1} \r\nPurchase Email:\t{3} \r\nLicense Start:\t{4} \r\nLicense End:\t{2} \r\n",
  currentVersion, serial, expirationDate,
- regEmail, cre
+ regEmail, licenseStart
 );
 
                     if (lastupdatedstr != null && lastupdatedstr != "")
