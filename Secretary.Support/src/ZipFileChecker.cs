@@ -11,7 +11,7 @@ namespace Evratra.Secretary.Support
             {
                 if (File.Exists(path))
                 {
-                    Stream sr = Stream.Null;
+                    Stream sink = Stream.Null;
                     using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(path))
                     {
                         try
@@ -19,7 +19,7 @@ namespace Evratra.Secretary.Support
                             foreach (Ionic.Zip.ZipEntry entry in zip)
                             {
                                 if (entry.IsDirectory) continue;
-                                entry.Extract(sr);
+                                entry.Extract(sink);
                             }
                         }
                         catch (Exception) { return false; }
