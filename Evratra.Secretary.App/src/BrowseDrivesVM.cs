@@ -58,7 +58,7 @@ namespace Evratra.Secretary.App
                            if (!di.RootDirectory.FullName.TrimEnd(new char[] { '\\' }).Contains("\\"))
                            {
                                {
-                                   bool onetof = false;
+                                   bool listed = false;
                                    for (int j = directories.Count - 1; j >= 0; j--)
                                    {
                                        FolderVM fvm1 = (FolderVM)directories[j];
@@ -68,11 +68,11 @@ namespace Evratra.Secretary.App
                                        // drive and no duplicate is added.
                                        if (path.Equals(di.Name.TrimEnd(new char[] { '\\' }), StringComparison.InvariantCultureIgnoreCase))
                                        {
-                                           onetof = true;
+                                           listed = true;
                                            break;
                                        }
                                    }
-                                   if (!onetof)
+                                   if (!listed)
                                    {
                                        DriveVM dvm = new DriveVM(di.RootDirectory.FullName);
                                        directories.Add(dvm);
