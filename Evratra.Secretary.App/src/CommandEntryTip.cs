@@ -33,13 +33,13 @@ namespace Evratra.Secretary.App
             this.pane = pane;
             pane.SizeChanged += new SizeChangedEventHandler(pane_SizeChanged);
             focus.State.PropertyChanged += new PropertyChangedEventHandler(State_PropertyChanged);
-            FunctionTipTriggered += new FunctionTipTriggered(TickUntickTip_FunctionTipTriggered);
+            FunctionTipTriggered += new FunctionTipTriggered(CommandEntryTip_FunctionTipTriggered);
         }
 
         /// <summary>
         /// Another tip with a higher priority has taken over, so this one closes.
         /// </summary>
-        void TickUntickTip_FunctionTipTriggered()
+        void CommandEntryTip_FunctionTipTriggered()
         {
             if (CurrentPriority > Priority)
             {
