@@ -124,7 +124,7 @@ namespace Evratra.Secretary.App
         private Int32 CriteriaPos(AbstractCriteria criteria)
         {
             Boolean found = false;
-            Int32 l = 0;
+            Int32 pos = 0;
             foreach (CriteriaVM s in this.Items)
             {
 
@@ -134,10 +134,10 @@ namespace Evratra.Secretary.App
                     break;
                 }
 
-                l++;
+                pos++;
             }
 
-            if (found) return l;
+            if (found) return pos;
             else return -1;
         }
 
@@ -149,13 +149,13 @@ namespace Evratra.Secretary.App
         {
             get
             {
-                Int32 h = 0;
+                Int32 pos = 0;
                 foreach (CriteriaVM s in this.Items)
                 {
                     if (s.Criteria == Evratra.Secretary.App.Domain.Model.LSearch.SearchQuery.ActiveCriteria)
                         break;
 
-                    h++;
+                    pos++;
                 }
                 // A matches criterion with TickCount 0 reports -1, so no row shows as selected.
                 if (Evratra.Secretary.App.Domain.Model.LSearch.SearchQuery.ActiveCriteria is MatchesCriteria)
@@ -166,7 +166,7 @@ namespace Evratra.Secretary.App
                 }
 
                 // An active criterion that is not listed (or none) selects no row either.
-                return h < this.Count ? h : -1;
+                return pos < this.Count ? pos : -1;
             }
 
             set
