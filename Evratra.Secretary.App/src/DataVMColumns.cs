@@ -17,21 +17,21 @@ namespace Evratra.Secretary.App
     /// </summary>
     public class DataVMColumns : BaseVM, INotifyPropertyChanged
     {
-        static DataVMColumns col = null;
-        ColumnsSet hc;
+        static DataVMColumns instance = null;
+        ColumnsSet columnsSet;
 
         /// <summary>
         /// Lazy creation without locking; meant for use from the UI thread.
         /// </summary>
         public static DataVMColumns GetDataVMColumns()
         {
-            if (col == null)
+            if (instance == null)
             {
-                col = new DataVMColumns();
-                col.SetColumns();
+                instance = new DataVMColumns();
+                instance.SetColumns();
             }
 
-            return col;
+            return instance;
         }
 
         public int ColumnAIconLeft { get; set; }
@@ -107,13 +107,13 @@ namespace Evratra.Secretary.App
             // 399.
             ColumnBLeft = ColumnALeft + ColumnAWidth + 2;
             ColumnCLeft = ColumnBLeft + ColumnBWidth + 2;
-            if (hc != null) hc();
+            if (columnsSet != null) columnsSet();
         }
 
         public event ColumnsSet ColumnsSet
         {
-            add { hc += value; }
-            remove { hc -= value; }
+            add { columnsSet += value; }
+            remove { columnsSet -= value; }
         }
     }
     #endregion
