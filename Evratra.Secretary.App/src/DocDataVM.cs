@@ -11,7 +11,7 @@ namespace Evratra.Secretary.App
     /// </summary>
     class DocDataVM : INotifyPropertyChanged
     {
-        private static StaticDocChangedEventHandler ds;
+        private static StaticDocChangedEventHandler staticDocChanged;
         private DataVM dataVM;
         private ViewManager view;
         private bool isFixedTab;
@@ -22,8 +22,8 @@ namespace Evratra.Secretary.App
 
         public static event StaticDocChangedEventHandler StaticDocChanged
         {
-            add { lock (typeof(DocDataVM)) { ds += value; } }
-            remove { lock (typeof(DocDataVM)) { ds -= value; } }
+            add { lock (typeof(DocDataVM)) { staticDocChanged += value; } }
+            remove { lock (typeof(DocDataVM)) { staticDocChanged -= value; } }
         }
 
         HistoryVM<KeyValuePair<DataVM, IDataDisplayContext>> history = new HistoryVM<KeyValuePair<DataVM, IDataDisplayContext>>();
@@ -130,7 +130,7 @@ namespace Evratra.Secretary.App
                     // as selected.
                     curDataVM = this;
                     Domain.Model.DoTabChanged();
-                    if (ds != null) ds(this);
+                    if (staticDocChanged != null) staticDocChanged(this);
                 }
             }
         }
