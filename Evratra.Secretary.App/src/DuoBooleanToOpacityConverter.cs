@@ -20,17 +20,17 @@ namespace Evratra.Secretary.App
             // Unticked always dims to 0.5; an unticked item that changed is 0.8; ticked is 1.
             if (untickedComp)
             {
-                return (double)0.5;
+                return 0.5;
             }
 
             if (!tickedComp && !changedState)
             {
-                return (double)0.5;
+                return 0.5;
             }
 
             if (!tickedComp && changedState)
             {
-                return (double)0.8;
+                return 0.8;
             }
             return (double)1;
         }
