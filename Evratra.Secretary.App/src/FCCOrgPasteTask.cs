@@ -40,159 +40,159 @@ namespace Evratra.Secretary.App
         /// </summary>
         public override void RunQueuedActions()
         {
-            if (CheckOrg.IsOrgOK() is true)
+            if (CheckOrg.IsOrgOK())
             {
                 Domain.Model.LOrganise.BeginRangeModification();
                 try
                 {
-                    Organise.OrgItem moveGfrom = null;
+                    Organise.OrgItem sourceGroup = null;
                     // cItems[0] is cast to OrgGroupVM and must be one. An empty list or another
                     // type throws, and the catch below logs it.
-                    Organise.OrgItem Gto = ((OrgGroupVM)cItems[0]).OrgItem;
-                    List<OrgLink> v1 = new List<OrgLink>();
+                    Organise.OrgItem targetGroup = ((OrgGroupVM)cItems[0]).OrgItem;
+                    List<OrgLink> links = new List<OrgLink>();
 
                     if (!clip_isCut)
                     {
-                        List<Object> d = clip_domain;
+                        List<Object> items = clip_domain;
 
-                        int cmm = 0;
-                        int cm = d.Count;
+                        int done = 0;
+                        int count = items.Count;
 
                         // An empty clipboard records no undo step. A cancelled paste still pushes
                         // one holding only the links made before the break.
-                        if (cm > 0)
+                        if (count > 0)
                         {
-                            foreach (var od in d)
+                            foreach (var item in items)
                             {
-                                if (base.CancelPending is true)
+                                if (base.CancelPending)
                                 {
                                     break;
                                 }
                                 // Progress is reported before the item is handled, so 4 items give
                                 // 25, 50, 75 and 100.
-                                ReportProgress(100 * (++cmm) / cm);
+                                ReportProgress(100 * (++done) / count);
                                 // Group ID 0 never takes data items, and only DataVM entries are
                                 // linked on a copy.
-                                if(Gto.ID != 0 && od is DataVM)
+                                if(targetGroup.ID != 0 && item is DataVM)
                                 {
-                                    var oic = DataHelper.GetOrgItem(od);
-                                    if (oic is null)
+                                    var orgItem = DataHelper.GetOrgItem(item);
+                                    if (orgItem is null)
                                     {
-                                        oic = DataHelper.CreateOrgItem(od);
+                                        orgItem = DataHelper.CreateOrgItem(item);
                                     }
 
-                                    if (oic != null && !(Gto.Items.Contains(oic)))
+                                    if (orgItem != null && !(targetGroup.Items.Contains(orgItem)))
                                     {
-                                        Gto.AddItem(oic);
+                                        targetGroup.AddItem(orgItem);
                                         // The new member takes every tag set to true on the target
                                         // group. Tags set to false are not cleared on it.
-                                        foreach (int did in Gto.Tags.Keys)
+                                        foreach (int tagId in targetGroup.Tags.Keys)
                                         {
-                                            if (Gto.Tags[did])
+                                            if (targetGroup.Tags[tagId])
                                             {
-                                                Domain.Model.LOrganise.SetTag(oic, did);
+                                                Domain.Model.LOrganise.SetTag(orgItem, tagId);
                                             }
                                         }
                                         // The false flag records that the item was not already in
                                         // the group. The cut branch uses the same flag when it is
                                         // computed.
-                                        v1.Add(new OrgLink(Gto, oic, false));
+                                        links.Add(new OrgLink(targetGroup, orgItem, false));
                                     }
                                 }
                             }
 
-                            OrgLinkAction v2 = new OrgLinkAction(v1);
-                            GlobalOrgAction.Instance.PushUndo(v2);
+                            OrgLinkAction action = new OrgLinkAction(links);
+                            GlobalOrgAction.Instance.PushUndo(action);
                             GlobalOrgAction.Instance.ClearRedo();
                         }
                     }
                     else if (clip_isCut && clip_isOrgIntra)
                     {
-                        List<Object> d = clip_domain;
+                        List<Object> items = clip_domain;
 
-                        int cmm = 0;
-                        int cm = d.Count;
+                        int done = 0;
+                        int count = items.Count;
 
-                        if (cm > 0)
+                        if (count > 0)
                         {
-                            foreach (var od in d)
+                            foreach (var item in items)
                             {
-                                if (base.CancelPending is true)
+                                if (base.CancelPending)
                                 {
                                     break;
                                 }
 
-                                if (Gto.ID != 0 && od is DataVM)
+                                if (targetGroup.ID != 0 && item is DataVM)
                                 {
-                                    var odt = (DataVM)od;
+                                    var dataVM = (DataVM)item;
                                     // Items already in the target, or with no parent, are skipped,
                                     // so a cut onto the same group does nothing.
-                                    if (odt.OrgParent != Gto && odt.OrgParent != null)
+                                    if (dataVM.OrgParent != targetGroup && dataVM.OrgParent != null)
                                     {
-                                        // cf stays true when the item was already a member. Undo
+                                        // wasMember stays true when the item was already a member. Undo
                                         // then knows not to unlink it from the target.
-                                        bool cf = true;
-                                        OrgItem oic = DataHelper.GetOrgItem(od);
+                                        bool wasMember = true;
+                                        OrgItem orgItem = DataHelper.GetOrgItem(item);
 
-                                        if (oic is null)
+                                        if (orgItem is null)
                                         {
-                                            oic = DataHelper.CreateOrgItem(od);
+                                            orgItem = DataHelper.CreateOrgItem(item);
                                         }
 
-                                        if (oic != null)
+                                        if (orgItem != null)
                                         {
-                                            if (!(Gto.Items.Contains(oic)))
+                                            if (!(targetGroup.Items.Contains(orgItem)))
                                             {
-                                                cf = false;
-                                                Gto.AddItem(oic);
-                                                foreach (int did in Gto.Tags.Keys)
+                                                wasMember = false;
+                                                targetGroup.AddItem(orgItem);
+                                                foreach (int tagId in targetGroup.Tags.Keys)
                                                 {
-                                                    if (Gto.Tags[did])
+                                                    if (targetGroup.Tags[tagId])
                                                     {
-                                                        Domain.Model.LOrganise.SetTag(oic, did);
+                                                        Domain.Model.LOrganise.SetTag(orgItem, tagId);
                                                     }
                                                 }
                                             }
                                             // The item is unlinked from its old parent even if it
                                             // was already in the target, so the cut still takes
                                             // effect.
-                                            odt.OrgParent.RemoveItem(oic);
+                                            dataVM.OrgParent.RemoveItem(orgItem);
                                             
                                             // Only the first source parent is kept. The undo step
                                             // restores every link against that one group, even
                                             // when items came from several.
-                                            if(moveGfrom == null)
+                                            if(sourceGroup == null)
                                             {
-                                                moveGfrom = odt.OrgParent;
+                                                sourceGroup = dataVM.OrgParent;
                                             }
-                                            v1.Add(new OrgLink(Gto, oic, cf));
+                                            links.Add(new OrgLink(targetGroup, orgItem, wasMember));
                                         }
                                     }
                                 }
 
-                                if (od is OrgGroupVM)
+                                if (item is OrgGroupVM)
                                 {
-                                    OrgItem odm = DataHelper.GetOrgItem(od);
+                                    OrgItem groupItem = DataHelper.GetOrgItem(item);
                                     // A group cannot be moved into itself or into one of its own
                                     // descendants, which would make a cycle. Groups are moved even
                                     // when the target ID is 0.
-                                    if (odm != null && !(Gto.Items.Contains(odm)) && odm != Gto && !(Gto.GetAscendants().Contains(odm)))
+                                    if (groupItem != null && !(targetGroup.Items.Contains(groupItem)) && groupItem != targetGroup && !(targetGroup.GetAscendants().Contains(groupItem)))
                                     {
                                         // Only the first parent is used as the move source.
-                                        OrgItem odp = odm.GetParents()[0];
-                                        odp.MoveItem(odm, Gto);
-                                        if(moveGfrom == null)
+                                        OrgItem oldParent = groupItem.GetParents()[0];
+                                        oldParent.MoveItem(groupItem, targetGroup);
+                                        if(sourceGroup == null)
                                         {
-                                            moveGfrom = odp;
+                                            sourceGroup = oldParent;
                                         }
-                                        v1.Add(new OrgLink(Gto, odm, false));
+                                        links.Add(new OrgLink(targetGroup, groupItem, false));
                                     }
                                 }
 
-                                ReportProgress(100 * (++cmm) / cm);
+                                ReportProgress(100 * (++done) / count);
                             }
-                            OrgLinkUnLinkAction v2 = new OrgLinkUnLinkAction(moveGfrom, v1);
-                            GlobalOrgAction.Instance.PushUndo(v2);
+                            OrgLinkUnLinkAction action = new OrgLinkUnLinkAction(sourceGroup, links);
+                            GlobalOrgAction.Instance.PushUndo(action);
                             GlobalOrgAction.Instance.ClearRedo();
 
                             // The clipboard is cleared on the UI thread at Send priority, so the
@@ -206,17 +206,17 @@ namespace Evratra.Secretary.App
                                     Domain.Model.FloatContext.MenuPasteOrgItem.IsEnabled = false;
                                     Domain.Model.DoClipboardChanged();
                                 }
-                                catch (Exception ex3)
+                                catch (Exception ex)
                                 {
-                                    LLog.ErrorException(ex3.Message, ex3);
+                                    LLog.ErrorException(ex.Message, ex);
                                 }
                             }, DispatcherPriority.Send);
                         }
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    LLog.ErrorException(ex2.Message, ex2);
+                    LLog.ErrorException(ex.Message, ex);
                 }
                 Domain.Model.LOrganise.EndRangeModification();
             }
