@@ -32,7 +32,7 @@ namespace Evratra.Secretary.App
 		
 		private IconBrowseTip iconBrowseTip;
 
-		private BrowseDrivesVM dvm;
+		private BrowseDrivesVM drivesVM;
 		private bool internalignoreSelChange = false;
 
 		private object selbrowsevm = null;
@@ -121,15 +121,15 @@ namespace Evratra.Secretary.App
 		#region General
 		private void LOrganise_orgItemRemoved(object sender, Organise.OrgParentItemEventArgs args)
 		{
-			Organise.OrgItem i = args.Item;
-			Organise.OrgItem p = args.Parent;
+			Organise.OrgItem item = args.Item;
+			Organise.OrgItem parent = args.Parent;
 
 			if (currentContext is OrganiserDisplayContext)
 			{
-				OrganiserDisplayContext Context = (OrganiserDisplayContext)currentContext;
+				OrganiserDisplayContext orgContext = (OrganiserDisplayContext)currentContext;
 				// If the organiser item behind the current context is removed, the context and its
 				// label are cleared.
-				if (Context.ParentID == p.ID && Context.ItemID == i.ID) {
+				if (orgContext.ParentID == parent.ID && orgContext.ItemID == item.ID) {
 					currentContext = null;
 					whereVM.DisplayStr = "";
 				}
@@ -304,11 +304,11 @@ namespace Evratra.Secretary.App
 
 				// Copies pathInternalLoad into a local because the flag is reset before the
 				// deferred delegate runs.
-				bool ipi = pathInternalLoad;
+				bool pathInternal = pathInternalLoad;
                 
                 // Fills the results asynchronously. Each step calls HasNewRun, so a later
                 // navigation abandons this one before it writes into finalRes. Path-trail clicks
-                // (ipi) run at Send priority so the list refreshes at once. Ordinary navigation
+                // (pathInternal) run at Send priority so the list refreshes at once. Ordinary navigation
                 // runs at Background.
                 Run(() =>
 				{
@@ -316,7 +316,7 @@ namespace Evratra.Secretary.App
 					{
 						if (HasNewRun(check)) return;
 
-						if (!ipi)
+						if (!pathInternal)
 						{
 							BrowsePathVM pathVM = new BrowsePathVM(pathUnits);
 							VisualGroupVM pathG = new VisualGroupVM();
@@ -349,9 +349,9 @@ namespace Evratra.Secretary.App
 							selbrowsevm = null;
 						}						
 
-                        if (!ipi) resultsList.ScrollToOrigin();
+                        if (!pathInternal) resultsList.ScrollToOrigin();
 						
-                        if (ipi)
+                        if (pathInternal)
                         {
 							ADelegate a = delegate() {
                                 try
@@ -367,7 +367,7 @@ namespace Evratra.Secretary.App
 					}
 					catch (Exception e) { LLog.ErrorException(e.Message, e); }
 				}
-				, (!ipi ? DispatcherPriority.Background : DispatcherPriority.Send));
+				, (!pathInternal ? DispatcherPriority.Background : DispatcherPriority.Send));
 
 				// History records the path, the deep path and the context, so Back and Forward can
 				// rebuild the grayed trail. SetToCurrentHistory passes hist = false so that
@@ -610,8 +610,8 @@ namespace Evratra.Secretary.App
 		{						
 			iconBrowseTip = new IconBrowseTip(SingleClickTipsCanvas, resultsList, PaneFocus);
 
-			dvm = new BrowseDrivesVM();
-			foldersView.ItemsSource = dvm.Drives;
+			drivesVM = new BrowseDrivesVM();
+			foldersView.ItemsSource = drivesVM.Drives;
 		}
 
 		private void foldersView_GotFocus(object sender, RoutedEventArgs e)
@@ -756,7 +756,7 @@ namespace Evratra.Secretary.App
 				}
 			}
 
-			ObservableCollection<object> currentItemSource = dvm.Drives;
+			ObservableCollection<object> currentItemSource = drivesVM.Drives;
 			while (folders.Count > 0)
 			{
 				string s = folders.Pop();
@@ -764,7 +764,7 @@ namespace Evratra.Secretary.App
 				{
 					if (FolderVM.CleanPath(fvm.Folder.Path).Equals(s))
 					{
-						if ((currentItemSource == dvm.Drives) && (!fvm.IsTreeExpanded))
+						if ((currentItemSource == drivesVM.Drives) && (!fvm.IsTreeExpanded))
 						{
 							// An empty collection ends the walk, so the final loop selects
 							// nothing.
@@ -1305,13 +1305,13 @@ namespace Evratra.Secretary.App
 			{
 				try
 				{
-					BrowseDisplayContext Context = (BrowseDisplayContext)docContext;					
+					BrowseDisplayContext browseContext = (BrowseDisplayContext)docContext;					
 					// The folder is reloaded only when the tracked folder differs from the
 					// context's folder, ignoring case.
-					if ((!(Domain.Model.TrackedCollection is LFolder)) || (!((LFolder)Domain.Model.TrackedCollection).Path.ToLower().Equals(Context.FolderPath.ToLower())))
+					if ((!(Domain.Model.TrackedCollection is LFolder)) || (!((LFolder)Domain.Model.TrackedCollection).Path.ToLower().Equals(browseContext.FolderPath.ToLower())))
 					{
 						Domain.Model.TrackedContext = null;
-						Domain.Model.TrackedCollection = new LFolder(Context.FolderPath);
+						Domain.Model.TrackedCollection = new LFolder(browseContext.FolderPath);
 					}
 
 					if (System.IO.File.Exists(((BrowseDisplayContext)docContext).Path))
@@ -1322,7 +1322,7 @@ namespace Evratra.Secretary.App
 					PaneFocus.Activate("Browse");
 					PaneFocus.Focus("Browse");
 					
-					Highlight(Context.Path);
+					Highlight(browseContext.Path);
 				}
 				catch (Exception e) { LLog.ErrorException(e.Message, e); }
 			}
@@ -1359,7 +1359,7 @@ namespace Evratra.Secretary.App
 				items = new List<object>(dragInfo.SourceItems.Cast<object>());
 			}
 
-			LDragDropManager.SetBrowse((IDataObject)(object)dragInfo.Data, items);
+			LDragDropManager.SetBrowse((IDataObject)dragInfo.Data, items);
 		}
 		#endregion
 
@@ -1370,16 +1370,16 @@ namespace Evratra.Secretary.App
 			{
 				// Drops are accepted only onto a folder node. Data that comes from this pane's own
 				// drag, or that is empty, is refused, as are organiser data containing groups.
-				if ((!LDragDropManager.IsBrowse((IDataObject)(object)dropInfo.Data)) &&
-						(LDragDropManager.HasItems((IDataObject)(object)dropInfo.Data)) &&
+				if ((!LDragDropManager.IsBrowse((IDataObject)dropInfo.Data)) &&
+						(LDragDropManager.HasItems((IDataObject)dropInfo.Data)) &&
 						(dropInfo.TargetItem is FolderVM))
 				{
-					if (!LDragDropManager.IsOrg((IDataObject)(object)dropInfo.Data))
+					if (!LDragDropManager.IsOrg((IDataObject)dropInfo.Data))
 					{
 						dropInfo.DropTargetAdorner = DropTargetAdorners.Highlight;
 						dropInfo.Effects = DragDropEffects.Copy;
 					}
-					else if (!LDragDropManager.ContainsOrgGroups((IDataObject)(object)dropInfo.Data))
+					else if (!LDragDropManager.ContainsOrgGroups((IDataObject)dropInfo.Data))
 					{
 						dropInfo.DropTargetAdorner = DropTargetAdorners.Highlight;
 						dropInfo.Effects = DragDropEffects.Copy;
@@ -1390,16 +1390,16 @@ namespace Evratra.Secretary.App
 			{
 				// On the list, the drop goes to the current folder (empty space) or to a folder
 				// row. A folder must be shown, so currentPath must not be empty.
-				if ((currentPath != "") && (!LDragDropManager.IsBrowse((IDataObject)(object)dropInfo.Data)) &&
-						(LDragDropManager.HasItems((IDataObject)(object)dropInfo.Data)) &&
-				((dropInfo.TargetItem == null) || ((dropInfo.TargetItem is TreeNode) && (((TreeNode)(object)dropInfo.TargetItem).Tag is FolderVM))))
+				if ((currentPath != "") && (!LDragDropManager.IsBrowse((IDataObject)dropInfo.Data)) &&
+						(LDragDropManager.HasItems((IDataObject)dropInfo.Data)) &&
+				((dropInfo.TargetItem == null) || ((dropInfo.TargetItem is TreeNode) && (((TreeNode)dropInfo.TargetItem).Tag is FolderVM))))
 				{
-					if (!LDragDropManager.IsOrg((IDataObject)(object)dropInfo.Data))
+					if (!LDragDropManager.IsOrg((IDataObject)dropInfo.Data))
 					{
 						dropInfo.DropTargetAdorner = DropTargetAdorners.Highlight;
 						dropInfo.Effects = DragDropEffects.Copy;
 					}
-					else if (!LDragDropManager.ContainsOrgGroups((IDataObject)(object)dropInfo.Data))
+					else if (!LDragDropManager.ContainsOrgGroups((IDataObject)dropInfo.Data))
 					{
 						dropInfo.DropTargetAdorner = DropTargetAdorners.Highlight;
 						dropInfo.Effects = DragDropEffects.Copy;
@@ -1425,7 +1425,7 @@ namespace Evratra.Secretary.App
 			{
 				try
 				{
-					List<string> items = LDragDropManager.GetSystem((IDataObject)(object)dropInfo.Data);
+					List<string> items = LDragDropManager.GetSystem((IDataObject)dropInfo.Data);
 					
                     if (items.Count > 0)
 					{
@@ -1441,11 +1441,11 @@ namespace Evratra.Secretary.App
 
 			if (dropInfo.VisualTarget is TreeView)
 			{
-				path = ((FolderVM)(object)dropInfo.TargetItem).Folder.Path;
+				path = ((FolderVM)dropInfo.TargetItem).Folder.Path;
 			}
 			else if ((dropInfo.VisualTarget is TreeList) && (dropInfo.TargetItem != null))
 			{
-				path = ((FolderVM)((TreeNode)(object)dropInfo.TargetItem).Tag).Folder.Path;
+				path = ((FolderVM)((TreeNode)dropInfo.TargetItem).Tag).Folder.Path;
 			}
 
 			// An empty path, meaning no folder is shown and no folder was targeted, cancels the
@@ -1530,7 +1530,7 @@ namespace Evratra.Secretary.App
 			Domain.Model.TrackedCollectionChanged -= Model_DocumentColChanged;
 			Domain.Model.WhereEvent -= Model_DoWhereEvent;
 			Domain.Model.LOrganise.orgItemRemoved -= LOrganise_orgItemRemoved;
-			dvm.Dispose();
+			drivesVM.Dispose();
 		}
 		#endregion		
    }
