@@ -521,7 +521,7 @@ namespace Evratra.Secretary.App
             this._ALL_FileVM_FolderVM_MailVM_Exist = true;
 
             // Check OrgItems
-            bool hasOrgGroup=false;
+            bool hasNonGroup=false;
             bool hasOrgItemExclSys = false;
             bool hasSys = false;
             Organise.OrgItem i;
@@ -531,11 +531,11 @@ namespace Evratra.Secretary.App
                 
                 if (i != null)
                 {
-                    // hasOrgGroup is set when an org item is not a group, despite its name. This
-                    // makes _OrgItems_Not_All_Groups true only when at least one item is something
+                    // hasNonGroup is set when an org item is not a group. This makes
+                    // _OrgItems_Not_All_Groups true only when at least one item is something
                     // other than a group.
                     if (i.Type != OrgType.Group)
-                        hasOrgGroup = true;
+                        hasNonGroup = true;
 
                     if (!i.IsSystem())
                         hasOrgItemExclSys = true;
@@ -603,7 +603,7 @@ namespace Evratra.Secretary.App
             this._OrgItems_Not_All_Sys = this._OrgItems_All==false?false:hasOrgItemExclSys;
             // True only when every item is in the organiser and at least one of them is not a
             // group.
-            this._OrgItems_Not_All_Groups = this._OrgItems_All == false ? false : hasOrgGroup;
+            this._OrgItems_Not_All_Groups = this._OrgItems_All == false ? false : hasNonGroup;
         }
 
         /// <summary>
@@ -661,7 +661,7 @@ namespace Evratra.Secretary.App
                 bool iterState;
                 // Tag ids 2 to 4 are looked up as organiser items. A tag counts as set only when
                 // every selected org item is in that tag item's Items.
-                for (i = 2; i <= 4; i++)
+                for (i = OrgItem.SYS_TAG_IN_SIGHT; i <= OrgItem.SYS_TAG_INTERESTING; i++)
                 {
                     // init
                     iterState = true;
@@ -686,7 +686,7 @@ namespace Evratra.Secretary.App
                     }
 
                     // set
-                    kiiStates[i - 2] = iterState;
+                    kiiStates[i - OrgItem.SYS_TAG_IN_SIGHT] = iterState;
                 }
 
                 // All selected items carrying the tag shows "Remove from". Otherwise "Add to" is
@@ -1171,19 +1171,19 @@ namespace Evratra.Secretary.App
         private void MenuInSight_Click(object sender, RoutedEventArgs e)
         {
             LogUsage("MenuInSight_Click");
-            SetTag(2);
+            SetTag(OrgItem.SYS_TAG_IN_SIGHT);
         }
 
         private void MenuImportant_Click(object sender, RoutedEventArgs e)
         {
             LogUsage("MenuImportant_Click");
-            SetTag(3);
+            SetTag(OrgItem.SYS_TAG_IMPORTANT);
         }
 
         private void MenuInteresting_Click(object sender, RoutedEventArgs e)
         {
             LogUsage("MenuInteresting_Click");
-            SetTag(4);
+            SetTag(OrgItem.SYS_TAG_INTERESTING);
         }
 
         /// <summary>
@@ -1247,8 +1247,8 @@ namespace Evratra.Secretary.App
                 // the old redo history invalid.
                 OrgLink lnk = new OrgLink(containerItem, groupItem, false);
                 List<OrgLink> lnks = new List<OrgLink>();lnks.Add(lnk);
-                OrgLinkAction a = new OrgLinkAction(lnks, groupItem);
-                GlobalOrgAction.Instance.PushUndo(a);
+                OrgLinkAction action = new OrgLinkAction(lnks, groupItem);
+                GlobalOrgAction.Instance.PushUndo(action);
                 GlobalOrgAction.Instance.ClearRedo();
 
                 Domain.Model.LOrganise.InformOrgModified();
@@ -1708,7 +1708,7 @@ namespace Evratra.Secretary.App
 
                     MenuItem menuItem = new MenuItem();
                     menuItem.Header = str;
-                    // OrgLocItem_Clicked reads ok[1] as the group and ok[0] as the item, so the
+                    // OrgLocItem_Clicked reads ids[1] as the group and ids[0] as the item, so the
                     // order here must be kept.
                     menuItem.Tag=new List<int>(){item.ID,id}; // Item id first, then parent id
                     menuItem.Click += new RoutedEventHandler(OrgLocItem_Clicked);
@@ -1724,8 +1724,8 @@ namespace Evratra.Secretary.App
             {
                 try
                 {
-                    System.Collections.Generic.List<int> ok = ((MenuItem)sender).Tag as System.Collections.Generic.List<int>;
-                    Domain.Model.DoWhere(new OrganiserDisplayContext(ok[1], ok[0]));
+                    System.Collections.Generic.List<int> ids = ((MenuItem)sender).Tag as System.Collections.Generic.List<int>;
+                    Domain.Model.DoWhere(new OrganiserDisplayContext(ids[1], ids[0]));
 
                 }
                 catch (Exception x)
