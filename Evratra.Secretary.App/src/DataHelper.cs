@@ -28,7 +28,7 @@ namespace Evratra.Secretary.App
         /// <summary>
         /// Work queue for the monitor thread; every Enqueue and Dequeue takes this lock.
         /// </summary>
-        static Queue<object> monitorO = new Queue<object>();
+        static Queue<object> monitorQueue = new Queue<object>();
 
         /// <summary>
         /// Brings a file or folder entry up to date with the path LMonitor reports for it. Null
@@ -128,9 +128,9 @@ namespace Evratra.Secretary.App
                 monitorThread.Start();
             }
 
-            lock (monitorO)
+            lock (monitorQueue)
             {
-                monitorO.Enqueue(o);
+                monitorQueue.Enqueue(o);
             }
 
         }
@@ -149,14 +149,14 @@ namespace Evratra.Secretary.App
                 {
                     try
                     {
-                        while (monitorO.Count == 0) Thread.Sleep(1000);
-                        while (monitorO.Count > 0)
+                        while (monitorQueue.Count == 0) Thread.Sleep(1000);
+                        while (monitorQueue.Count > 0)
                         {
                             Thread.Sleep(10);
                             object nextO;
-                            lock (monitorO)
+                            lock (monitorQueue)
                             {
-                                nextO = monitorO.Dequeue();
+                                nextO = monitorQueue.Dequeue();
                             }
                             try
                             {
@@ -177,24 +177,24 @@ namespace Evratra.Secretary.App
                                     {
                                         if (nextO is FileVM)
                                         {
-                                            var eid1 = Domain.Model.LMonitor.CreateEntry(((FileVM)nextO).File.Path);
-                                            if (eid1 != -1) oi.SetMeta(99, eid1.ToString());
+                                            var entryID = Domain.Model.LMonitor.CreateEntry(((FileVM)nextO).File.Path);
+                                            if (entryID != -1) oi.SetMeta(99, entryID.ToString());
                                         }
                                         if (nextO is FolderVM)
                                         {
-                                            var eid1 = Domain.Model.LMonitor.CreateEntry(((FolderVM)nextO).Folder.Path);
-                                            if (eid1 != -1) oi.SetMeta(99, eid1.ToString());
+                                            var entryID = Domain.Model.LMonitor.CreateEntry(((FolderVM)nextO).Folder.Path);
+                                            if (entryID != -1) oi.SetMeta(99, entryID.ToString());
                                         } 
                                     }
                                     else if (nextO is LFile)
                                     {
-                                        var eid1 = Domain.Model.LMonitor.CreateEntry(((LFile)nextO).Path);
-                                        if (eid1 != -1) oi.SetMeta(99, eid1.ToString());
+                                        var entryID = Domain.Model.LMonitor.CreateEntry(((LFile)nextO).Path);
+                                        if (entryID != -1) oi.SetMeta(99, entryID.ToString());
                                     }
                                     else if (nextO is LFolder)
                                     {
-                                        var eid1 = Domain.Model.LMonitor.CreateEntry(((LFolder)nextO).Path);
-                                        if (eid1 != -1) oi.SetMeta(99, eid1.ToString());
+                                        var entryID = Domain.Model.LMonitor.CreateEntry(((LFolder)nextO).Path);
+                                        if (entryID != -1) oi.SetMeta(99, entryID.ToString());
                                     }
                                     
                                 }
@@ -275,10 +275,10 @@ namespace Evratra.Secretary.App
         /// </summary>
         public static void VisitDomainObjectFromTag(FrameworkElement o)
         {
-            var o2 = o.Tag;
-            if (o2 is DataVM)
+            var tag = o.Tag;
+            if (tag is DataVM)
             {
-                ((DataVM)o2).IsVisited = true;
+                ((DataVM)tag).IsVisited = true;
             }
         }
 
@@ -291,10 +291,10 @@ namespace Evratra.Secretary.App
 
         public static void VisitDomainObjectFromTag(TreeNode o)
         {
-            var o2 = o.Tag;
-            if (o2 is DataVM)
+            var tag = o.Tag;
+            if (tag is DataVM)
             {
-                ((DataVM)o2).IsVisited = true;
+                ((DataVM)tag).IsVisited = true;
             }
         }
 
