@@ -371,21 +371,18 @@ namespace Evratra.Secretary.App
         /// <summary>
         /// Puts the paths on the clipboard as a file drop, so the shell can paste them.
         /// </summary>
-        public static void CopyFiles(bool cut, List<string> getpath)
+        public static void CopyFiles(bool cut, List<string> paths)
         {
-            List<string> PathDragged = getpath;
-            System.Windows.IDataObject dataObj = new System.Windows.DataObject(System.Windows.DataFormats.FileDrop, PathDragged.ToArray());
+            System.Windows.IDataObject dataObj = new System.Windows.DataObject(System.Windows.DataFormats.FileDrop, paths.ToArray());
 
             // Preferred DropEffect is a 4-byte little-endian value. It tells the paste side to
             // move the files (2) or copy them (5 = copy plus link).
             MemoryStream dropEffect = new MemoryStream(4);
 
             byte[] arr = new byte[4];
-            arr[0] = (byte)(cut ? 2 : 5);
+            arr[0] = (byte)(cut ? System.Windows.DragDropEffects.Move : System.Windows.DragDropEffects.Copy | System.Windows.DragDropEffects.Link);
 
-            byte[] bytes = arr;
-
-            dropEffect.Write(bytes, 0, bytes.Length);
+            dropEffect.Write(arr, 0, arr.Length);
             dataObj.SetData("Preferred DropEffect", dropEffect);
             System.Windows.Clipboard.SetDataObject(dataObj);
         }
@@ -401,24 +398,24 @@ namespace Evratra.Secretary.App
             List<string> nonSystemAndOkPaths = new List<string>();
 
             // check if any deleted items were in organiser
-            foreach (string path1 in paths)
+            foreach (string rawPath in paths)
             {
                 // The trailing backslash is removed so the organiser lookup and the recycle call
                 // both see one form of the path.
-                string path = path1.TrimEnd('\\');
+                string path = rawPath.TrimEnd('\\');
 
                 bool ok = true;
 
                 string[] files = FileUtils.GetAllFiles(path);
-                foreach (string Path in files)
+                foreach (string itemPath in files)
                 {
-                    if (File.Exists(Path))
+                    if (File.Exists(itemPath))
                     {
-                        DataMapFile F = new DataMapFile(Path);
-                        if (OrgItem.Exists(F.Data))
+                        DataMapFile dataMap = new DataMapFile(itemPath);
+                        if (OrgItem.Exists(dataMap.Data))
                         {
                             DialogResult r = DialogResult.Cancel;
-                            r = System.Windows.Forms.MessageBox.Show("The file " + Path + " exists in organiser. This file will not be accessible if you continue deleting. Continue Deleting?",
+                            r = System.Windows.Forms.MessageBox.Show("The file " + itemPath + " exists in organiser. This file will not be accessible if you continue deleting. Continue Deleting?",
                                                         "Confirm Deletion", MessageBoxButtons.YesNo);
                             // Only No stops this path. Yes goes on to the next item and may ask
                             // again, once for every filed item.
@@ -429,13 +426,13 @@ namespace Evratra.Secretary.App
                             }
                         }
                     }
-                    else if (Directory.Exists(Path))
+                    else if (Directory.Exists(itemPath))
                     {
-                        DataMapFolder F = new DataMapFolder(Path);
-                        if (OrgItem.Exists(F.Data))
+                        DataMapFolder dataMap = new DataMapFolder(itemPath);
+                        if (OrgItem.Exists(dataMap.Data))
                         {
                             DialogResult r = DialogResult.Cancel;
-                            r = System.Windows.Forms.MessageBox.Show("The folder " + Path + " exists in organiser. This file will not be accessible if you continue deleting. Continue Deleting?",
+                            r = System.Windows.Forms.MessageBox.Show("The folder " + itemPath + " exists in organiser. This file will not be accessible if you continue deleting. Continue Deleting?",
                                                         "Confirm Deletion", MessageBoxButtons.YesNo);
                             if (r == DialogResult.No)
                             {
@@ -599,11 +596,11 @@ namespace Evratra.Secretary.App
         /// Compares the full path as an exact, case-sensitive string, so a trailing backslash or
         /// different case does not match. The System attribute alone is enough.
         /// </summary>
-        public static bool IsSystemFolder(string Dir)
+        public static bool IsSystemFolder(string dir)
         {
-            if (Directory.Exists(Dir))
+            if (Directory.Exists(dir))
             {
-                DirectoryInfo finfo = new DirectoryInfo(Dir);
+                DirectoryInfo finfo = new DirectoryInfo(dir);
                 if (finfo.FullName == Environment.SystemDirectory ||
                     finfo.FullName == Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) ||
                     finfo.FullName == Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) ||
@@ -643,12 +640,12 @@ namespace Evratra.Secretary.App
         /// Exact, case-sensitive match against the logical drive list, so "C:\" matches but "c:\"
         /// and "C:" do not.
         /// </summary>
-        public static bool IsDrive(string Drive) // "C:\\"
+        public static bool IsDrive(string drive) // "C:\\"
         {
             string[] drives = System.Environment.GetLogicalDrives();
             foreach (string str in drives)
             {
-                if (str.Equals(Drive))
+                if (str.Equals(drive))
                 {
                     return true;
                 }
