@@ -61,8 +61,8 @@ namespace Evratra.Secretary.App
                                    bool listed = false;
                                    for (int j = directories.Count - 1; j >= 0; j--)
                                    {
-                                       FolderVM fvm1 = (FolderVM)directories[j];
-                                       string path = fvm1.Folder.Path.TrimEnd(new char[] { '\\' });
+                                       FolderVM driveVM = (FolderVM)directories[j];
+                                       string path = driveVM.Folder.Path.TrimEnd(new char[] { '\\' });
                                        // Drive names are compared case-insensitively and without a
                                        // trailing backslash, so "c:" and "C:\" count as the same
                                        // drive and no duplicate is added.
