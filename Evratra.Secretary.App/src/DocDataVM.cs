@@ -33,7 +33,7 @@ namespace Evratra.Secretary.App
         /// <summary>
         /// The selected tab across all tabs; compared by reference in IsSelected.
         /// </summary>
-        private static object curDataVM = null;
+        private static object selectedTab = null;
 
         public DocDataVM(DataVM dvm, IDataDisplayContext context, Boolean isFixedTab)
         {
@@ -118,17 +118,17 @@ namespace Evratra.Secretary.App
         {
             get 
             {
-                return (curDataVM == this);
+                return (selectedTab == this);
             }
             set
             {   
                 // Setting false does nothing; a tab is deselected only when another one is
                 // selected.
-                if (value && curDataVM != this)
+                if (value && selectedTab != this)
                 {
                     // The static field is set before notifying, so handlers already see this tab
                     // as selected.
-                    curDataVM = this;
+                    selectedTab = this;
                     Domain.Model.DoTabChanged();
                     if (staticDocChanged != null) staticDocChanged(this);
                 }
