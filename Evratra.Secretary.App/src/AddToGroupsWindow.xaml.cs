@@ -59,15 +59,15 @@ namespace Evratra.Secretary.App
             OrgItem created = null;
             if (newGroup != null)
             {
-                OrgItem c = newGroup.ParentGroup;
-                string name = AppInput.ShowInputBox("Enter group name: ", DataHelper.GetNewGroupName("Group", c.ID));
+                OrgItem parentGroup = newGroup.ParentGroup;
+                string name = AppInput.ShowInputBox("Enter group name: ", DataHelper.GetNewGroupName("Group", parentGroup.ID));
                 if (name != null)
                 {
                     created = OrgItem.CreateNew();
                     created.SetData(DataMapUtils.ToData(new LGroup(name, created.ID)));
-                    c.AddItem(created);
-                    foreach (int tag in c.Tags.Keys)
-                        if (c.Tags[tag])
+                    parentGroup.AddItem(created);
+                    foreach (int tag in parentGroup.Tags.Keys)
+                        if (parentGroup.Tags[tag])
                             created.SetTag(tag);
                     groups.Add(new OrgGroupVM(created.ID));
                     Domain.Model.LOrganise.InformOrgModified();

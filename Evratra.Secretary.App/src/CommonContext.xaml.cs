@@ -1812,32 +1812,32 @@ namespace Evratra.Secretary.App
                 // create the new group first
                 if (newGroup != null)
                 {
-                    OrgItem c = newGroup.ParentGroup;
+                    OrgItem parentGroup = newGroup.ParentGroup;
 
-                    string name = AppInput.ShowInputBox("Enter group name: ", DataHelper.GetNewGroupName("Group", c.ID));
+                    string name = AppInput.ShowInputBox("Enter group name: ", DataHelper.GetNewGroupName("Group", parentGroup.ID));
                     if (name != null)
                     {
                         // Cancelling the name dialog still adds the items to the ticked groups,
                         // just without a new group.
-                        OrgItem o = OrgItem.CreateNew();
-                        o.SetData(DataMapUtils.ToData(new LGroup(name, o.ID)));
-                        c.AddItem(o);
+                        OrgItem created = OrgItem.CreateNew();
+                        created.SetData(DataMapUtils.ToData(new LGroup(name, created.ID)));
+                        parentGroup.AddItem(created);
 
                         // copy permanent tags first (to store correct CollectionTags)
-                        foreach (int tag in c.Tags.Keys)
-                            if (c.Tags[tag])
-                                o.SetTag(tag);
+                        foreach (int tag in parentGroup.Tags.Keys)
+                            if (parentGroup.Tags[tag])
+                                created.SetTag(tag);
 
                         // The new group is added to the target list, so the selection is added to
                         // it along with the ticked groups.
-                        OrgGroupVM vm = new OrgGroupVM(o.ID);
+                        OrgGroupVM vm = new OrgGroupVM(created.ID);
                         groups.Add(vm);
 
                         newGroup = null;
 
                         // item is the newly created group, or null when no group was created. It
                         // is passed to the task with the target groups.
-                        item = o;
+                        item = created;
                         Domain.Model.LOrganise.InformOrgModified();
                     }
                 }
