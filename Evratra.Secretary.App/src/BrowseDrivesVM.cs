@@ -58,21 +58,21 @@ namespace Evratra.Secretary.App
                            if (!di.RootDirectory.FullName.TrimEnd(new char[] { '\\' }).Contains("\\"))
                            {
                                {
-                                   bool onetof = false;
+                                   bool listed = false;
                                    for (int j = directories.Count - 1; j >= 0; j--)
                                    {
-                                       FolderVM fvm1 = (FolderVM)directories[j];
-                                       string path = fvm1.Folder.Path.TrimEnd(new char[] { '\\' });
+                                       FolderVM driveVM = (FolderVM)directories[j];
+                                       string path = driveVM.Folder.Path.TrimEnd(new char[] { '\\' });
                                        // Drive names are compared case-insensitively and without a
                                        // trailing backslash, so "c:" and "C:\" count as the same
                                        // drive and no duplicate is added.
                                        if (path.Equals(di.Name.TrimEnd(new char[] { '\\' }), StringComparison.InvariantCultureIgnoreCase))
                                        {
-                                           onetof = true;
+                                           listed = true;
                                            break;
                                        }
                                    }
-                                   if (!onetof)
+                                   if (!listed)
                                    {
                                        DriveVM dvm = new DriveVM(di.RootDirectory.FullName);
                                        directories.Add(dvm);

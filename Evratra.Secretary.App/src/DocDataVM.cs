@@ -11,7 +11,7 @@ namespace Evratra.Secretary.App
     /// </summary>
     class DocDataVM : INotifyPropertyChanged
     {
-        private static StaticDocChangedEventHandler ds;
+        private static StaticDocChangedEventHandler staticDocChanged;
         private DataVM dataVM;
         private ViewManager view;
         private bool isFixedTab;
@@ -22,8 +22,8 @@ namespace Evratra.Secretary.App
 
         public static event StaticDocChangedEventHandler StaticDocChanged
         {
-            add { lock (typeof(DocDataVM)) { ds += value; } }
-            remove { lock (typeof(DocDataVM)) { ds -= value; } }
+            add { lock (typeof(DocDataVM)) { staticDocChanged += value; } }
+            remove { lock (typeof(DocDataVM)) { staticDocChanged -= value; } }
         }
 
         HistoryVM<KeyValuePair<DataVM, IDataDisplayContext>> history = new HistoryVM<KeyValuePair<DataVM, IDataDisplayContext>>();
@@ -33,7 +33,7 @@ namespace Evratra.Secretary.App
         /// <summary>
         /// The selected tab across all tabs; compared by reference in IsSelected.
         /// </summary>
-        private static object curDataVM = null;
+        private static object selectedTab = null;
 
         public DocDataVM(DataVM dvm, IDataDisplayContext context, Boolean isFixedTab)
         {
@@ -118,19 +118,19 @@ namespace Evratra.Secretary.App
         {
             get 
             {
-                return (curDataVM == this);
+                return (selectedTab == this);
             }
             set
             {   
                 // Setting false does nothing; a tab is deselected only when another one is
                 // selected.
-                if (value && curDataVM != this)
+                if (value && selectedTab != this)
                 {
                     // The static field is set before notifying, so handlers already see this tab
                     // as selected.
-                    curDataVM = this;
+                    selectedTab = this;
                     Domain.Model.DoTabChanged();
-                    if (ds != null) ds(this);
+                    if (staticDocChanged != null) staticDocChanged(this);
                 }
             }
         }
