@@ -27,13 +27,13 @@ namespace Evratra.Secretary.App
 
         public override void RunQueuedActions()
         {
-            if (CheckOrg.IsOrgOK() is true)
+            if (CheckOrg.IsOrgOK())
             {
                 Domain.Model.LOrganise.BeginRangeModification();
                 try
                 {
-                    List<OrgLink> v1 = new List<OrgLink>();
-                    OrgItem moveGfrom = null;
+                    List<OrgLink> links = new List<OrgLink>();
+                    OrgItem moveFrom = null;
 
                     if (group is null)
                     {
@@ -46,102 +46,102 @@ namespace Evratra.Secretary.App
                         // the organiser moves items and groups.
                         if (!LDragDropManager.IsOrg(dobj))
                         {
-                            List<Object> d = LDragDropManager.GetDomain(dobj);
+                            List<Object> items = LDragDropManager.GetDomain(dobj);
 
-                            int cmm = 0;
-                            int cm = d.Count;
+                            int done = 0;
+                            int count = items.Count;
 
-                            if (cm > 0)
+                            if (count > 0)
                             {
-                                foreach (var od in d)
+                                foreach (var o in items)
                                 {
-                                    if (base.CancelPending is true)
+                                    if (CancelPending)
                                     {
                                         break;
                                     }
 
-                                    if (od is DataVM)
+                                    if (o is DataVM)
                                     {
-                                        OrgItem oic = DataHelper.GetOrgItem(od);
-                                        if (oic is null)
+                                        OrgItem oi = DataHelper.GetOrgItem(o);
+                                        if (oi is null)
                                         {
-                                            oic = DataHelper.CreateOrgItem(od);
+                                            oi = DataHelper.CreateOrgItem(o);
                                             // Only data items created here are passed to Monitor.
                                             // Items that already had an organiser entry are not.
-                                            DataHelper.Monitor(oic);
+                                            DataHelper.Monitor(oi);
                                         }
 
-                                        if (oic != null)
+                                        if (oi != null)
                                         {
                                             // Progress counts only entries with an organiser item.
                                             // A data item whose creation fails leaves the bar
                                             // short of 100.
-                                            ReportProgress(100 * (++cmm) / cm);
-                                            ReportProgressStatus(DataMapUtils.ToText(((DataVM)od).DomainItem));
+                                            ReportProgress(100 * (++done) / count);
+                                            ReportProgressStatus(DataMapUtils.ToText(((DataVM)o).DomainItem));
                                             // The ID 0 group is checked here, after progress, so
                                             // dropping on it counts items but links none.
-                                            if (!(group.Items.Contains(oic)) && group.ID != 0)
+                                            if (!(group.Items.Contains(oi)) && group.ID != 0)
                                             {
-                                                group.AddItem(oic);
-                                                foreach (int did in group.Tags.Keys)
+                                                group.AddItem(oi);
+                                                foreach (int tag in group.Tags.Keys)
                                                 {
-                                                    if (group.Tags[did])
+                                                    if (group.Tags[tag])
                                                     {
-                                                        Domain.Model.LOrganise.SetTag(oic, did);
+                                                        Domain.Model.LOrganise.SetTag(oi, tag);
                                                     }
                                                 }
-                                                v1.Add(new OrgLink(group, oic, false));
+                                                links.Add(new OrgLink(group, oi, false));
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        ReportProgress(100 * (++cmm) / cm);
+                                        ReportProgress(100 * (++done) / count);
                                     }
                                 }
-                                OrgLinkAction v2 = new OrgLinkAction(v1);
-                                GlobalOrgAction.Instance.PushUndo(v2);
+                                OrgLinkAction action = new OrgLinkAction(links);
+                                GlobalOrgAction.Instance.PushUndo(action);
                                 GlobalOrgAction.Instance.ClearRedo();
                             }
                         }
                         else
                         {
-                            List<Object> d = LDragDropManager.GetDomain(dobj);
+                            List<Object> items = LDragDropManager.GetDomain(dobj);
 
-                            int cmm = 0;
-                            int cm = d.Count;
-                            if (cm > 0)
+                            int done = 0;
+                            int count = items.Count;
+                            if (count > 0)
                             {
-                                foreach (var od in d)
+                                foreach (var o in items)
                                 {
-                                    if (base.CancelPending is true)
+                                    if (CancelPending)
                                     {
                                         break;
                                     }
 
                                     // Data items dropped on the ID 0 group fall into the else
                                     // branches. Without a group move they only advance progress.
-                                    if (od is DataVM && group.ID != 0)
+                                    if (o is DataVM && group.ID != 0)
                                     {
-                                        OrgItem oic = DataHelper.GetOrgItem(od);
+                                        OrgItem oi = DataHelper.GetOrgItem(o);
 
                                         // Unlike the external path, no organiser item is created
                                         // here, because an in-organiser drag implies one already
                                         // exists.
-                                        if (oic != null)
+                                        if (oi != null)
                                         {
-                                            ReportProgress(100 * (++cmm) / cm);
-                                            ReportProgressStatus(DataMapUtils.ToText(((DataVM)od).DomainItem));
-                                            bool cf = group.Items.Contains(oic);
-                                            if (moveGfrom == null)
+                                            ReportProgress(100 * (++done) / count);
+                                            ReportProgressStatus(DataMapUtils.ToText(((DataVM)o).DomainItem));
+                                            bool wasInGroup = group.Items.Contains(oi);
+                                            if (moveFrom == null)
                                             {
                                                 // The source is taken from the first data item only,
                                                 // and later items are removed from that same group.
                                                 // The unguarded ID check that follows assumes
                                                 // OrgParent is not null.
-                                                moveGfrom = ((DataVM)od).OrgParent;
+                                                moveFrom = ((DataVM)o).OrgParent;
                                             }
-                                            if (moveGfrom.ID == group.ID)
+                                            if (moveFrom.ID == group.ID)
                                             {
                                                 // Dropping onto the source group returns straight
                                                 // away. No undo is pushed and InformOrgModified is
@@ -149,51 +149,51 @@ namespace Evratra.Secretary.App
                                                 Domain.Model.LOrganise.EndRangeModification();
                                                 return;
                                             }
-                                            if (!(cf))
+                                            if (!(wasInGroup))
                                             {
-                                                group.AddItem(oic);
-                                                foreach (int did in group.Tags.Keys)
+                                                group.AddItem(oi);
+                                                foreach (int tag in group.Tags.Keys)
                                                 {
-                                                    if (group.Tags[did])
+                                                    if (group.Tags[tag])
                                                     {
-                                                        Domain.Model.LOrganise.SetTag(oic, did);
+                                                        Domain.Model.LOrganise.SetTag(oi, tag);
                                                     }
                                                 }
                                             }
                                             // Removal happens even when the item was already a
                                             // member, so the item ends up only in the target.
-                                            moveGfrom.RemoveItem(oic);
-                                            v1.Add(new OrgLink(group, oic, cf));
+                                            moveFrom.RemoveItem(oi);
+                                            links.Add(new OrgLink(group, oi, wasInGroup));
                                         }
                                     }
-                                    else if (od is OrgGroupVM)
+                                    else if (o is OrgGroupVM)
                                     {
-                                        ReportProgress(100 * (++cmm) / cm);
-                                        ReportProgressStatus(((OrgGroupVM)od).Name);
-                                        OrgItem odm = DataHelper.GetOrgItem(od);
+                                        ReportProgress(100 * (++done) / count);
+                                        ReportProgressStatus(((OrgGroupVM)o).Name);
+                                        OrgItem movedGroup = DataHelper.GetOrgItem(o);
                                         // A group cannot be dropped into itself or under its own
                                         // descendants.
-                                        if (odm != null && !(group.Items.Contains(odm)) && odm != group && !(group.GetAscendants().Contains(odm)))
+                                        if (movedGroup != null && !(group.Items.Contains(movedGroup)) && movedGroup != group && !(group.GetAscendants().Contains(movedGroup)))
                                         {
-                                            OrgItem odp = odm.GetParents()[0];
-                                            odp.MoveItem(odm, group);
-                                            if (moveGfrom == null)
+                                            OrgItem oldParent = movedGroup.GetParents()[0];
+                                            oldParent.MoveItem(movedGroup, group);
+                                            if (moveFrom == null)
                                             {
-                                                moveGfrom = odp;
+                                                moveFrom = oldParent;
                                             }
-                                            v1.Add(new OrgLink(group, odm, false));
+                                            links.Add(new OrgLink(group, movedGroup, false));
                                         }
                                     }
                                     else
                                     {
-                                        ReportProgress(100 * (++cmm) / cm);
+                                        ReportProgress(100 * (++done) / count);
                                     }
                                 }
                             }
                             // This runs even when the domain list is empty, so it can push an undo
                             // step with a null source and no links.
-                            OrgLinkUnLinkAction v2 = new OrgLinkUnLinkAction(moveGfrom, v1);
-                            GlobalOrgAction.Instance.PushUndo(v2);
+                            OrgLinkUnLinkAction action = new OrgLinkUnLinkAction(moveFrom, links);
+                            GlobalOrgAction.Instance.PushUndo(action);
                             GlobalOrgAction.Instance.ClearRedo();
                         }
                         // The organiser is notified once for the whole drop rather than for each
@@ -201,9 +201,9 @@ namespace Evratra.Secretary.App
                         Domain.Model.LOrganise.InformOrgModified();
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    LLog.ErrorException(ex2.Message, ex2);
+                    LLog.ErrorException(ex.Message, ex);
                 }
                 Domain.Model.LOrganise.EndRangeModification();
             }
