@@ -56,16 +56,16 @@ namespace Evratra.Secretary.App
 
             
             
-                List<String> l = new List<String>();
+                List<String> paths = new List<String>();
                 foreach (Object o in objs)
                 {
                     if (o is FileVM)
                     {
-                        l.Add(((FileVM)o).File.Path);
+                        paths.Add(((FileVM)o).File.Path);
                     }
                     if (o is FolderVM)
                     {
-                        l.Add(((FolderVM)o).Folder.Path);
+                        paths.Add(((FolderVM)o).Folder.Path);
                     }
                     if (o is MailVM)
                     {
@@ -73,10 +73,10 @@ namespace Evratra.Secretary.App
                         // A mail with no file on disk has its HTML body written to a scratch file,
                         // so other programs can take it as a file drop.
                         if (File.Exists(mail.InternalPath))
-                            l.Add(mail.InternalPath);
+                            paths.Add(mail.InternalPath);
                         else
                         {
-                            String s = Common.OutlookAccess.GetMailHtmlBody(mail.StoreID, mail.EntryID);
+                            String body = Common.OutlookAccess.GetMailHtmlBody(mail.StoreID, mail.EntryID);
                             String dir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Evratra Corporation\\Evratra Secretary\\Scratch\\DragDrop";
                             if (!Directory.Exists(dir))
                                 Directory.CreateDirectory(dir);
@@ -104,7 +104,7 @@ namespace Evratra.Secretary.App
                             int i = 0;
                             // Only paths already in this drag's list are avoided, so two mails
                             // titled "Hi" give "Hi.html" and "Hi (1).html".
-                            if (l.Contains(path))
+                            if (paths.Contains(path))
                             {
                                 do
                                 {
@@ -112,27 +112,27 @@ namespace Evratra.Secretary.App
                                     //and new files we create in the loop - such as "message (1).html"
                                     ++i;
                                     path = rootPath + " (" + i + ").html";
-                                } while (l.Contains(path));
+                                } while (paths.Contains(path));
                             }
 
                             // With append set to false, a file of the same name from an earlier
                             // drag is replaced.
                             StreamWriter sw = new StreamWriter(path, false);
-                            sw.WriteLine(s);
+                            sw.WriteLine(body);
                             sw.Close();
-                            l.Add(path);
+                            paths.Add(path);
                         }
                     }
                 }
                 // FileDrop is only set when at least one path exists.
-                if (l.Count > 0)
-                    dobj.SetData(DataFormats.FileDrop, l.ToArray());
+                if (paths.Count > 0)
+                    dobj.SetData(DataFormats.FileDrop, paths.ToArray());
                 
         }
 
         public static List<object> GetDomain(IDataObject dobj)
         {
-            List<object> lo = new List<object>();
+            List<object> items = new List<object>();
             // Own drags are checked first, so an app drag that also carries FileDrop yields the
             // view models, not file items.
             if (dobj.GetDataPresent("LDomain"))
@@ -141,52 +141,52 @@ namespace Evratra.Secretary.App
             }
             else if (dobj.GetDataPresent("RenPrivateMessages"))
             {
-                Outlook.Explorer unknown_explorer = Common.OutlookAccess.App.ActiveExplorer();
-                Outlook.Selection unknown_selection = unknown_explorer.Selection;
+                Outlook.Explorer explorer = Common.OutlookAccess.App.ActiveExplorer();
+                Outlook.Selection selection = explorer.Selection;
 
                 // Outlook collections are 1-based, so the index runs from 1 to Count.
-                for (int knownSelectionIndex = 1; knownSelectionIndex <= unknown_selection.Count; knownSelectionIndex++)
+                for (int i = 1; i <= selection.Count; i++)
                 {
-                    if (unknown_selection.Item(knownSelectionIndex) is Outlook.MailItem)
+                    if (selection.Item(i) is Outlook.MailItem)
                     {
-                        Outlook.MailItem mail = (Outlook.MailItem)unknown_selection.Item(knownSelectionIndex);
+                        Outlook.MailItem mail = (Outlook.MailItem)selection.Item(i);
 
                         object o = mail.Parent; //Outlook.Folder
                         if (o != null)
                         {
-                            Outlook.MAPIFolder esfolder = (Outlook.MAPIFolder)o;
+                            Outlook.MAPIFolder folder = (Outlook.MAPIFolder)o;
 
                             LMail m = new LMail();
-                            m.InternalPath = "ddoutlook://" + mail.EntryID + "!!!" + esfolder.StoreID;
-                            lo.Add(new MailVM(m));
+                            m.InternalPath = "ddoutlook://" + mail.EntryID + "!!!" + folder.StoreID;
+                            items.Add(new MailVM(m));
                             // Every COM object taken from Outlook is passed to NAR once it has
                             // been used.
-                            Evratra.Secretary.Common.OutlookAccess.NAR(esfolder);
+                            Evratra.Secretary.Common.OutlookAccess.NAR(folder);
                         }
                         Evratra.Secretary.Common.OutlookAccess.NAR(o);
                         Evratra.Secretary.Common.OutlookAccess.NAR(mail);
                     }
                 }
-                Evratra.Secretary.Common.OutlookAccess.NAR(unknown_selection);
-                Evratra.Secretary.Common.OutlookAccess.NAR(unknown_explorer);
+                Evratra.Secretary.Common.OutlookAccess.NAR(selection);
+                Evratra.Secretary.Common.OutlookAccess.NAR(explorer);
             }
             else if (dobj.GetDataPresent(DataFormats.FileDrop))
             {
                 try
                 {
-                    List<String> l = GetSystem(dobj);
+                    List<String> paths = GetSystem(dobj);
 
-                    foreach (String s in l)
+                    foreach (String path in paths)
                     {
                         // Paths that exist as neither a file nor a folder are skipped without
                         // notice.
-                        if (File.Exists(s))
+                        if (File.Exists(path))
                         {
-                            lo.Add(new FileVM(s));
+                            items.Add(new FileVM(path));
                         }
-                        else if (Directory.Exists(s))
+                        else if (Directory.Exists(path))
                         {
-                            lo.Add(new FolderVM(s));
+                            items.Add(new FolderVM(path));
                         }
                     }
                 }
@@ -195,7 +195,7 @@ namespace Evratra.Secretary.App
                     LLog.ErrorException(ex.Message, ex);
                 }
             }
-            return lo;
+            return items;
         }
 
         /// <summary>
@@ -222,36 +222,36 @@ namespace Evratra.Secretary.App
             // Outlook each time. An empty list gives false.
             List<object> objs = GetDomain(dobj);
 
-            bool b = false;
+            bool found = false;
 
             foreach (object o in objs)
             {
                 if (o is OrgGroupVM)
                 {
-                    b = true;
+                    found = true;
                     break;
                 }
             }
 
-            return b;
+            return found;
         }
 
         public static bool ContainsNonOrgGroups(IDataObject dobj)
         {
             List<object> objs = GetDomain(dobj);
 
-            bool b = false;
+            bool found = false;
 
             foreach (object o in objs)
             {
                 if (!(o is OrgGroupVM))
                 {
-                    b = true;
+                    found = true;
                     break;
                 }
             }
 
-            return b;
+            return found;
         }
     }
 }
