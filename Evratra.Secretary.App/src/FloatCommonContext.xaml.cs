@@ -438,9 +438,9 @@ namespace Evratra.Secretary.App
         /// </summary>
         public void SetKII()
         {
-            // ff reads cItems when it runs, not when it was posted. A selection change in between
+            // UpdateTagItems reads cItems when it runs, not when it was posted. A selection change in between
             // makes it show the newer selection.
-            Run(ff, DispatcherPriority.Send);
+            Run(UpdateTagItems, DispatcherPriority.Send);
         }
 
         /// <summary>
@@ -966,9 +966,7 @@ namespace Evratra.Secretary.App
         {
             LogUsage("MenuRemoveOrgItem_Click");
             
-            object[] workaroundArr = cItems.ToArray();
-
-            TaskManager.AddTask(new FCCOrgRemoveItemsTask(workaroundArr));
+            TaskManager.AddTask(new FCCOrgRemoveItemsTask(cItems.ToArray()));
 
             // The menu is then reset to an empty organiser selection, because the removed items
             // must no longer be acted on.
@@ -1395,7 +1393,7 @@ namespace Evratra.Secretary.App
 
         /// <summary>
         /// The organiser-places submenu is rebuilt at Background priority, so building the
-        /// ascendant tree does not hold up the menu update. Like ff, it reads cItems at the time it
+        /// ascendant tree does not hold up the menu update. Like UpdateTagItems, it reads cItems at the time it
         /// runs.
         /// </summary>
         void SetOrgLoc()
@@ -1436,8 +1434,8 @@ namespace Evratra.Secretary.App
 
                 DataVM dataVM = (DataVM)cItems[0];
                 OrgItem oi = dataVM.OrgItem;
-                List<OrgItemCollection> hString = oi.GetAscendantsTree();
-                foreach (OrgItemCollection oicp in hString)
+                List<OrgItemCollection> ascendants = oi.GetAscendantsTree();
+                foreach (OrgItemCollection oicp in ascendants)
                 {
                     // If a path contains only the root, parentId stays -1 and the header stays
                     // empty.
@@ -1530,20 +1528,20 @@ namespace Evratra.Secretary.App
             // The pending ticks and the new-group request are copied to locals and reset before
             // any dialog or task runs. A re-entrant call then finds nothing pending and returns
             // early, so the same groups are never added twice.
-            List<OrgGroupVM> lOrgItem = addToGroupsGroups;
+            List<OrgGroupVM> groups = addToGroupsGroups;
             // Copies the selection so that the queued task keeps the items as they were when the
             // submenu closed, even after cItems is replaced.
-            List<object> lFileVM = new List<object>(cItems);
+            List<object> items = new List<object>(cItems);
             NewGroupVM ngvm = addToGroupsNewGroup;
             addToGroupsGroups = new List<OrgGroupVM>();
             addToGroupsNewGroup = null;
 
-            if (lOrgItem == null)
-                lOrgItem = new List<OrgGroupVM>();
+            if (groups == null)
+                groups = new List<OrgGroupVM>();
 
             // Returns early when nothing was ticked and no new group was requested. This is the
             // usual case when the menu is re-targeted.
-            if (lOrgItem.Count == 0 && ngvm == null)
+            if (groups.Count == 0 && ngvm == null)
                 return;
 
             // The organiser is changed only when CheckOrg reports it usable. Otherwise the pending
@@ -1573,7 +1571,7 @@ namespace Evratra.Secretary.App
 
                         {
                             OrgGroupVM newGroup = new OrgGroupVM(newItem.ID);
-                            lOrgItem.Add(newGroup);
+                            groups.Add(newGroup);
                             ngvm = null;
                             parentOrgItem = newItem;
 
@@ -1583,7 +1581,7 @@ namespace Evratra.Secretary.App
                 }
 
                 // parentOrgItem stays null unless a new group was just created in this call.
-                TaskManager.AddTask(new FCCOrgAddToGroupTask(parentOrgItem, lOrgItem, lFileVM));
+                TaskManager.AddTask(new FCCOrgAddToGroupTask(parentOrgItem, groups, items));
             }
         }
 
@@ -1859,7 +1857,7 @@ namespace Evratra.Secretary.App
         /// selected item carries the tag; the "NoMenu*" entry is shown unchecked otherwise. Both
         /// are bound to the same click handler.
         /// </summary>
-        void ff()
+        void UpdateTagItems()
         {
             try
             {
@@ -1902,14 +1900,14 @@ namespace Evratra.Secretary.App
                 // sel[0..2], in the order In sight, Important, Interesting.
                 for (int i = OrgItem.SYS_TAG_IN_SIGHT; i <= OrgItem.SYS_TAG_INTERESTING; i++)
                 {
-                    bool fs = true;
+                    bool allTagged = true;
                     // A tag counts as set only if every selected item is in the organiser. One
                     // item without an OrgItem makes the ois count smaller than the cItems count,
                     // so all three tags show as unset.
                     if (ois.Count != cItems.Count)
-                        fs = false;
+                        allTagged = false;
 
-                    if (fs)
+                    if (allTagged)
                     {
                         // OrgItem.Get(tag id) is used as the list of items carrying that tag. The
                         // tag is set only when that list contains every selected OrgItem.
@@ -1918,12 +1916,12 @@ namespace Evratra.Secretary.App
                         {
                             if (!tagsList.Items.Contains(oi))
                             {
-                                fs = false;
+                                allTagged = false;
                                 break;
                             }
                         }
                     }
-                    sel[i - OrgItem.SYS_TAG_IN_SIGHT] = fs;
+                    sel[i - OrgItem.SYS_TAG_IN_SIGHT] = allTagged;
                 }
 
                 NoMenuInSight.Visibility = (sel[0]) ? Visibility.Collapsed : Visibility.Visible;
