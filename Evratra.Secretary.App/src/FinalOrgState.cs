@@ -14,9 +14,9 @@ namespace Evratra.Secretary.App
             OrgItem oi = Evratra.Secretary.Organise.OrgItem.GetUnique(data);
             if (oi != null)
             {
-                IsKIS = oi.IsTagged(2);
-                IsIMP = oi.IsTagged(3);
-                IsINT = oi.IsTagged(4);
+                IsKIS = oi.IsTagged(OrgItem.SYS_TAG_IN_SIGHT);
+                IsIMP = oi.IsTagged(OrgItem.SYS_TAG_IMPORTANT);
+                IsINT = oi.IsTagged(OrgItem.SYS_TAG_INTERESTING);
                 IsORG = oi.HasHoldingParents();
             }
             else

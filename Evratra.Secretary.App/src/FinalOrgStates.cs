@@ -26,15 +26,15 @@ namespace Evratra.Secretary.App
         {
             string orgString = AddOrgState(item);
             FinalOrgState state = states[orgString];
-            if (tag == 2)
+            if (tag == OrgItem.SYS_TAG_IN_SIGHT)
             {
                 return states[orgString].IsKIS;
             }
-            if (tag == 3)
+            if (tag == OrgItem.SYS_TAG_IMPORTANT)
             {
                 return states[orgString].IsIMP;
             }
-            if (tag == 4)
+            if (tag == OrgItem.SYS_TAG_INTERESTING)
             {
                 return states[orgString].IsINT;
             }
@@ -52,15 +52,15 @@ namespace Evratra.Secretary.App
         {
             string orgString = AddOrgState(item);
             FinalOrgState state = states[orgString];
-            if (tag == 2)
+            if (tag == OrgItem.SYS_TAG_IN_SIGHT)
             {
                 state.IsKIS = set;
             }
-            if (tag == 3)
+            if (tag == OrgItem.SYS_TAG_IMPORTANT)
             {
                 state.IsIMP = set;
             }
-            if (tag == 4)
+            if (tag == OrgItem.SYS_TAG_INTERESTING)
             {
                 state.IsINT = set;
             }
@@ -76,7 +76,7 @@ namespace Evratra.Secretary.App
                 OrgItemCollection list = OrgItem.GetUnique(orgString).GetParents();
                 foreach (OrgItem o in list)
                 {
-                    if (o.ID < 2 || o.ID > 4)
+                    if (o.ID < OrgItem.SYS_TAG_IN_SIGHT || o.ID > OrgItem.SYS_TAG_INTERESTING)
                     {
                         ugroup = true;
                         break;
