@@ -43,25 +43,25 @@ namespace Evratra.Secretary.App
         private void RegisterHandlers()
         {
             orgItemAddedListener = new WeakEventListener<OrgParentItemEventArgs>(LOrganise_orgItemAdded);
-            WeakEventManagerBase<OrgItemAddedManager, EvratraOrganiser>.AddListener(Domain.Model.LOrganise, orgItemAddedListener);
+            OrgItemAddedManager.AddListener(Domain.Model.LOrganise, orgItemAddedListener);
 
             orgItemPropertiesChangedListener = new WeakEventListener<OrgItemEventArgs>(LOrganise_orgItemChanged);
-            WeakEventManagerBase<OrgItemPropertiesChangedManager, EvratraOrganiser>.AddListener(Domain.Model.LOrganise, orgItemPropertiesChangedListener);
+            OrgItemPropertiesChangedManager.AddListener(Domain.Model.LOrganise, orgItemPropertiesChangedListener);
 
             orgItemDataChangedListener = new WeakEventListener<OrgItemEventArgs>(LOrganise_orgItemDataChanged);
-            WeakEventManagerBase<OrgItemDataChangedManager, EvratraOrganiser>.AddListener(Domain.Model.LOrganise, orgItemDataChangedListener);
+            OrgItemDataChangedManager.AddListener(Domain.Model.LOrganise, orgItemDataChangedListener);
 
             orgItemDeletedListener = new WeakEventListener<OrgItemEventArgs>(LOrganise_orgItemDeleted);
-            WeakEventManagerBase<OrgItemDeletedManager, EvratraOrganiser>.AddListener(Domain.Model.LOrganise, orgItemDeletedListener);
+            OrgItemDeletedManager.AddListener(Domain.Model.LOrganise, orgItemDeletedListener);
             
             clipboardChangedListener = new WeakEventListener<EventArgs>(Model_ClipboardChanged);
-            WeakEventManagerBase<ClipboardChangedManager, DomainModel>.AddListener(Domain.Model, clipboardChangedListener);
+            ClipboardChangedManager.AddListener(Domain.Model, clipboardChangedListener);
 
             // register with the parent - if there is one
             if (parentOrgID != -1)
             {
                  orgAddedChangedListener = new WeakEventListener<EventArgs>(OrgAdded_OrgAddedChanged);
-                 WeakEventManagerBase<OrgAddedChangedManager, DomainModel>.AddListener(Domain.Model, orgAddedChangedListener);
+                 OrgAddedChangedManager.AddListener(Domain.Model, orgAddedChangedListener);
             }
         }
 
