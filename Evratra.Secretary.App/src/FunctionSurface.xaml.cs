@@ -47,7 +47,7 @@ namespace Evratra.Secretary.App
         //Being #IsActivated
         public static readonly DependencyProperty IsActivatedProperty = DependencyProperty.Register(
           "IsActivated", typeof(bool), typeof(FunctionSurface),
-          new FrameworkPropertyMetadata(((bool)(false)),
+          new FrameworkPropertyMetadata(false,
           FrameworkPropertyMetadataOptions.AffectsMeasure, OnIsActivatedChanged));
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace Evratra.Secretary.App
         //Being #IsSecondary
         public static readonly DependencyProperty IsSecondaryProperty = DependencyProperty.Register(
        "IsSecondary", typeof(bool), typeof(FunctionSurface),
-       new FrameworkPropertyMetadata(((bool)(false)),
+       new FrameworkPropertyMetadata(false,
        FrameworkPropertyMetadataOptions.AffectsMeasure, OnIsSecondaryChanged));
 
         public bool IsSecondary
@@ -184,7 +184,7 @@ namespace Evratra.Secretary.App
         //Being #IsGreen
         public static readonly DependencyProperty IsGreenProperty = DependencyProperty.Register(
       "IsGreen", typeof(bool), typeof(FunctionSurface),
-      new FrameworkPropertyMetadata(((bool)(false)),
+      new FrameworkPropertyMetadata(false,
       FrameworkPropertyMetadataOptions.AffectsMeasure, OnIsGreenChanged));
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace Evratra.Secretary.App
 				int holdingParentID = -1;
 				if (orgvm.OrgParent.HasHoldingParents())
 				{
-					holdingParentID = ((List<OrgItem>)orgvm.OrgParent.GetParents())[0].ID;
+					holdingParentID = orgvm.OrgParent.GetParents()[0].ID;
 				}
 
 				if (holdingParentID != -1)
