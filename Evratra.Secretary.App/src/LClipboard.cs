@@ -31,9 +31,9 @@ namespace Evratra.Secretary.App
                             // first byte is read, which covers the move and copy values.
                             MemoryStream ms = (MemoryStream)(Clipboard.GetDataObject().GetData("Preferred DropEffect", true));
                             int dEffect = ms.ReadByte();
-                            if (dEffect == 2 || dEffect == 5)
+                            if (dEffect == (int)DragDropEffects.Move || dEffect == (int)(DragDropEffects.Copy | DragDropEffects.Link))
                             {
-                                return dEffect == 2;
+                                return dEffect == (int)DragDropEffects.Move;
                             } else
                             {
                                 return false;
@@ -133,17 +133,17 @@ namespace Evratra.Secretary.App
                 {
                     try
                     {
-                        List<string> fsises = GetSystem();
+                        List<string> paths = GetSystem();
 
-                        foreach (string fsis in fsises)
+                        foreach (string path in paths)
                         {
-                            if (File.Exists(fsis))
+                            if (File.Exists(path))
                             {
-                                ret.Add(new FileVM(fsis));
+                                ret.Add(new FileVM(path));
                             }
-                            else if (Directory.Exists(fsis))
+                            else if (Directory.Exists(path))
                             {
-                                ret.Add(new FolderVM(fsis));
+                                ret.Add(new FolderVM(path));
                             }
                         }
                     }
@@ -206,30 +206,30 @@ namespace Evratra.Secretary.App
                 // Intra transfers skip the file list, so other programs see nothing to paste.
                 if (!intra)
                 {
-                    List<string> toandle = new List<string>();
+                    List<string> paths = new List<string>();
                     foreach (object obj in objs)
                     {
                         if (obj is FileVM)
                         {
-                            toandle.Add(((FileVM)obj).File.Path);
+                            paths.Add(((FileVM)obj).File.Path);
                         }
                         if (obj is FolderVM)
                         {
-                            toandle.Add(((FolderVM)obj).Folder.Path);
+                            paths.Add(((FolderVM)obj).Folder.Path);
                         }
                         // Mail is offered only on copy and only when its backing file exists; cutting
                         // mail would have Explorer move an internal file.
                         if ((obj is MailVM) && !isCut && File.Exists(((MailVM)obj).Mail.InternalPath))
                         {
-                            toandle.Add(((MailVM)obj).Mail.InternalPath);
+                            paths.Add(((MailVM)obj).Mail.InternalPath);
                         }
                     }
-                    data.SetData(DataFormats.FileDrop, toandle.ToArray());
+                    data.SetData(DataFormats.FileDrop, paths.ToArray());
 
                     MemoryStream ms = new MemoryStream(4);
                     // The first byte is 2 for a move or 5 for copy plus link, the same values IsCut
                     // checks; the rest pads it to four bytes.
-                    byte[] bytes = { (byte)(isCut ? 2 : 5), 0, 0, 0 }; // From: System.Windows.DragDropEffects
+                    byte[] bytes = { (byte)(isCut ? DragDropEffects.Move : DragDropEffects.Copy | DragDropEffects.Link), 0, 0, 0 };
                     ms.Write(bytes, 0, bytes.Length);
 
                     data.SetData("Preferred DropEffect", ms);
