@@ -11,7 +11,7 @@ namespace Evratra.Secretary.App
 	//Save all Tabs in Tab Manager to new tab
 	internal class InViewOrgAddToGroupTask : Task
 	{
-		private OrgItem folder;
+		private OrgItem group;
 		private ObservableCollection<DocDataVM> tabs;
 		
 		
@@ -19,7 +19,7 @@ namespace Evratra.Secretary.App
 		{
 			Name = "Save tabs to InView Group";
 				
-			folder = group;
+			this.group = group;
 			this.tabs = tabs;
 		}
 		
@@ -39,23 +39,23 @@ namespace Evratra.Secretary.App
 					if (o is DocDataVM)
 					{
 						DataVM data = ((DocDataVM)o).DataVM;
-						OrgItem something = DataHelper.GetOrgItem(data);
-						if (something == null)
+						OrgItem orgItem = DataHelper.GetOrgItem(data);
+						if (orgItem == null)
 						{
 							// Tabs without an organiser item get one created and monitored before
 							// being linked.
-							something = DataHelper.CreateOrgItem(data);
-							DataHelper.Monitor(something);
+							orgItem = DataHelper.CreateOrgItem(data);
+							DataHelper.Monitor(orgItem);
 						}
-						folder.AddItem (something);
+						group.AddItem (orgItem);
 						
-						links.Add(new OrgLink(folder, something, false));
+						links.Add(new OrgLink(group, orgItem, false));
 					}
 				}
 				
 				// One undo action covers all links from this run; pushing it invalidates the redo
 				// stack.
-				OrgLinkAction action = new OrgLinkAction(links, folder);
+				OrgLinkAction action = new OrgLinkAction(links, group);
 				GlobalOrgAction.Instance.PushUndo(action);
 				GlobalOrgAction.Instance.ClearRedo();
 				
