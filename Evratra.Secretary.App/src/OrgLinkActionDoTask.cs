@@ -39,7 +39,7 @@ namespace Evratra.Secretary.App
                     int total = links.Count;
                     if (total > 0)
                     {
-                        foreach (OrgLink oi in links)
+                        foreach (OrgLink link in links)
                         {
                             if (CancelPending)
                                 break;
@@ -48,17 +48,17 @@ namespace Evratra.Secretary.App
 
                             // Links already present are skipped, so running this twice adds
                             // nothing and the parent's tags are not applied again.
-                            if (!oi.Parent.Items.Contains(oi.Item))
+                            if (!link.Parent.Items.Contains(link.Item))
                             {
-                                oi.Parent.AddItem(oi.Item);
+                                link.Parent.AddItem(link.Item);
 
                                 // The child takes on every tag set on the parent; tags marked
                                 // false in the map are skipped.
-                                foreach (int id in oi.Parent.Tags.Keys)
+                                foreach (int id in link.Parent.Tags.Keys)
                                 {
-                                    if (oi.Parent.Tags[id])
+                                    if (link.Parent.Tags[id])
                                     {
-                                        Domain.Model.LOrganise.SetTag(oi.Item, id);
+                                        Domain.Model.LOrganise.SetTag(link.Item, id);
                                     }
                                 }
                             }

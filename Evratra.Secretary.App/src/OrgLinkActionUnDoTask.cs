@@ -41,7 +41,7 @@ namespace Evratra.Secretary.App
                     int total = links.Count;
                     if (total > 0)
                     {
-                        foreach (OrgLink oi in links)
+                        foreach (OrgLink link in links)
                         {
                             if (CancelPending)
                                 break;
@@ -52,9 +52,9 @@ namespace Evratra.Secretary.App
 
                             // Links that were already there before the add are left alone, so undo
                             // only takes out what the add put in.
-                            if (!oi.PreviouslyExists && oi.Parent.Items.Contains(oi.Item))
+                            if (!link.PreviouslyExists && link.Parent.Items.Contains(link.Item))
                             {
-                                oi.Parent.RemoveItem(oi.Item);
+                                link.Parent.RemoveItem(link.Item);
                             }
                         }
                     }

@@ -38,7 +38,7 @@ namespace Evratra.Secretary.App
                     int size = links.Count;
                     if (size > 0)
                     {
-                        foreach (OrgLink l in links)
+                        foreach (OrgLink link in links)
                         {
                             if (CancelPending)
                             {
@@ -50,38 +50,38 @@ namespace Evratra.Secretary.App
 
                             // A group still in its parent is moved as a whole; other items
                             // are copied back into the source group.
-                            if (l.Item.Type == OrgType.Group && l.Parent.Items.Contains(l.Item))
+                            if (link.Item.Type == OrgType.Group && link.Parent.Items.Contains(link.Item))
                             {
-                                l.Parent.MoveItem(l.Item, srcGroup);
+                                link.Parent.MoveItem(link.Item, srcGroup);
                             }
                             else
                             {
-                                if (!srcGroup.Items.Contains(l.Item))
+                                if (!srcGroup.Items.Contains(link.Item))
                                 {
-                                    srcGroup.AddItem(l.Item);
+                                    srcGroup.AddItem(link.Item);
                                     // The item takes every tag that is set on the source group.
                                     foreach(int key in srcGroup.Tags.Keys)
                                     {
                                         if(srcGroup.Tags[key])
                                         {
-                                            Domain.Model.LOrganise.SetTag(l.Item, key);
+                                            Domain.Model.LOrganise.SetTag(link.Item, key);
                                         }
                                     }
                                 }
                                 
                                 // The item is taken out of the new parent only if it was not there
                                 // before the move.
-                                if (!l.PreviouslyExists && l.Parent.Items.Contains(l.Item))
+                                if (!link.PreviouslyExists && link.Parent.Items.Contains(link.Item))
                                 {
-                                    l.Parent.RemoveItem(l.Item);
+                                    link.Parent.RemoveItem(link.Item);
                                 }                                
                             }                            
                         }
                     }
                 }
-                catch (Exception Exc)
+                catch (Exception ex)
                 {
-                    BlackBox.LLog.ErrorException(Exc.Message, Exc);
+                    BlackBox.LLog.ErrorException(ex.Message, ex);
                 }
                 Domain.Model.LOrganise.EndRangeModification();
             }
