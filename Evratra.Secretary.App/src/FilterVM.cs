@@ -443,25 +443,25 @@ namespace Evratra.Secretary.App
         /// </summary>
         public void SetDocument(string filter)
         {
-            string fi = "";
+            string searchType = "";
             if (filter == "all")
-                fi = "All";
+                searchType = "All";
             if (filter == "document")
-                fi = "Documents";
+                searchType = "Documents";
             if (filter == "email")
-                fi = "Email";
+                searchType = "Email";
             if (filter == "picture")
-                fi = "Pictures";
+                searchType = "Pictures";
             if (filter == "music")
-                fi = "Music";
+                searchType = "Music";
             if (filter == "video")
-                fi = "Videos";
+                searchType = "Videos";
             if (filter == "folder")
-                fi = "Folders";
+                searchType = "Folders";
             if (filter == "other")
-                fi = "Unclassified";
-            if (!Domain.Model.LSearch.SearchQuery.SearchType.Equals(fi))
-                Domain.Model.LSearch.SearchQuery.SearchType = fi;
+                searchType = "Unclassified";
+            if (!Domain.Model.LSearch.SearchQuery.SearchType.Equals(searchType))
+                Domain.Model.LSearch.SearchQuery.SearchType = searchType;
         }
 
         /// <summary>

@@ -24,12 +24,12 @@ namespace Evratra.Secretary.App
         /// One invocation list shared by all tips, so a handler added through any subclass hears
         /// every tip's trigger.
         /// </summary>
-        private static FunctionTipTriggered dq;
+        private static FunctionTipTriggered functionTipTriggered;
 
         public static event FunctionTipTriggered FunctionTipTriggered
         {
-            add { lock (typeof(FunctionTip)) { dq += value; } }
-            remove { lock (typeof(FunctionTip)) { dq -= value; } }
+            add { lock (typeof(FunctionTip)) { functionTipTriggered += value; } }
+            remove { lock (typeof(FunctionTip)) { functionTipTriggered -= value; } }
         }
 
         public abstract void RunTriggerActions();
@@ -50,7 +50,7 @@ namespace Evratra.Secretary.App
                 {   
                     RunTriggerActions();   
                     // Raised only when the trigger actions actually ran, after they finish.
-                    if (dq != null) dq();
+                    if (functionTipTriggered != null) functionTipTriggered();
                 }
             }
         }

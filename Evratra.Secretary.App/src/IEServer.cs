@@ -11,7 +11,7 @@ namespace Evratra.Secretary.App
     class IEServer : AbstractIEServer
     {
         // The sets below are a simulation of a model with inlcude from within the plugin
-        private static IEServer s = new IEServer();
+        private static IEServer server = new IEServer();
         private List<String> inSight = new List<String>();
         private List<String> important = new List<String>();
         private List<String> interesting = new List<String>();
@@ -21,12 +21,12 @@ namespace Evratra.Secretary.App
         /// </summary>
         public static void StartServer()
         {
-            s.Start();
+            server.Start();
         }
 
         public static void StopServer()
         {
-            s.CooperativeStop();
+            server.CooperativeStop();
         }
         /// <summary>
         /// Status flags are kept only in memory, matched by exact URL string, and are lost when the

@@ -12,7 +12,7 @@ namespace Evratra.Secretary.App
 		/// Cache of objects known to match the current search; it is emptied whenever the search
 		/// phrases change, so entries never outlive the phrases that matched them.
 		/// </summary>
-		private static List<object> ol = new List<object>();//OrgItems and UView's
+		private static List<object> inMatches = new List<object>();//OrgItems and UView's
 
 		//Constructor
 		static InMatchesVM ()
@@ -36,26 +36,26 @@ namespace Evratra.Secretary.App
 		
 		public static void Clear()
 		{
-			ol.Clear();
+			inMatches.Clear();
 		}
 		
 		public static void AddInMatches(object o)
 		{
             // Duplicates are not checked, so the same object can be added more than once.
-            ol.Add(o);
+            inMatches.Add(o);
 		}
 		
 		public static void RemoveInMatches(object o)
 		{
-			if (ol.Contains(o)){
+			if (inMatches.Contains(o)){
 				// Remove drops only the first occurrence of a duplicated object.
-				ol.Remove(o);
+				inMatches.Remove(o);
 			}
 		}
 		
 		public static bool IsInMatches(object o)
 		{
-			return ol.Contains(o);		
+			return inMatches.Contains(o);		
 		}
 		
 	}
