@@ -665,8 +665,7 @@ namespace Evratra.Secretary.App
             if (mm.Length == 1)
                 mm = "0" + mm;
             string yyyy = dateTime.Year.ToString();
-            string date = string.Format("{0}-{1}-{2}", dd, mm, yyyy);
-            return date;
+            return string.Format("{0}-{1}-{2}", dd, mm, yyyy);
         }
 
         /// <summary>
