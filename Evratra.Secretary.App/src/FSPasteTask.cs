@@ -385,10 +385,10 @@ namespace Evratra.Secretary.App
 					        }
 					        // Undo of a move pastes back the moved items, each at its new place.
 					        iocpaths.Add(System.IO.Path.Combine(destfolder.TrimEnd('\\') + "\\", System.IO.Path.GetFileName(p.TrimEnd('\\'))));
-					    } catch (Exception e1) {
+					    } catch (Exception ex) {
 				        	// A failed delete is logged and the remaining sources are still
 				        	// processed.
-				        	LLog.ErrorException(e1.Message, e1);
+				        	LLog.ErrorException(ex.Message, ex);
 					    }
 				    }
 				    

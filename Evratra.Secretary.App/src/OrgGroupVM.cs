@@ -300,30 +300,30 @@ namespace Evratra.Secretary.App
                     }
                     else
                     {
-                        // If the data is none of file, mail or folder, o1 stays null and nothing
+                        // If the data is none of file, mail or folder, dataVM stays null and nothing
                         // is added.
-                        object o1 = null;
+                        object dataVM = null;
 
                         if (o is LFile)
                         {
-                            o1 = new FileVM(itm.ID, groupID);
+                            dataVM = new FileVM(itm.ID, groupID);
                         }
                         if (o is LMail)
                         {
-                            o1 = new MailVM(itm.ID, groupID);
+                            dataVM = new MailVM(itm.ID, groupID);
                         }
 
                         if (o is LFolder)
                         {
-                            o1 = new FolderVM(itm.ID, groupID);
+                            dataVM = new FolderVM(itm.ID, groupID);
                         }
 
                         // Contains is checked before adding, so an event for an item already shown
                         // changes nothing.
-                        if (o1 != null && !Contains(o1))
+                        if (dataVM != null && !Contains(dataVM))
                         {
-                            items.AddSorted(o1);
-                            allitems.AddSorted(o1);
+                            items.AddSorted(dataVM);
+                            allitems.AddSorted(dataVM);
                             containsChecker.Add(itm.ID);
                         }
                     }
@@ -631,26 +631,26 @@ namespace Evratra.Secretary.App
                         {
                             object o = DataMapUtils.ToObject(g.Data);
 
-                            object o1 = null;
+                            object dataVM = null;
 
                             if (o is LFile)
                             {
-                                o1 = new FileVM(g.ID, groupID);
+                                dataVM = new FileVM(g.ID, groupID);
                             }
 
                             if (o is LMail)
                             {
-                                o1 = new MailVM(g.ID, groupID);
+                                dataVM = new MailVM(g.ID, groupID);
                             }
 
                             if (o is LFolder)
                             {
-                                o1 = new FolderVM(g.ID, groupID);
+                                dataVM = new FolderVM(g.ID, groupID);
                             }
-                            if (o1 != null)
+                            if (dataVM != null)
                             {
-                                items.AddSorted(o1);
-                                allitems.AddSorted(o1);
+                                items.AddSorted(dataVM);
+                                allitems.AddSorted(dataVM);
                                 containsChecker.Add(g.ID);
                             }
                         }
