@@ -14,7 +14,7 @@ namespace Evratra.Secretary.App
     /// </summary>
     internal static class TaskManager
     {
-        private static bool inProcessesing = false;
+        private static bool inProcessing = false;
         private static Thread processingThread=null;
         private static Task currentTask = null;
         private static Queue<Task> tasks = new Queue<Task>();
@@ -47,7 +47,7 @@ namespace Evratra.Secretary.App
                     {
                         while (tasks.Count == 0) Thread.Sleep(100);
 
-                        inProcessesing = true;
+                        inProcessing = true;
                         try
                         {
                             // Waits until the previous dialog has finished closing, so a second
@@ -112,7 +112,7 @@ namespace Evratra.Secretary.App
                         }
                         // Cleared even after an error, so InProcessing does not stay true once the
                         // loop is idle.
-                        inProcessesing = false;
+                        inProcessing = false;
                     }
                 }
                 );
@@ -231,7 +231,7 @@ namespace Evratra.Secretary.App
 
         public static bool InProcessing
         {
-            get { return inProcessesing; }
+            get { return inProcessing; }
         }
 
         private static void Run(ADelegate d, DispatcherPriority priority)
