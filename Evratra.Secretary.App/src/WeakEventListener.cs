@@ -13,14 +13,14 @@ namespace Evratra.Secretary.App
         /// Held strongly by this listener; the weak reference is the one the event manager keeps to
         /// the listener.
         /// </summary>
-        System.EventHandler<TEventArgs> realHander;
+        System.EventHandler<TEventArgs> realHandler;
         
         public WeakEventListener(System.EventHandler<TEventArgs> handler)
         {
             if(handler == null)
                 throw new System.ArgumentNullException("handler");
 
-            this.realHander = handler;
+            this.realHandler = handler;
         }
 
         /// This method is required by the IWeakEventListener interface. 
@@ -31,7 +31,7 @@ namespace Evratra.Secretary.App
             // Throws InvalidCastException if the manager delivers arguments of another type.
             TEventArgs args = (TEventArgs)e;
 
-            this.realHander(sender, args);
+            this.realHandler(sender, args);
 
             // Returning true tells the manager the event was handled.
             return true;
