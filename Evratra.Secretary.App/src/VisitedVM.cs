@@ -10,21 +10,21 @@ namespace Evratra.Secretary.App
     /// </summary>
     static class VisitedVM
     {
-        private static List<Object> ol = new List<Object>();
+        private static List<Object> visited = new List<Object>();
 
         public static void Clear()
         {
-            ol.Clear();
+            visited.Clear();
         }
 
         public static void AddVisited(object o)
         {
-            ol.Add(o);
+            visited.Add(o);
         }
 
         public static bool IsVisited(object o)
         {
-            return ol.Contains(o);
+            return visited.Contains(o);
         }
     }
 }
