@@ -34,8 +34,7 @@ namespace Evratra.Secretary.App
 
         public static PaneFocus CreateFocus(String name, UIElement pane, FunctionSurface surface)
         {
-            PaneFocus f = new PaneFocus(name, pane, surface);
-            return f;
+            return new PaneFocus(name, pane, surface);
         }
 
         public static void SetRelation(String parent, String child)
