@@ -30,7 +30,7 @@ namespace Evratra.Secretary.App
         private CommandEntryTip commandEntryTip;
         private CriteriaListHistoryVM history;
         private FilterVM filterVM;
-        private int iwq = 1;
+        private int detailsState = 1;
         private System.Windows.Controls.ContextMenu dateMenu;
         private CriteriaListVM criteriaListVM;
         private TickUntickTip tickUntickTip;
@@ -101,9 +101,9 @@ namespace Evratra.Secretary.App
             // search box, so typing anywhere starts a phrase; any modifier at all stops this.
             bool alphaNumLogic = (e.Key >= Key.A) && (e.Key <= Key.Z); //A-Z
             bool numPadLogic = (e.Key >= Key.NumPad0) && (e.Key <= Key.NumPad9); //NumPad keys
-            bool alphaNumLogic2 = (e.Key >= Key.D0) && (e.Key <= Key.D9) && (Keyboard.Modifiers != ModifierKeys.Shift);
+            bool digitLogic = (e.Key >= Key.D0) && (e.Key <= Key.D9) && (Keyboard.Modifiers != ModifierKeys.Shift);
 
-            if (alphaNumLogic || numPadLogic || alphaNumLogic2)
+            if (alphaNumLogic || numPadLogic || digitLogic)
             {
                 if (Keyboard.Modifiers == ModifierKeys.None)
                 {
@@ -985,7 +985,7 @@ namespace Evratra.Secretary.App
 
         private void SyncVisualFromColumns()
         {
-            DataVMColumns c = (DataVMColumns)colVM.Columns;
+            DataVMColumns c = colVM.Columns;
 
             // Widths are copied only when all three are positive, so an unset or zero column model
             // never collapses the headers.
@@ -1079,7 +1079,7 @@ namespace Evratra.Secretary.App
         private void InitResultsList()
         {
             resultsVM = new ResultsVM();
-            resultsList.Model = (ITreeModel)resultsVM;
+            resultsList.Model = resultsVM;
         }
 
         private void resultsList_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -1295,10 +1295,10 @@ namespace Evratra.Secretary.App
                     {
                         try
                         {
-                            int result = 0;
+                            int waits = 0;
                             while (!resultsVM.IsCompleted)
                             {
-                                if (result++ > 80)
+                                if (waits++ > 80)
                                 {
                                     break;
                                 }
@@ -1309,7 +1309,7 @@ namespace Evratra.Secretary.App
                             // When at least one wait happened, results were still arriving, so an
                             // extra 400 ms lets the list finish populating before the match is
                             // searched for.
-                            if(result > 0)
+                            if(waits > 0)
                                 Thread.Sleep(400);
 
                             // Called from the worker thread; HighlightInResults marshals onto the
@@ -1429,9 +1429,9 @@ namespace Evratra.Secretary.App
 
         private void detailsEx_Click(object sender, RoutedEventArgs e)
         {
-            // iwq follows which arrow is drawn: 0 after ShowDetails and 1 after HideDetails, so
-            // each click flips the filter panel.
-            if (iwq == 0)
+            // detailsState follows which arrow is drawn: 0 after ShowDetails and 1 after
+            // HideDetails, so each click flips the filter panel.
+            if (detailsState == 0)
                 filterVM.ShowFilter = false;
             else
                 filterVM.ShowFilter = true;
@@ -1447,7 +1447,7 @@ namespace Evratra.Secretary.App
             poly.Fill = new SolidColorBrush(Colors.Orange);
             poly.StrokeThickness = 0;
             detailsEx.Content = poly;
-            iwq = 1;
+            detailsState = 1;
         }
 
         private void ShowDetails()
@@ -1459,7 +1459,7 @@ namespace Evratra.Secretary.App
             poly.Fill = new SolidColorBrush(Color.FromRgb(49, 106, 197));
             poly.StrokeThickness = 0;
             detailsEx.Content = poly;
-            iwq = 0;
+            detailsState = 0;
         }
         #endregion
 
