@@ -70,11 +70,11 @@ namespace Evratra.Secretary.App
 
         private HistoryVM<DocViewHistory> historyTabs = new HistoryVM<DocViewHistory>();
 
-        private Thread findProgres;
+        private Thread findProgress;
         /// <summary>
-        /// Stops findProgres: it ends at its next step once this is cancelled.
+        /// Stops findProgress: it ends at its next step once this is cancelled.
         /// </summary>
-        private CancellationTokenSource findProgresStop = new CancellationTokenSource();
+        private CancellationTokenSource findProgressStop = new CancellationTokenSource();
         private FindTextTip findTextTip;
 
         private int detailsState;
@@ -923,7 +923,7 @@ namespace Evratra.Secretary.App
         }
 
         /// <summary>
-        /// Leaves the first tab empty and pushes an empty history entry. AddtHistory steps back
+        /// Leaves the first tab empty and pushes an empty history entry. AddHistory steps back
         /// over such an entry before adding the next one.
         /// </summary>
         private void EmptyFirstTab()
@@ -955,7 +955,7 @@ namespace Evratra.Secretary.App
 
             if (history)
             {
-                AddtHistory(tab);
+                AddHistory(tab);
             }
 
             // Back and forward are bound to the history only while the first tab is shown; kept
@@ -1032,8 +1032,8 @@ namespace Evratra.Secretary.App
                         return;
                     }
                     OrgItem parent = OrgItem.Get(item.ID);
-                    List<OrgItemCollection> pparent = parent.GetAscendantsTree();
-                    foreach (OrgItem p in pparent[0])
+                    List<OrgItemCollection> ascendants = parent.GetAscendantsTree();
+                    foreach (OrgItem p in ascendants[0])
                     {
                         if (p.ID == 0)
                         {
@@ -1097,8 +1097,8 @@ namespace Evratra.Secretary.App
                     OrganiserDisplayContext odc = (OrganiserDisplayContext)tab.DataVMContext;
                     int parentID = odc.ParentID;
                     OrgItem parent = OrgItem.Get(odc.ParentID);
-                    List<OrgItemCollection> pparent = parent.GetAscendantsTree();
-                    foreach (OrgItem p in pparent[0])
+                    List<OrgItemCollection> ascendants = parent.GetAscendantsTree();
+                    foreach (OrgItem p in ascendants[0])
                     {
                         if (p.ID == 0)
                         {
@@ -1165,8 +1165,8 @@ namespace Evratra.Secretary.App
                         return;
                     }
                     OrgItem parent = OrgItem.Get(item.ID);
-                    List<OrgItemCollection> pparent = parent.GetAscendantsTree();
-                    foreach (OrgItem p in pparent[0])
+                    List<OrgItemCollection> ascendants = parent.GetAscendantsTree();
+                    foreach (OrgItem p in ascendants[0])
                     {
                         if (p.ID == 0)
                         {
@@ -1191,7 +1191,7 @@ namespace Evratra.Secretary.App
                         this.olvm.ComboText = text;
                         // The first item of the first ascendant collection stands as the parent in
                         // the "parentID-itemID" key.
-                        if (deleteOrgID.Contains(pparent[0][0].ID + "-" + item.ID))
+                        if (deleteOrgID.Contains(ascendants[0][0].ID + "-" + item.ID))
                         {
                             olvm.ComboText = olvm.ComboText + " (just removed)";
                         }
@@ -1221,8 +1221,8 @@ namespace Evratra.Secretary.App
                         return;
                     }
                     OrgItem parent = OrgItem.Get(item.ID);
-                    List<OrgItemCollection> pparent = parent.GetAscendantsTree();
-                    foreach (OrgItem p in pparent[0])
+                    List<OrgItemCollection> ascendants = parent.GetAscendantsTree();
+                    foreach (OrgItem p in ascendants[0])
                     {
                         if (p.ID == 0)
                         {
@@ -1245,7 +1245,7 @@ namespace Evratra.Secretary.App
                     {
                         this.olvm.SetOrgItem(tab.DataVM.OrgItem);
                         this.olvm.ComboText = text;
-                        if (deleteOrgID.Contains(pparent[0][0].ID + "-" + item.ID))
+                        if (deleteOrgID.Contains(ascendants[0][0].ID + "-" + item.ID))
                         {
                             olvm.ComboText = olvm.ComboText + " (just removed)";
                         }
@@ -1274,8 +1274,8 @@ namespace Evratra.Secretary.App
                         return;
                     }
                     OrgItem parent = OrgItem.Get(item.ID);
-                    List<OrgItemCollection> pparent = parent.GetAscendantsTree();
-                    foreach (OrgItem p in pparent[0])
+                    List<OrgItemCollection> ascendants = parent.GetAscendantsTree();
+                    foreach (OrgItem p in ascendants[0])
                     {
                         if (p.ID == 0)
                         {
@@ -1299,7 +1299,7 @@ namespace Evratra.Secretary.App
                     {
                         this.olvm.SetOrgItem(tab.DataVM.OrgItem);
                         this.olvm.ComboText = text;
-                        if (deleteOrgID.Contains(pparent[0][0].ID + "-" + item.ID))
+                        if (deleteOrgID.Contains(ascendants[0][0].ID + "-" + item.ID))
                         {
                             olvm.ComboText = olvm.ComboText + " (just removed)";
                         }
@@ -1409,23 +1409,23 @@ namespace Evratra.Secretary.App
             {
                 // Width of the orange frame over the tab strip: width / max(n,3) * max(n-1,2).
                 // With 600 units and 4 tabs this gives 600/4*3 = 450; with 1 tab, 600/3*2 = 400.
-                this.tabsOrangeBorder.Width = ((double)this.viewtabs.ActualWidth) / Math.Max(this.tabs.Count, 3) * Math.Max(this.tabs.Count - 1, 2);
+                this.tabsOrangeBorder.Width = this.viewtabs.ActualWidth / Math.Max(this.tabs.Count, 3) * Math.Max(this.tabs.Count - 1, 2);
                 this.tabsOrangeBorder.Visibility = Visibility.Visible;
                 OrgItem parent = Domain.Model.LOrganise.InView;
                 if (parent == null)
                 {
                     parent = Domain.Model.LOrganise.SavedSearches;
                 }
-                string str1 = AppInput.ShowInputBox("Save tabs into new group: ", DataHelper.GetNewGroupName("InView Group", parent.ID), this.btnGroup.PointToScreen(new Point(-350, 16)), true);
+                string groupName = AppInput.ShowInputBox("Save tabs into new group: ", DataHelper.GetNewGroupName("InView Group", parent.ID), this.btnGroup.PointToScreen(new Point(-350, 16)), true);
                 // Hidden again before the result is checked, so cancelling also removes the frame.
                 this.tabsOrangeBorder.Visibility = Visibility.Collapsed;
                 // null means the input box was cancelled.
-                if (str1 != null)
+                if (groupName != null)
                 {
                     // Ended by the task.
                     Domain.Model.LOrganise.BeginRangeModification();
                     OrgItem item = OrgItem.CreateNew();
-                    item.SetData(DataMapUtils.ToData(new LGroup(str1, item.ID)));
+                    item.SetData(DataMapUtils.ToData(new LGroup(groupName, item.ID)));
                     parent.AddItem(item);
                     foreach (int tag in parent.Tags.Keys)
                     {
@@ -1591,7 +1591,7 @@ namespace Evratra.Secretary.App
         /// <summary>
         /// Tabs with no data add nothing.
         /// </summary>
-        private void AddtHistory(DocDataVM tab)
+        private void AddHistory(DocDataVM tab)
         {
             if (tab.DataVM == null)
             {
@@ -1691,11 +1691,11 @@ namespace Evratra.Secretary.App
                     DocDataVM dvm = (DocDataVM)this.DataContext;
                     if (dvm.ViewManager.View.SearchCount == -1)
                     {
-                        if (findProgres == null || !findProgres.IsAlive || findProgresStop.IsCancellationRequested)
+                        if (findProgress == null || !findProgress.IsAlive || findProgressStop.IsCancellationRequested)
                         {
-                            findProgresStop = new CancellationTokenSource();
-                            CancellationToken stop = findProgresStop.Token;
-                            findProgres = new Thread(new ThreadStart(delegate()
+                            findProgressStop = new CancellationTokenSource();
+                            CancellationToken stop = findProgressStop.Token;
+                            findProgress = new Thread(new ThreadStart(delegate()
                             {
                                 try
                                 {
@@ -1727,16 +1727,16 @@ namespace Evratra.Secretary.App
                                     LLog.ErrorException(ex.Message, ex);
                                 }
                             }));
-                            findProgres.IsBackground = true;
-                            findProgres.Name = "ViewPaneFindProgress";
-                            findProgres.Start();
+                            findProgress.IsBackground = true;
+                            findProgress.Name = "ViewPaneFindProgress";
+                            findProgress.Start();
                         }
                         btndownsearch.IsEnabled = false;
                         btnupsearch.IsEnabled = false;
                     }
                     else if (this.SearchText.Text.Trim().Length > 0)
                     {
-                        findProgresStop.Cancel();
+                        findProgressStop.Cancel();
                         int sc = dvm.ViewManager.View.SearchCount;
                         // Negative counts are shown as 0.
                         if (sc < 0)
@@ -1759,7 +1759,7 @@ namespace Evratra.Secretary.App
                     }
                     else
                     {
-                        findProgresStop.Cancel();
+                        findProgressStop.Cancel();
                         SearchCountText.Text = "";
                         btndownsearch.IsEnabled = false;
                         btnupsearch.IsEnabled = false;
@@ -2037,7 +2037,7 @@ namespace Evratra.Secretary.App
 
         /// <summary>
         /// The host child is replaced only when it differs, so the same control is not set again.
-        /// The view is cast to a Windows Forms control to sit in the host.
+        /// The view is a Windows Forms control and sits in the host as it is.
         /// </summary>
         private void SetView(DocDataVM tab)
         {
@@ -2045,7 +2045,7 @@ namespace Evratra.Secretary.App
             {
                 if (viewhost.Child != tab.ViewManager.View)
                 {
-                    viewhost.Child = (System.Windows.Forms.Control)tab.ViewManager.View;
+                    viewhost.Child = tab.ViewManager.View;
                 }
 
             }
@@ -2212,7 +2212,7 @@ namespace Evratra.Secretary.App
                     this.viewhost.Child = null;
                     if (dvm.ViewManager != null && dvm.ViewManager.View != null)
                     {
-                        ((System.ComponentModel.Component)dvm.ViewManager.View).Dispose();
+                        dvm.ViewManager.View.Dispose();
                     }
                 }
                 catch (Exception ex)
