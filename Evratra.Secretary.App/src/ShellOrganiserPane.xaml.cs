@@ -107,7 +107,7 @@ namespace Evratra.Secretary.App
                 // Captured now because the caller resets pathInternalLoad as soon as SetGroup
                 // returns, before the deferred delegate runs; the delegate must see the value from
                 // the time of the call.
-                bool ipi = pathInternalLoad;
+                bool pathLoad = pathInternalLoad;
 
                 currentGroup = grpvm;
                 ((OrgResultsVM)resultsList.Model).Group = currentGroup;
@@ -119,9 +119,9 @@ namespace Evratra.Secretary.App
                         // A click on a path crumb keeps the existing trail so its bold and gray
                         // styling stays; the trail is rebuilt only when the group was reached some
                         // other way.
-                        if (!ipi)
+                        if (!pathLoad)
                         {
-                            VisualGroupVM vgvm1 = new VisualGroupVM();
+                            VisualGroupVM pathGroup = new VisualGroupVM();
 
                             // The previous path model is disposed before it is replaced, so only
                             // one OrgPathVM is live at a time.
@@ -129,34 +129,34 @@ namespace Evratra.Secretary.App
                                 orgPathVM.Dispose();
 
                             orgPathVM = new OrgPathVM(grpvm);
-                            vgvm1.Items = orgPathVM.Col;
+                            pathGroup.Items = orgPathVM.Col;
                             // finalRes always holds two entries: index 0 is the path trail and
                             // index 1 the group's items. Replacing index 0 in place keeps that
                             // order.
-                            finalRes[0] = vgvm1;
+                            finalRes[0] = pathGroup;
                         }
 
-                        VisualGroupVM vgvm2 = new VisualGroupVM();
-                        vgvm2.Items = grpvm.AllItems;
+                        VisualGroupVM itemsGroup = new VisualGroupVM();
+                        itemsGroup.Items = grpvm.AllItems;
                         // The items entry is removed and added again rather than set, so index 1
                         // is always the newest items group.
                         if (finalRes.Count > 1)
                             finalRes.RemoveAt(1);
-                        finalRes.Add(vgvm2);
+                        finalRes.Add(itemsGroup);
 
-                        if (!ipi)
+                        if (!pathLoad)
                         {
                             // A new group starts scrolled to the top; a path click keeps the
                             // scroll position so the clicked crumb stays where it was.
                             resultsList.ScrollToOrigin();
                         }
 
-                        if (ipi)
+                        if (pathLoad)
                         {
                             // After a path click the selected crumb is refocused once layout has
                             // settled (Loaded priority), because the items under it were just
                             // replaced.
-                            ADelegate ad2 = delegate()
+                            ADelegate refocus = delegate()
                             {
                                 try
                                 {
@@ -167,7 +167,7 @@ namespace Evratra.Secretary.App
                                     LLog.ErrorException(ex.Message, ex);
                                 }
                             };
-                            base.RunImmd(ad2, DispatcherPriority.Loaded);
+                            base.RunImmd(refocus, DispatcherPriority.Loaded);
                         }
                     }
                     catch (Exception e)
@@ -179,7 +179,7 @@ namespace Evratra.Secretary.App
                 // A path click reloads at Send priority, before the selection handler continues;
                 // other navigation is deferred to Background so the click or key event finishes
                 // first.
-                if (ipi)
+                if (pathLoad)
                     base.Run(ad, DispatcherPriority.Send);
                 else
                     base.Run(ad, DispatcherPriority.Background);
@@ -1023,13 +1023,13 @@ namespace Evratra.Secretary.App
                 try
                 {
                     OrganiserDisplayContext odc = (OrganiserDisplayContext)docContext;
-				    OrgItem oi0 = OrgItem.Get(odc.ParentID);
-				    List<OrgItem> Parents = oi0.GetParents();
+				    OrgItem parent = OrgItem.Get(odc.ParentID);
+				    List<OrgItem> grandParents = parent.GetParents();
 				    // The group is built with the first of the parent's own parents.
-				    OrgGroupVM Cot0 = new OrgGroupVM(odc.ParentID, Parents[0].ID);
+				    OrgGroupVM group = new OrgGroupVM(odc.ParentID, grandParents[0].ID);
                     if (((OrgResultsVM)resultsList.Model).Group == null || ((OrgResultsVM)resultsList.Model).Group.OrgItem.ID != odc.ParentID)
                     {
-				        SetGroup(Cot0);
+				        SetGroup(group);
                     }
 
                     if (odc.ItemID >= 0)
