@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ShellLib;
 using System.Runtime.InteropServices;
-using IShellOrgRes = Evratra.Secretary.Organise.OrgRes;
+using OrgRes = Evratra.Secretary.Organise.OrgRes;
 
 namespace Evratra.Secretary.App
 {
@@ -55,19 +55,19 @@ namespace Evratra.Secretary.App
         protected override bool IsInSight(string file)
         {
             return ShellExtServers.ShellPredicates.IsFinalTag(
-                ShellExtServers.ShellDataMapUtils.PathToDomainObject(file), (int)IShellOrgRes.OrgBits.KIS);
+                ShellExtServers.ShellDataMapUtils.PathToDomainObject(file), (int)OrgRes.OrgBits.KIS);
         }
 
         protected override bool IsImportant(string file)
         {
             return ShellExtServers.ShellPredicates.IsFinalTag(
-                ShellExtServers.ShellDataMapUtils.PathToDomainObject(file), (int)IShellOrgRes.OrgBits.IMP);
+                ShellExtServers.ShellDataMapUtils.PathToDomainObject(file), (int)OrgRes.OrgBits.IMP);
         }
 
         protected override bool IsInteresting(string file)
         {
             return ShellExtServers.ShellPredicates.IsFinalTag(
-                ShellExtServers.ShellDataMapUtils.PathToDomainObject(file), (int)IShellOrgRes.OrgBits.INT);
+                ShellExtServers.ShellDataMapUtils.PathToDomainObject(file), (int)OrgRes.OrgBits.INT);
         }
 
         /// <summary>
@@ -101,37 +101,37 @@ namespace Evratra.Secretary.App
              // Every path in the selection is tagged together in one call. The Unset variants pass
              // false for the same bit.
              ShellExtServers.ShellMenuHelpers.SetTag(
-                ShellExtServers.ShellDataMapUtils.PathsToDomainObjects(files.ToArray()), (int)IShellOrgRes.OrgBits.KIS, true);
+                ShellExtServers.ShellDataMapUtils.PathsToDomainObjects(files.ToArray()), (int)OrgRes.OrgBits.KIS, true);
         }
 
         protected override void SetImportant(List<string> files)
         {
              ShellExtServers.ShellMenuHelpers.SetTag(
-                ShellExtServers.ShellDataMapUtils.PathsToDomainObjects(files.ToArray()), (int)IShellOrgRes.OrgBits.IMP, true);
+                ShellExtServers.ShellDataMapUtils.PathsToDomainObjects(files.ToArray()), (int)OrgRes.OrgBits.IMP, true);
         }
 
         protected override void SetInteresting(List<string> files)
         {
              ShellExtServers.ShellMenuHelpers.SetTag(
-                ShellExtServers.ShellDataMapUtils.PathsToDomainObjects(files.ToArray()), (int)IShellOrgRes.OrgBits.INT, true);
+                ShellExtServers.ShellDataMapUtils.PathsToDomainObjects(files.ToArray()), (int)OrgRes.OrgBits.INT, true);
         }
 
         protected override void UnsetInSight(List<string> files)
         {
             ShellExtServers.ShellMenuHelpers.SetTag(
-                ShellExtServers.ShellDataMapUtils.PathsToDomainObjects(files.ToArray()), (int)IShellOrgRes.OrgBits.KIS, false);
+                ShellExtServers.ShellDataMapUtils.PathsToDomainObjects(files.ToArray()), (int)OrgRes.OrgBits.KIS, false);
         }
 
         protected override void UnsetImportant(List<string> files)
         {
             ShellExtServers.ShellMenuHelpers.SetTag(
-                ShellExtServers.ShellDataMapUtils.PathsToDomainObjects(files.ToArray()), (int)IShellOrgRes.OrgBits.IMP, false);
+                ShellExtServers.ShellDataMapUtils.PathsToDomainObjects(files.ToArray()), (int)OrgRes.OrgBits.IMP, false);
         }
 
         protected override void UnsetInteresting(List<string> files)
         {
             ShellExtServers.ShellMenuHelpers.SetTag(
-                ShellExtServers.ShellDataMapUtils.PathsToDomainObjects(files.ToArray()), (int)IShellOrgRes.OrgBits.INT, false);
+                ShellExtServers.ShellDataMapUtils.PathsToDomainObjects(files.ToArray()), (int)OrgRes.OrgBits.INT, false);
         }
 
         protected override void AddToGroups(List<string> files)
