@@ -48,14 +48,14 @@ namespace Evratra.Secretary.App
                     // Indexing throws if the search type has no group; the catch below logs this
                     // and no undo step is pushed.
                     SearchResultTreeNode treeNode = Domain.Model.LSearch.SearchQuery.SearchResults.Root.Groups[Domain.Model.LSearch.SearchQuery.SearchType];
-                    List<object> appTobeImported = new List<object>();
+                    List<object> toImport = new List<object>();
                     // With an active results filter only the filtered results are saved; otherwise
                     // every subgroup except "Filtered" is saved.
                     if (Domain.Model.LSearch.SearchQuery.ResultsFilter.Count > 0)
                     {
                         foreach (object o in resultsVM.GetFilteredResults())
                         {
-                            appTobeImported.Add(DataHelper.GetDomainObject(o));
+                            toImport.Add(DataHelper.GetDomainObject(o));
                         }
                     }
                     else
@@ -71,17 +71,17 @@ namespace Evratra.Secretary.App
                             treeProcessed.Add(group);
                             foreach (object o in group.Items)
                             {
-                                appTobeImported.Add(DataHelper.GetDomainObject(o));
+                                toImport.Add(DataHelper.GetDomainObject(o));
                             }
                         }
                     }
 
-                    for (int i = 0; i < appTobeImported.Count; i++)
+                    for (int i = 0; i < toImport.Count; i++)
                     {
                         // On cancel, the items added so far are still kept and recorded in the
                         // undo step.
                         if (this.CancelPending) break;
-                        object o = appTobeImported[i];
+                        object o = toImport[i];
                         if ((o is LFolder) || (o is LMail) || (o is LFile))
                         {
                             string text = "Saving ";
@@ -98,7 +98,7 @@ namespace Evratra.Secretary.App
                                 text += ((LMail)o).Subject;
                             }
                             // Percentage before this item: item 3 of 4 gives 100*2/4=50.
-                            this.ReportProgress(100 * i / appTobeImported.Count);
+                            this.ReportProgress(100 * i / toImport.Count);
                             this.ReportProgressStatus(text);
 
                             // Reuses an existing organiser item for the object, and only creates
