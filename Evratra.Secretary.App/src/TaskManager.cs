@@ -178,8 +178,7 @@ namespace Evratra.Secretary.App
             tasks.Enqueue(task);
             try
             {
-                string[] taskList = GetTaskList();
-                TaskProgressDialog.UpdateTaskList(taskList);
+                TaskProgressDialog.UpdateTaskList(GetTaskList());
             }
             catch (Exception e)
             {
