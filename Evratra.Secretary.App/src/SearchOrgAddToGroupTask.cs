@@ -13,7 +13,7 @@ namespace Evratra.Secretary.App
     /// </summary>
     class SearchOrgAddToGroupTask : Task
     {
-        private OrgItem folder = null;
+        private OrgItem targetGroup = null;
         private ResultsVM resultsVM = null;
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace Evratra.Secretary.App
         public SearchOrgAddToGroupTask(OrgItem group, ResultsVM resultsVM)
         {
             Name = "Save search results to SavedSearch Group";
-            this.folder = group;
+            this.targetGroup = group;
             this.resultsVM = resultsVM;
         }
 
@@ -109,12 +109,12 @@ namespace Evratra.Secretary.App
                                 newChild = DataHelper.CreateOrgItemFromDomainObjects(o);
                                 DataHelper.Monitor(newChild);
                             }
-                            folder.AddItem(newChild);
-                            addedItems.Add(new OrgLink(folder, newChild, false));    
+                            targetGroup.AddItem(newChild);
+                            addedItems.Add(new OrgLink(targetGroup, newChild, false));    
                         }
                     }
 
-                    OrgLinkAction oLinkAction = new OrgLinkAction(addedItems, folder);
+                    OrgLinkAction oLinkAction = new OrgLinkAction(addedItems, targetGroup);
                     GlobalOrgAction.Instance.PushUndo(oLinkAction);
                     // A new action makes the redo history stale.
                     GlobalOrgAction.Instance.ClearRedo();

@@ -1035,10 +1035,10 @@ namespace Evratra.Secretary.App
             totalItemsBinding.Path = new PropertyPath("TotalItemsString");
             totalItemsBinding.Mode = BindingMode.OneWay;
             headerNumberDocuments.SetBinding(TextBlock.TextProperty, totalItemsBinding);
-            resultsVM.PropertyChanged += new PropertyChangedEventHandler(resultsVM_PropertyChanged2);
+            resultsVM.PropertyChanged += new PropertyChangedEventHandler(resultsVM_TotalItemsChanged);
         }
 
-        void resultsVM_PropertyChanged2(object sender, PropertyChangedEventArgs e)
+        void resultsVM_TotalItemsChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "TotalItems")
             {
@@ -1412,10 +1412,10 @@ namespace Evratra.Secretary.App
         #region details
         private void InitDetails()
         {
-            filterVM.PropertyChanged += filterVM_PropertyChanged2;
+            filterVM.PropertyChanged += filterVM_ShowFilterChanged;
         }
 
-        void filterVM_PropertyChanged2(object sender, PropertyChangedEventArgs e)
+        void filterVM_ShowFilterChanged(object sender, PropertyChangedEventArgs e)
         {
             if (filterVM.ShowFilter)
             {

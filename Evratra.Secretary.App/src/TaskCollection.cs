@@ -157,7 +157,7 @@ namespace Evratra.Secretary.App
     /// </summary>
     class FCCSaveSearchTask : Task
     {
-        Evratra.Secretary.Organise.OrgItem folder;
+        Evratra.Secretary.Organise.OrgItem group;
 
         private List<object> cItems;
         private List<object> res;
@@ -216,20 +216,20 @@ namespace Evratra.Secretary.App
 
                 //Store search
                 Evratra.Secretary.Organise.OrgItem parent = Domain.Model.LOrganise.SavedSearches;
-                folder = Evratra.Secretary.Organise.OrgItem.CreateNew();
+                group = Evratra.Secretary.Organise.OrgItem.CreateNew();
                 // The group data carries the group's own ID, so CreateNew has to run before
                 // SetData.
-                folder.SetData(Evratra.Secretary.Common.DataMapUtils.ToData(new Evratra.Secretary.Common.LGroup(search, folder.ID)));
+                group.SetData(Evratra.Secretary.Common.DataMapUtils.ToData(new Evratra.Secretary.Common.LGroup(search, group.ID)));
 
                 //Add this group to the tree
-                parent.AddItem(folder);
+                parent.AddItem(group);
 
                 // The new group takes every tag that is set on SavedSearches.
                 foreach (int t in parent.Tags.Keys)
                 {
                     if (parent.Tags[t])
                     {
-                        folder.SetTag(t);
+                        group.SetTag(t);
                     }
                 }
 
@@ -295,13 +295,13 @@ namespace Evratra.Secretary.App
                                 DataHelper.Monitor(sr);
                             }
 
-                            folder.AddItem(sr);
+                            group.AddItem(sr);
 
-                            links.Add(new OrgLink(folder, sr, false));
+                            links.Add(new OrgLink(group, sr, false));
                         }
                     }
                     // The links and the new group go into a single undo step.
-                    OrgLinkAction action = new OrgLinkAction(links, folder);
+                    OrgLinkAction action = new OrgLinkAction(links, group);
                     GlobalOrgAction.Instance.PushUndo(action);
 
                     //Since search results will be refreshd, the later actions are irrelevant
