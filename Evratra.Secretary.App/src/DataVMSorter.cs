@@ -107,22 +107,22 @@ namespace Evratra.Secretary.App
 
                 // An item that is not a file, folder or mail gets the earliest date.
                 case ComparisonType.Date:
-                    object x2Item = xItem.DomainItem;
-                    object y2Item = yItem.DomainItem;
+                    object xDomainItem = xItem.DomainItem;
+                    object yDomainItem = yItem.DomainItem;
                     this.date1 = this.date2 = new System.DateTime();
-                    if (x2Item is LFile)
-                        this.date1 = ((LFile)x2Item).LastModified;
-                    if (x2Item is LFolder)
-                        this.date1 = ((LFolder)x2Item).LastModified;
-                    if (x2Item is LMail)
-                        this.date1 = ((LMail)x2Item).SentOn;
+                    if (xDomainItem is LFile)
+                        this.date1 = ((LFile)xDomainItem).LastModified;
+                    if (xDomainItem is LFolder)
+                        this.date1 = ((LFolder)xDomainItem).LastModified;
+                    if (xDomainItem is LMail)
+                        this.date1 = ((LMail)xDomainItem).SentOn;
 
-                    if (y2Item is LFile)
-                        this.date2 = ((LFile)y2Item).LastModified;
-                    if (y2Item is LFolder)
-                        this.date2 = ((LFolder)y2Item).LastModified;
-                    if (y2Item is LMail)
-                        this.date2 = ((LMail)y2Item).SentOn;
+                    if (yDomainItem is LFile)
+                        this.date2 = ((LFile)yDomainItem).LastModified;
+                    if (yDomainItem is LFolder)
+                        this.date2 = ((LFolder)yDomainItem).LastModified;
+                    if (yDomainItem is LMail)
+                        this.date2 = ((LMail)yDomainItem).SentOn;
 
                     result = this.date1.CompareTo(this.date2);
                     if (result != 0)
