@@ -25,7 +25,7 @@ namespace Evratra.Secretary.App
 	/// </summary>
 	public class DomainModel
 	{
-		StaticSource s = StaticSource.Source;
+		StaticSource staticSource = StaticSource.Source;
 
 		object trackedDocument;
 		object trackedCollection;
