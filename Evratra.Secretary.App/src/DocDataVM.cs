@@ -15,7 +15,7 @@ namespace Evratra.Secretary.App
         private DataVM dataVM;
         private ViewManager view;
         private bool isFixedTab;
-        private bool isRestore;
+        private bool toLoadFile;
         private WeakEventListener<TrackedDocumentEventArgs> trackedDocumentChangedListener;
         private WeakEventListener<EventArgs> tabChangedListener;
         private bool isDragging = false;
@@ -170,8 +170,8 @@ namespace Evratra.Secretary.App
 
         public Boolean ToLoadFile
         {
-            get { return isRestore; }
-            set { isRestore = value; }
+            get { return toLoadFile; }
+            set { toLoadFile = value; }
         }
 
         public DataVM DataVM
