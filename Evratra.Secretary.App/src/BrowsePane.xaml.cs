@@ -886,18 +886,18 @@ namespace Evratra.Secretary.App
 					t = (TreeNode)resultsList.SelectedItem;
 					if (!(t.Tag is BrowseGroupVM)) UsageTracker.AddStat(LSStats.browseItemsRightSelect);
 					
-					bool gray = false;
+					bool hasTrailUnit = false;
 					foreach (object tr in resultsList.SelectedItems)
 					{
-						if (((TreeNode)tr).Tag is BrowseGroupVM) { gray = true; break; }
+						if (((TreeNode)tr).Tag is BrowseGroupVM) { hasTrailUnit = true; break; }
 					}
 
 					foreach (object tr in e.AddedItems)
 					{
-						if (((TreeNode)tr).Tag is BrowseGroupVM) { gray = true; break; }
+						if (((TreeNode)tr).Tag is BrowseGroupVM) { hasTrailUnit = true; break; }
 					}
 					
-					if (gray)
+					if (hasTrailUnit)
 					{
 						internalignoreSelChange = true;
 						for (int i = resultsList.SelectedItems.Count - 1; i >= 0; i--)
@@ -992,11 +992,11 @@ namespace Evratra.Secretary.App
 			{
 				UsageTracker.AddStat(LSStats.browseItemsRightOpen);
 				string name = ((FrameworkElement)e.OriginalSource).Name;
-				object header = ((FrameworkElement)e.OriginalSource).DataContext;
+				object clicked = ((FrameworkElement)e.OriginalSource).DataContext;
 				if (name.StartsWith("ColumnA"))
 				{
-					object o = DataHelper.GetDomainObject(header);
-					if (o is LFolder) LoadFolderToDomain((FolderVM)header);
+					object o = DataHelper.GetDomainObject(clicked);
+					if (o is LFolder) LoadFolderToDomain((FolderVM)clicked);
 					else if ((o is LFile) && (DataShellUtils.IsFolderShortcut((LFile)o)))
 					{
 						string u = DataShellUtils.GetShortcut(((LFile)o).Path);
@@ -1007,7 +1007,7 @@ namespace Evratra.Secretary.App
 				}
 				else if (name == "ColumnB")
 				{
-					OpenPropertiesResultItem(DataHelper.GetDomainObject(header));
+					OpenPropertiesResultItem(DataHelper.GetDomainObject(clicked));
 				}
 				else
 				{
@@ -1041,30 +1041,30 @@ namespace Evratra.Secretary.App
 			if ((e.ChangedButton == MouseButton.Left) && (e.ClickCount == 1) && (e.OriginalSource is FrameworkElement))
 			{				
 				string name = ((FrameworkElement)e.OriginalSource).Name;
-				object header = ((FrameworkElement)e.OriginalSource).DataContext;
+				object clicked = ((FrameworkElement)e.OriginalSource).DataContext;
 				// A click on a folder's icon opens the folder. The clicked item is first recorded
 				// as the selection of the current history entry, so Back returns to it.
-				if ((name.StartsWith("ColumnIcon")) && (header is FolderVM) && !(header is BrowseGroupVM))
+				if ((name.StartsWith("ColumnIcon")) && (clicked is FolderVM) && !(clicked is BrowseGroupVM))
 				{
 					iconBrowseTip.IsTried = true;
 					UsageTracker.AddStat(LSStats.browseItemsRightOpenIcon);
 					history.GetCurrent().Selected.Clear();
-					history.GetCurrent().Selected.Add(((DataVM)(header)).ColumnA);
-					LoadFolderToDomain((FolderVM)header);
+					history.GetCurrent().Selected.Add(((DataVM)(clicked)).ColumnA);
+					LoadFolderToDomain((FolderVM)clicked);
 				}
-				else if ((name.StartsWith("ColumnIcon")) && (header is FileVM) && (DataShellUtils.IsFolderShortcut((LFile)DataHelper.GetDomainObject(header))))
+				else if ((name.StartsWith("ColumnIcon")) && (clicked is FileVM) && (DataShellUtils.IsFolderShortcut((LFile)DataHelper.GetDomainObject(clicked))))
 				{
 					UsageTracker.AddStat(LSStats.browseItemsRightOpenIcon);
 					history.GetCurrent().Selected.Clear();
-					history.GetCurrent().Selected.Add(((DataVM)(header)).ColumnA);
-					string path = DataShellUtils.GetShortcut(((LFile)DataHelper.GetDomainObject(header)).Path);
+					history.GetCurrent().Selected.Add(((DataVM)(clicked)).ColumnA);
+					string path = DataShellUtils.GetShortcut(((LFile)DataHelper.GetDomainObject(clicked)).Path);
 					FolderVM f = new FolderVM(path);
 					LoadFolderToDomain(f);
 				}
 
 				else if (resultsList.SelectedItem != null)
 				{
-					if ((TreeNode)resultsList.SelectedItem == header || ((TreeNode)resultsList.SelectedItem).Tag == header)
+					if ((TreeNode)resultsList.SelectedItem == clicked || ((TreeNode)resultsList.SelectedItem).Tag == clicked)
 					{
 						HandleSelection();
 					}
