@@ -884,7 +884,7 @@ namespace Evratra.Secretary.App
             if (this._OrgItems_Not_All_Groups != null)
                 return (bool)this._OrgItems_Not_All_Groups;
 
-            bool hasNoGroup = true;
+            bool allGroups = true;
             Organise.OrgItem i;
             foreach (Object o in cItems)
             {
@@ -894,13 +894,13 @@ namespace Evratra.Secretary.App
                     return SetReturnBool(this._OrgItems_Not_All_Groups, false);
                 }
 
-                if (hasNoGroup && !(o is OrgGroupVM))
+                if (allGroups && !(o is OrgGroupVM))
                 {
-                    hasNoGroup = false;
+                    allGroups = false;
                 }
             }
 
-            return SetReturnBool(this._OrgItems_Not_All_Groups, !hasNoGroup);
+            return SetReturnBool(this._OrgItems_Not_All_Groups, !allGroups);
         }
 
         /// <summary>
@@ -945,7 +945,7 @@ namespace Evratra.Secretary.App
         }
 
         /// <summary>
-        /// notSys stays true only while every item seen so far is a system item. Any item without
+        /// allSys stays true only while every item seen so far is a system item. Any item without
         /// an org item ends the check with false.
         /// </summary>
         public bool OrgItems_Not_All_Sys()
@@ -956,7 +956,7 @@ namespace Evratra.Secretary.App
             if (this._OrgItems_Not_All_Sys != null)
                 return (bool)this._OrgItems_Not_All_Sys;
 
-            bool notSys = true;
+            bool allSys = true;
             Organise.OrgItem i;
             foreach (Object o in cItems)
             {
@@ -967,13 +967,13 @@ namespace Evratra.Secretary.App
                     return SetReturnBool(this._OrgItems_Not_All_Sys, false);
                 }
 
-                if (notSys && i != null && !i.IsSystem())
+                if (allSys && i != null && !i.IsSystem())
                 {
-                    notSys = false;
+                    allSys = false;
                 }
             }
 
-            return SetReturnBool(this._OrgItems_Not_All_Sys, notSys);
+            return SetReturnBool(this._OrgItems_Not_All_Sys, allSys);
         }
 
         /// <summary>
