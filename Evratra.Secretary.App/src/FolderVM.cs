@@ -174,12 +174,12 @@ namespace Evratra.Secretary.App
                 }
 
                 List<FileVM> tfiles = new List<FileVM>();
-                FileVM tf2;
+                FileVM tfile;
                 foreach (FileInfo tfi in di.GetFiles())
                 {
                     try  {
-                        tf2 = new FileVM(tfi.FullName);
-                        tfiles.Add(tf2);
+                        tfile = new FileVM(tfi.FullName);
+                        tfiles.Add(tfile);
                     }
                     catch (Exception ex) { BlackBox.LLog.ErrorException(ex.Message, ex); }
                 }
@@ -353,12 +353,12 @@ namespace Evratra.Secretary.App
                             // Duplicates are detected by display name, since the watcher can
                             // report an item already picked up by an earlier load.
                             bool exists = false;
-                            FileVM fv1 = new FileVM(name);
+                            FileVM newFile = new FileVM(name);
                             foreach (object o in Files)
                                 if (o is FileVM)
                                 {
-                                    FileVM fv2 = (FileVM)o;
-                                    if (fv2.ColumnA.Equals(fv1.ColumnA, StringComparison.InvariantCultureIgnoreCase))
+                                    FileVM existing = (FileVM)o;
+                                    if (existing.ColumnA.Equals(newFile.ColumnA, StringComparison.InvariantCultureIgnoreCase))
                                     {
                                         exists = true;
                                         break;
@@ -366,20 +366,20 @@ namespace Evratra.Secretary.App
                                 }
                             if (!exists)
                             {
-                                Files.AddSorted(fv1);
-                                Items.AddSorted(fv1);
+                                Files.AddSorted(newFile);
+                                Items.AddSorted(newFile);
                             }
                         }
 
                         if (Directory.Exists(name))
                         {
                             bool exists = false;
-                            FolderVM dv1 = new FolderVM(name);
+                            FolderVM newFolder = new FolderVM(name);
                             foreach (object o in Directories)
                                 if (o is FolderVM)
                                 {
-                                    FolderVM dv2 = (FolderVM)o;
-                                    if (dv2.ColumnA.Equals(dv1.ColumnA, StringComparison.InvariantCultureIgnoreCase))
+                                    FolderVM existing = (FolderVM)o;
+                                    if (existing.ColumnA.Equals(newFolder.ColumnA, StringComparison.InvariantCultureIgnoreCase))
                                     {
                                         exists = true;
                                         break;
@@ -387,8 +387,8 @@ namespace Evratra.Secretary.App
                                 }
                             if (!exists)
                             {
-                                Directories.AddSorted(dv1);
-                                Items.AddSorted(dv1);
+                                Directories.AddSorted(newFolder);
+                                Items.AddSorted(newFolder);
                             }
                         }
                     }
@@ -529,9 +529,9 @@ namespace Evratra.Secretary.App
             // compared without trailing backslashes.
             if (!IsTreeSelected)
             {
-                String jPath = args.Path.TrimEnd('\\');
+                String reqPath = args.Path.TrimEnd('\\');
                 String mPath = Folder.Path.TrimEnd('\\');
-                if (jPath.Equals(mPath, StringComparison.InvariantCultureIgnoreCase))
+                if (reqPath.Equals(mPath, StringComparison.InvariantCultureIgnoreCase))
                     IsTreeSelected = true;
             }
         }
@@ -542,9 +542,9 @@ namespace Evratra.Secretary.App
         {
             if (!IsTreeExpanded)
             {
-                String jPath = args.Path.TrimEnd('\\');
+                String reqPath = args.Path.TrimEnd('\\');
                 String mPath = Folder.Path.TrimEnd('\\');
-                if (jPath.Equals(mPath, StringComparison.InvariantCultureIgnoreCase))
+                if (reqPath.Equals(mPath, StringComparison.InvariantCultureIgnoreCase))
                     IsTreeExpanded = true;
             }
         }
