@@ -171,8 +171,8 @@ namespace Evratra.Secretary.App
 									
 								//string concat of destination path = destfolder + "\\" + addprepend + subpath (with parent path replaced)
 								string destPath = System.IO.Path.Combine(destfolder.TrimEnd(new char[] {'\\'}) + "\\", addprepend + subpath.Substring(subPathAfterParentPathStartPos).Trim(new char[] {'\\'}));
-							    string destPath2 = destPath.Trim(new char[] {'\\'});
-							    bool destpathsame = destPath2.Equals(subpath.Trim(new char[] {'\\'}), System.StringComparison.InvariantCultureIgnoreCase);
+							    string trimmedDestPath = destPath.Trim(new char[] {'\\'});
+							    bool destpathsame = trimmedDestPath.Equals(subpath.Trim(new char[] {'\\'}), System.StringComparison.InvariantCultureIgnoreCase);
 							    
 							    if (cut)
 							    {
@@ -243,8 +243,8 @@ namespace Evratra.Secretary.App
 							} //end foreach
 							
 							//paste files using strings from SubPath.Paths
-							string addprepend1 = "";
-							int subPathAfterParentPathStartPos1 = sp.ParentPath.Length;
+							string fileprepend = "";
+							int filePathAfterParentPathStartPos = sp.ParentPath.Length;
 							foreach (string s in sp.Paths) //List<string> srcpaths
 							{	
 								if (CancelPending)
@@ -256,9 +256,9 @@ namespace Evratra.Secretary.App
 								ReportProgressStatus(s);
 								
 								//string concat of destination path = destfolder + "\\" + addprepend + subpath (with parent path replaced)
-								string destPath = System.IO.Path.Combine(destfolder.TrimEnd(new char[] {'\\'}) + "\\", addprepend + s.Substring(subPathAfterParentPathStartPos1).Trim(new char[] {'\\'}));
-							    string destPath2 = destPath.Trim(new char[] {'\\'});
-							    bool destpathsame = destPath2.Equals(s.Trim(new char[] {'\\'}), System.StringComparison.InvariantCultureIgnoreCase);
+								string destPath = System.IO.Path.Combine(destfolder.TrimEnd(new char[] {'\\'}) + "\\", addprepend + s.Substring(filePathAfterParentPathStartPos).Trim(new char[] {'\\'}));
+							    string trimmedDestPath = destPath.Trim(new char[] {'\\'});
+							    bool destpathsame = trimmedDestPath.Equals(s.Trim(new char[] {'\\'}), System.StringComparison.InvariantCultureIgnoreCase);
 							    
 								if (cut)
 								{
@@ -283,27 +283,27 @@ namespace Evratra.Secretary.App
 				                {
 				                    string name = (new System.IO.FileInfo(s)).Name;
 
-				                    string destPath3 = destfolder.TrimEnd(new char[] {'\\'}) + "\\";
-				                    destPath3 = System.IO.Path.Combine(destPath3, addprepend + s.Substring(subPathAfterParentPathStartPos1).Trim(new char[] {'\\'}));
+				                    string destDir = destfolder.TrimEnd(new char[] {'\\'}) + "\\";
+				                    destDir = System.IO.Path.Combine(destDir, addprepend + s.Substring(filePathAfterParentPathStartPos).Trim(new char[] {'\\'}));
 				                    
 				                    // Strips the file name, leaving the destination folder for the
 				                    // renamed copy.
-				                    destPath3 = destPath3.Substring(0, destPath3.LastIndexOf('\\'));
+				                    destDir = destDir.Substring(0, destDir.LastIndexOf('\\'));
 				                    
 				                    int cnt = 1;
 									while (true)
 									{
 										if (cnt == 1){
-											addprepend1 = "Copy of ";
+											fileprepend = "Copy of ";
 										}
 										else{
-											addprepend1 = "Copy (" + cnt + ") of ";
+											fileprepend = "Copy (" + cnt + ") of ";
 										}
 										
 										// Only the file name gets the prefix, e.g. "report.txt"
 										// becomes "Copy of report.txt", then "Copy (2) of
 										// report.txt".
-										destPath = System.IO.Path.Combine(destPath3.TrimEnd(new char[] {'\\'}) + "\\", addprepend1 + name); 
+										destPath = System.IO.Path.Combine(destDir.TrimEnd(new char[] {'\\'}) + "\\", fileprepend + name); 
 										
 										if (!System.IO.File.Exists(destPath))
 											break;
