@@ -223,21 +223,21 @@ namespace Evratra.Secretary.App
                 case "Search":
                     if (fullRefresh) { colex.Opacity = 1; fcc.Opacity = 1; fcc.VerticalAlignment = VerticalAlignment.Top; colex.VerticalAlignment = VerticalAlignment.Top; }
 
-                    double top1 = Organiser.ActualHeight + 7;
+                    double searchTop = Organiser.ActualHeight + 7;
                     // If the panel would run past the bottom of the grid, it is pinned 450 pixels
                     // above the bottom.
-                    if ((mainGrid.ActualHeight - top1) < fcc.ActualHeight) { top1 = mainGrid.ActualHeight - 450; }
+                    if ((mainGrid.ActualHeight - searchTop) < fcc.ActualHeight) { searchTop = mainGrid.ActualHeight - 450; }
 
-                    fcc.Margin = new Thickness(0, top1, 0, 0);
+                    fcc.Margin = new Thickness(0, searchTop, 0, 0);
                     colex.Margin = new Thickness(0, Organiser.ActualHeight + (Math.Min(Search.ActualHeight, 450) / 2 - 20), 0, 0);
                     break;
                 case "Browse":
                     if (fullRefresh) { colex.Opacity = 1; fcc.Opacity = 1; fcc.VerticalAlignment = VerticalAlignment.Top; colex.VerticalAlignment = VerticalAlignment.Top; }
 
-                    double top2 = (Search.ActualHeight + Organiser.ActualHeight + 14);
-                    if ((mainGrid.ActualHeight - top2) < fcc.ActualHeight) { top2 = mainGrid.ActualHeight - 450; }
+                    double browseTop = (Search.ActualHeight + Organiser.ActualHeight + 14);
+                    if ((mainGrid.ActualHeight - browseTop) < fcc.ActualHeight) { browseTop = mainGrid.ActualHeight - 450; }
 
-                    fcc.Margin = new Thickness(0, top2, 0, 0);
+                    fcc.Margin = new Thickness(0, browseTop, 0, 0);
                     colex.Margin = new Thickness(0, (Search.ActualHeight + Organiser.ActualHeight + (Math.Min(Browse.ActualHeight, 450) / 2 - 20)), 0, 0);
                     break;
                 case "InView":
@@ -516,14 +516,14 @@ namespace Evratra.Secretary.App
         private void FunctionPaneFocus_ActivatedOrGreened(Pane pane)
         {
             // How high should things be if this get focus, decided by height of this pane
-            int thisMode = 0;
+            int thisRow = 0;
 
-            if (pane == Search) { thisMode = 0; }
-            if (pane == Organiser) { thisMode = 2; }
-            if (pane == Browse) { thisMode = 4; }
+            if (pane == Search) { thisRow = 0; }
+            if (pane == Organiser) { thisRow = 2; }
+            if (pane == Browse) { thisRow = 4; }
 
             // If the currently focused pane is telescoped, restore it with this pane
-            if (pane.ActualHeight < paneMinHeight[thisMode] && paneExpandMode == PaneExpandMode.MaximiseFocused)
+            if (pane.ActualHeight < paneMinHeight[thisRow] && paneExpandMode == PaneExpandMode.MaximiseFocused)
             {
                 if (paneExpandMode == PaneExpandMode.MaximiseFocused)
                 {
@@ -543,7 +543,7 @@ namespace Evratra.Secretary.App
             }
             else 
             {
-                if (pane.ActualHeight < paneMinHeight[thisMode])
+                if (pane.ActualHeight < paneMinHeight[thisRow])
                 {
                     RestoreFunctionPane(pane, true, true, true);
                 }
