@@ -358,7 +358,7 @@ namespace Evratra.Secretary.App
             _OrgItems_Not_All_Sys = true;
             _ALL_FolderVM_FileVM = true;
             _ALL_FileVM_FolderVM_MailVM_Exist = true;
-            bool someInOrg = false;
+            bool someNotGroup = false;
             bool someNotSys = false;
             bool someSys = false;
 
@@ -372,7 +372,7 @@ namespace Evratra.Secretary.App
                 if (oi != null)
                 {
                     if (oi.Type != OrgType.Group)
-                        someInOrg = true;
+                        someNotGroup = true;
                     if (!oi.IsSystem())
                         someNotSys = true;
                     if (oi.IsSystem())
@@ -429,7 +429,7 @@ namespace Evratra.Secretary.App
             // not-all-sys is true, and not-all-groups is true.
             _OrgItems_No_Sys = _OrgItems_All.Value && !someSys;
             _OrgItems_Not_All_Sys = (!_OrgItems_All.Value) ? false : someNotSys;
-            _OrgItems_Not_All_Groups = (!_OrgItems_All.Value) ? false : someInOrg;
+            _OrgItems_Not_All_Groups = (!_OrgItems_All.Value) ? false : someNotGroup;
         }
 
         /// <summary>
@@ -598,7 +598,7 @@ namespace Evratra.Secretary.App
                 return false;
             if (_OrgItems_Not_All_Groups != null)
                 return _OrgItems_Not_All_Groups.Value;
-            bool flag = true;
+            bool allGroups = true;
             foreach (object o in cItems)
             {
                 OrgItem oi = DataHelper.GetOrgItem(o);
@@ -607,10 +607,10 @@ namespace Evratra.Secretary.App
                     return SetReturnBool(_OrgItems_Not_All_Groups, false);
                 }
 
-                if (flag && !(o is OrgGroupVM))
-                    flag = false;
+                if (allGroups && !(o is OrgGroupVM))
+                    allGroups = false;
             }
-            return SetReturnBool(_OrgItems_Not_All_Groups, (!flag));
+            return SetReturnBool(_OrgItems_Not_All_Groups, (!allGroups));
         }
 
         public bool OrgItems_All()
@@ -648,7 +648,7 @@ namespace Evratra.Secretary.App
                 return false;
             if (_OrgItems_Not_All_Sys != null)
                 return _OrgItems_Not_All_Sys.Value;
-            bool flag = true;
+            bool allSys = true;
             foreach (object o in cItems)
             {
                 OrgItem oi = DataHelper.GetOrgItem(o);
@@ -657,10 +657,10 @@ namespace Evratra.Secretary.App
                     return SetReturnBool(_OrgItems_Not_All_Sys, false);
                 }
 
-                if (flag && oi != null && !oi.IsSystem())
-                    flag = false;
+                if (allSys && oi != null && !oi.IsSystem())
+                    allSys = false;
             }
-            return SetReturnBool(_OrgItems_Not_All_Sys, flag);
+            return SetReturnBool(_OrgItems_Not_All_Sys, allSys);
         }
 
         /// <summary>
