@@ -540,32 +540,32 @@ namespace Evratra.Secretary.App
             {
                 int from = 0;
                 int to = 0;
-                int kk = 1024;
-                int mm = 1048576;
+                int kb = 1024;
+                int mb = 1048576;
                 switch (this.size)
                 {
                     case "Very Small (<1KB)":
                         from = 0;
-                        to = kk;
+                        to = kb;
                         break;
                     case "Small (1KB to 1MB)":
-                        from = kk;
-                        to = mm;
+                        from = kb;
+                        to = mb;
                         break;
                     case "Standard (1MB to 10 MB)":
-                        from = mm;
-                        to = mm * 10;
+                        from = mb;
+                        to = mb * 10;
                         break;
                     case "Large (10 - 100MB)":
-                        from = mm * 10;
-                        to = mm * 100;
+                        from = mb * 10;
+                        to = mb * 100;
                         break;
                     case "Very Large (100MB - 500MB)":
-                        from = mm * 100;
-                        to = mm * 500;
+                        from = mb * 100;
+                        to = mb * 500;
                         break;
                     case "Others (>500MB)":
-                        from = mm * 500;
+                        from = mb * 500;
                         // -1 marks an open upper bound, so only the lower limit is added.
                         to = -1;
                         break;
@@ -648,7 +648,7 @@ namespace Evratra.Secretary.App
                 int yyyy = int.Parse(sd[2]);
                 if (yyyy < 1000)
                     return false;
-                System.DateTime dd2 = new System.DateTime(yyyy, mm, dd);
+                System.DateTime checkedDate = new System.DateTime(yyyy, mm, dd);
                 return true;
             }
             catch
