@@ -32,10 +32,10 @@ namespace Evratra.Secretary.App
             // as the layout changes.
             pane.SizeChanged += new SizeChangedEventHandler(pane_SizeChanged);
             focus.State.PropertyChanged += new PropertyChangedEventHandler(State_PropertyChanged);
-            FunctionTipTriggered += new FunctionTipTriggered(TickUntickTip_FunctionTipTriggered);
+            FunctionTipTriggered += new FunctionTipTriggered(FindTextTip_FunctionTipTriggered);
         }
 
-        void TickUntickTip_FunctionTipTriggered()
+        void FindTextTip_FunctionTipTriggered()
         {      
         }
 
