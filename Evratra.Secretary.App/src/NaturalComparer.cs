@@ -7,8 +7,8 @@ namespace Evratra.Secretary.App
 {
     /// <summary>
     /// This class is a comparer which sorts strings
-    /// like: File x1, File x2, File x20, File xa, File xb
-    /// instead of File x1, File x2, File xa, File xb, File x20
+    /// like: File xParts, File x2, File x20, File xa, File xb
+    /// instead of File xParts, File x2, File xa, File xb, File x20
     /// </summary>
 	public class NaturalComparer : Comparer<string>, IDisposable
 	{
@@ -46,40 +46,40 @@ namespace Evratra.Secretary.App
                 return 0;
             }
 
-            string[] x1;
-            if (!table.TryGetValue(x, out x1))
+            string[] xParts;
+            if (!table.TryGetValue(x, out xParts))
             {
                 // Spaces are dropped, then the capture group keeps digit runs as separate parts:
                 // "File x20" gives "Filex", "20", "".
-                x1 = Regex.Split(x.Replace(" ", ""), "([0-9]+)");
-                table.Add(x, x1);
+                xParts = Regex.Split(x.Replace(" ", ""), "([0-9]+)");
+                table.Add(x, xParts);
             }
             
-            string[] y1;
-            if (!table.TryGetValue(y, out y1))
+            string[] yParts;
+            if (!table.TryGetValue(y, out yParts))
             {
-                y1 = Regex.Split(y.Replace(" ", ""), "([0-9]+)");
-                table.Add(y, y1);
+                yParts = Regex.Split(y.Replace(" ", ""), "([0-9]+)");
+                table.Add(y, yParts);
             }
 
-            for (int i = 0; i < x1.Length && i < y1.Length; i++)
+            for (int i = 0; i < xParts.Length && i < yParts.Length; i++)
             {
                 // Parts that differ only in form, such as "01" and "1", compare equal, and the
                 // next parts decide.
-                if (x1[i] != y1[i])
+                if (xParts[i] != yParts[i])
                 {
-                    int result = PartCompare(x1[i], y1[i]);
+                    int result = PartCompare(xParts[i], yParts[i]);
                     if (result != 0) return result;
                 }
             }
 
             // When all shared parts are equal, the string with more parts sorts first.
-            if (y1.Length > x1.Length)
+            if (yParts.Length > xParts.Length)
             {
                 return 1;
             }
 
-            if (x1.Length > y1.Length)
+            if (xParts.Length > yParts.Length)
             {
                 return -1;
             }
