@@ -37,9 +37,9 @@ namespace Evratra.Secretary.App
 			try
 			{
 				int cnt = 0;
-				int fin = links.Count;
+				int total = links.Count;
 
-				if (fin > 0)
+				if (total > 0)
 				{
 					foreach (OrgLink link in links)
 					{
@@ -48,7 +48,7 @@ namespace Evratra.Secretary.App
 
 						// Progress is the share of links started, so with 4 links it reports 25,
 						// 50, 75 and 100.
-						ReportProgress(100 * (++cnt) / fin);
+						ReportProgress(100 * (++cnt) / total);
 
 						// A group that already sits in the source group is only repositioned. Every
 						// other link is added to the new parent and then removed from the source.
