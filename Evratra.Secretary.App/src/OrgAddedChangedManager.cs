@@ -9,7 +9,7 @@ namespace Evratra.Secretary.App
 	class OrgAddedChangedManager : WeakEventManagerBase<OrgAddedChangedManager, DomainModel>
 	{
 		/// <summary>
-		/// Subscribes once per domain model, so views are notified of added organisers while the
+		/// Subscribes once per domain model, so views are notified of newly added groups while the
 		/// model holds only the manager.
 		/// </summary>
 		protected override void StartListening(DomainModel source)
