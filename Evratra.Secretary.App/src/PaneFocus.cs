@@ -170,26 +170,26 @@ namespace Evratra.Secretary.App
             paneState.PropertyChanged += paneState_PropertyChanged;
 
             //One way bindings to paneState from the surface
-            Binding b1 = new Binding();
-            b1.Source = paneState;
-            b1.Path = new PropertyPath("IsActivated");
-            b1.Mode = BindingMode.OneWay;
+            Binding activatedBinding = new Binding();
+            activatedBinding.Source = paneState;
+            activatedBinding.Path = new PropertyPath("IsActivated");
+            activatedBinding.Mode = BindingMode.OneWay;
             if (surface is FunctionSurface)
-                ((FunctionSurface)surface).SetBinding(FunctionSurface.IsActivatedProperty, b1);
+                ((FunctionSurface)surface).SetBinding(FunctionSurface.IsActivatedProperty, activatedBinding);
 
-            Binding b2 = new Binding();
-            b2.Source = paneState;
-            b2.Path = new PropertyPath("IsSecondary");
-            b2.Mode = BindingMode.OneWay;
+            Binding secondaryBinding = new Binding();
+            secondaryBinding.Source = paneState;
+            secondaryBinding.Path = new PropertyPath("IsSecondary");
+            secondaryBinding.Mode = BindingMode.OneWay;
             if (surface is FunctionSurface)
-                ((FunctionSurface)surface).SetBinding(FunctionSurface.IsSecondaryProperty, b2);
+                ((FunctionSurface)surface).SetBinding(FunctionSurface.IsSecondaryProperty, secondaryBinding);
 
-            Binding b3 = new Binding();
-            b3.Source = paneState;
-            b3.Path = new PropertyPath("IsGreen");
-            b3.Mode = BindingMode.OneWay;
+            Binding greenBinding = new Binding();
+            greenBinding.Source = paneState;
+            greenBinding.Path = new PropertyPath("IsGreen");
+            greenBinding.Mode = BindingMode.OneWay;
             if (surface is FunctionSurface)
-                ((FunctionSurface)surface).SetBinding(FunctionSurface.IsGreenProperty, b3);
+                ((FunctionSurface)surface).SetBinding(FunctionSurface.IsGreenProperty, greenBinding);
         }
 
         void paneState_PropertyChanged(object sender, PropertyChangedEventArgs e)
