@@ -62,12 +62,12 @@ namespace ShellExtServers
             if (items.Length > 0)
             {
                 // Check if the item is from Org
-                int orgRootIndex = ShellOrgUtils.GetFirstOrgGroup(items[0]);
+                int groupID = ShellOrgUtils.GetFirstOrgGroup(items[0]);
 
-                // A negative index means the item is in no Org group, so it falls back to Browse.
-                if (orgRootIndex >= 0)
+                // A negative ID means the item is in no Org group, so it falls back to Browse.
+                if (groupID >= 0)
                 {
-                    AppWindowHelper.OpenInOrg(Org.OrgItem.GetUnique(Evratra.Secretary.Common.DataMapUtils.ToData(items[0])).ID, orgRootIndex);
+                    AppWindowHelper.OpenInOrg(Org.OrgItem.GetUnique(Evratra.Secretary.Common.DataMapUtils.ToData(items[0])).ID, groupID);
                     return;
                 }
 
