@@ -20,7 +20,7 @@ namespace Evratra.Secretary.App
             try
             {
                 ClipMonForm form = new ClipMonForm();
-                form.WindowsClipboardChanged += new WindowsClipboardChanged(monFrm_WindowsClipboardChanged);
+                form.WindowsClipboardChanged += new WindowsClipboardChanged(form_WindowsClipboardChanged);
             }
             catch (Exception ex)
             {
@@ -28,7 +28,7 @@ namespace Evratra.Secretary.App
             }
         }
 
-        private static void monFrm_WindowsClipboardChanged()
+        private static void form_WindowsClipboardChanged()
         {
             // Raised only when something has subscribed.
             if (WindowsClipboardChanged != null)
