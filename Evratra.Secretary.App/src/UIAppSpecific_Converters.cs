@@ -33,13 +33,13 @@ namespace Evratra.Secretary.App
     }
     #endregion
 
-    #region IntToBooleanConverter
+    #region IntAboveOneToBooleanConverter
     /// <summary>
     /// Note the threshold: true only for ints above 1, so 1 and 0 both give false, as does any
     /// non-int.
     /// </summary>
     [ValueConversion(typeof(int), typeof(Boolean))]
-    internal class IntToBooleanConverter2 : System.Windows.Data.IValueConverter
+    internal class IntAboveOneToBooleanConverter : System.Windows.Data.IValueConverter
     {
         #region IValueConverter Members
 
