@@ -856,12 +856,9 @@ namespace Evratra.Secretary.App
                                         if ((dob is LFile && File.Exists(((LFile)dob).Path)) || (dob is LFolder && Directory.Exists(((LFolder)dob).Path)) || dob is LMail)
                                         {
                                             OrgItem parent = ((DataVM)node.Tag).OrgParent;
-                                            OrgItem item = oi;
-                                            if (parent != null && item != null)
+                                            if (parent != null && oi != null)
                                             {
-                                                int pid = parent.ID;
-                                                int iid = item.ID;
-                                                TrackSelection(new OrganiserDisplayContext(pid, iid), dob);
+                                                TrackSelection(new OrganiserDisplayContext(parent.ID, oi.ID), dob);
                                             }
                                         }
                                     }
@@ -898,18 +895,15 @@ namespace Evratra.Secretary.App
 
         private void OpenResultItem(object o)
         {
-            Object domob = DataHelper.GetDomainObject(o);
-            DataShellUtils.Open(domob);
+            DataShellUtils.Open(DataHelper.GetDomainObject(o));
         }
         private void ExploreResultItem(object o)
         {
-            Object domob = DataHelper.GetDomainObject(o);
-            DataShellUtils.Explore(domob);
+            DataShellUtils.Explore(DataHelper.GetDomainObject(o));
         }
         private void OpenPropertiesResultItem(object o)
         {
-            Object domob = DataHelper.GetDomainObject(o);
-            DataShellUtils.OpenProperties(domob);
+            DataShellUtils.OpenProperties(DataHelper.GetDomainObject(o));
         }
 
         private void SetContextMenu()
