@@ -1031,8 +1031,8 @@ namespace Evratra.Secretary.App
                         olvm.ComboText = "";
                         return;
                     }
-                    OrgItem parent = OrgItem.Get(item.ID);
-                    List<OrgItemCollection> ascendants = parent.GetAscendantsTree();
+                    OrgItem itemByID = OrgItem.Get(item.ID);
+                    List<OrgItemCollection> ascendants = itemByID.GetAscendantsTree();
                     foreach (OrgItem p in ascendants[0])
                     {
                         if (p.ID == 0)
@@ -1095,7 +1095,6 @@ namespace Evratra.Secretary.App
                     // For an organiser context the chain comes from the context's parent, and that
                     // parent is appended itself unless it is the root.
                     OrganiserDisplayContext odc = (OrganiserDisplayContext)tab.DataVMContext;
-                    int parentID = odc.ParentID;
                     OrgItem parent = OrgItem.Get(odc.ParentID);
                     List<OrgItemCollection> ascendants = parent.GetAscendantsTree();
                     foreach (OrgItem p in ascendants[0])
@@ -1164,8 +1163,8 @@ namespace Evratra.Secretary.App
                         olvm.ComboText = "";
                         return;
                     }
-                    OrgItem parent = OrgItem.Get(item.ID);
-                    List<OrgItemCollection> ascendants = parent.GetAscendantsTree();
+                    OrgItem itemByID = OrgItem.Get(item.ID);
+                    List<OrgItemCollection> ascendants = itemByID.GetAscendantsTree();
                     foreach (OrgItem p in ascendants[0])
                     {
                         if (p.ID == 0)
@@ -1220,8 +1219,8 @@ namespace Evratra.Secretary.App
                         olvm.ComboText = "";
                         return;
                     }
-                    OrgItem parent = OrgItem.Get(item.ID);
-                    List<OrgItemCollection> ascendants = parent.GetAscendantsTree();
+                    OrgItem itemByID = OrgItem.Get(item.ID);
+                    List<OrgItemCollection> ascendants = itemByID.GetAscendantsTree();
                     foreach (OrgItem p in ascendants[0])
                     {
                         if (p.ID == 0)
@@ -1273,8 +1272,8 @@ namespace Evratra.Secretary.App
                         olvm.ComboText = "";
                         return;
                     }
-                    OrgItem parent = OrgItem.Get(item.ID);
-                    List<OrgItemCollection> ascendants = parent.GetAscendantsTree();
+                    OrgItem itemByID = OrgItem.Get(item.ID);
+                    List<OrgItemCollection> ascendants = itemByID.GetAscendantsTree();
                     foreach (OrgItem p in ascendants[0])
                     {
                         if (p.ID == 0)
@@ -1981,14 +1980,14 @@ namespace Evratra.Secretary.App
                     EmailLocation.Text = em.FolderPath;
                     Subject.Text = em.Subject;
                     ReceivedOn.Text = em.ReceivedOn.ToShortDateString() + ", " + em.ReceivedOn.ToShortTimeString();
-                    string f = em.SenderName;
+                    string from = em.SenderName;
                     // The address is appended only when it differs from the name, giving "Name
                     // (address)".
                     if (!em.SenderName.Equals(em.SenderEmail))
                     {
-                        f += " (" + em.SenderEmail + ")";
+                        from += " (" + em.SenderEmail + ")";
                     }
-                    From.Text = f;
+                    From.Text = from;
                     To.Text = em.To;
                     CC.Text = em.CC;
                     // The CC and attachments rows are hidden when empty.
