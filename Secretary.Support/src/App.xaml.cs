@@ -28,13 +28,13 @@ namespace Evratra.Secretary.Support
             DispatcherUnhandledException += App_DispatcherUnhandledException;
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
 
-            String AppDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
+            String appDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
                 "\\" + "Evratra Corporation" + "\\" + "Evratra Secretary" + "\\";
 
             // Start Log Files
 
-            if (!Directory.Exists(AppDir)) Directory.CreateDirectory(AppDir);
-            LLog.Initialize(AppDir + "Log");
+            if (!Directory.Exists(appDir)) Directory.CreateDirectory(appDir);
+            LLog.Initialize(appDir + "Log");
 
             Exit += App_Exit;
             // no window yet: the trial dialog or an error shown before MainForm must not end the program

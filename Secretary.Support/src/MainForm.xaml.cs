@@ -452,14 +452,14 @@ namespace Evratra.Secretary.Support
         {
             if (Directory.Exists(SupportPaths.File_Backup))
             {
-                var UserChoice = LSS.LSStore.Read(SupportPaths.RegKey_AllowRollBack);
+                var userChoice = LSS.LSStore.Read(SupportPaths.RegKey_AllowRollBack);
                 // Only files directly in the backup folder count; subfolders alone count as
                 // nothing to restore.
                 string[] backupFiles = Directory.GetFiles(SupportPaths.File_Backup);
 
                 // Check if theres something to restore
                 if (backupFiles.Length != 0
-                    && UserChoice == "1")
+                    && userChoice == "1")
                     return true;
             }
 
@@ -776,22 +776,22 @@ namespace Evratra.Secretary.Support
 
                     // The format indices are not in argument order: {2} is the expiry date and
                     // appears on the last line, while {3} and {4} are email and start date.
-                    var Text = string.Format(
+                    var text = string.Format(
                         "Product Name:\tEvratra Secretary \r\nProduct Version:\t{0} \r\nProduct Serial:\t{1} \r\nPurchase Email:\t{3} \r\nLicense Start:\t{4} \r\nLicense End:\t{2} \r\n",
  currentVersion, serial, expirationDate,
  regEmail, licenseStart
 );
 
                     if (lastupdatedstr != null && lastupdatedstr != "")
-                        Text += string.Format("Last Updated:	{0} \r\n", lastupdatedstr);
+                        text += string.Format("Last Updated:	{0} \r\n", lastupdatedstr);
 
                     if (rollbackonstr != null && rollbackonstr != "")
-                        Text += string.Format("Last Rollback:	{0} \r\n", rollbackonstr);
+                        text += string.Format("Last Rollback:	{0} \r\n", rollbackonstr);
 
                     Run(
                         delegate
                         {
-                            GeneralTextBox.Text = Text;
+                            GeneralTextBox.Text = text;
                             GeneralTextBox.Foreground = Brushes.Black;
                             GeneralTextBox.FontStyle = FontStyles.Normal;
                         },
