@@ -579,7 +579,7 @@ namespace Evratra.Secretary.Support
 
         #endregion
 
-        #region Tabpane #3 : Reporting
+        #region Tabpane #2 : Reporting
 
         private void SetupReportingPane()
         {
@@ -749,7 +749,7 @@ namespace Evratra.Secretary.Support
 
         #endregion
 
-        #region TabPane #2 : General Info
+        #region TabPane #3 : General Info
 
         private void SetupGeneralPane()
         {
