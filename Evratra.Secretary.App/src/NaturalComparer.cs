@@ -7,8 +7,8 @@ namespace Evratra.Secretary.App
 {
     /// <summary>
     /// This class is a comparer which sorts strings
-    /// like: File xParts, File x2, File x20, File xa, File xb
-    /// instead of File xParts, File x2, File xa, File xb, File x20
+    /// like: File x1, File x2, File x20, File xa, File xb
+    /// instead of File x1, File x2, File xa, File xb, File x20
     /// </summary>
 	public class NaturalComparer : Comparer<string>, IDisposable
 	{
